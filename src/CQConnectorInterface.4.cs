@@ -1,0 +1,413 @@
+using java.util;
+using java.util.concurrent;
+
+public partial class CQConnectorInterface : java.lang.Object
+{
+	/// <summary>
+	/// Returns true only for a folder-like node type, or for any type when isFile is set, whose
+	/// path overlaps a configured asset folder. When no asset folders are configured, any
+	/// folder-like node or file counts as inside.
+	/// </summary>
+	private bool isDamFolder(string nodePath, string nodeType, bool isFile)
+	{
+		int num = (isFile ? 1 : 0);
+		int num2 = 1;
+		try
+		{
+			// A null nodeType is rejected even for files, because the null test comes before the
+			// isFile check.
+			if ((object)nodeType == null || (!java.lang.String.instancehelper_equals(nodeType, SLING_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, SLING_ORDERED_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, NT_FOLDER) && num == 0))
+			{
+				num2 = 0;
+			}
+			if (num2 == 1 && m_DamFolders != null && m_DamFolders.Length > 0)
+			{
+				int num3 = 0;
+				int i = 0;
+				while (i < m_DamFolders.Length)
+				{
+					string text = java.lang.String.instancehelper_trim(m_DamFolders[i]);
+
+					// The test is substring containment, not a prefix match, so it works in both
+					// directions. A configured folder longer than the path matches ancestors of
+					// that folder, and a shorter one matches anything beneath it or merely
+					// containing its text.
+					if (java.lang.String.instancehelper_length(text) > java.lang.String.instancehelper_length(nodePath))
+					{
+						if (text.Contains(nodePath))
+						{
+							num3 = 1;
+						}
+					}
+					else if (nodePath.Contains(text))
+					{
+						num3 = 1;
+					}
+					i++;
+				}
+				// Only one match is needed, but the loop keeps scanning every configured entry.
+				if (num3 == 0)
+				{
+					num2 = 0;
+				}
+			}
+		}
+		catch (System.Exception ex)
+		{
+			java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+			if ((object)ex2 == null)
+			{
+				throw;
+			}
+			// A mapped Java exception is only logged. The method then returns whatever num2 holds
+			// at that point, which may be true.
+			CQConnectorUtil.WriteStackToLog(getStackTrace(ex2));
+		}
+		return num2 != 0;
+	}
+
+	private string generateUniqueXmlFileName(string directory)
+	{
+		int num = 0;
+		string text = "";
+		// The loop spins until a name is free. The name combines the GMT date with spaces and
+		// colons removed, plus the millisecond clock, so a collision within the same millisecond
+		// just retries until the clock advances.
+		while (num == 0)
+		{
+			long num2 = java.lang.System.currentTimeMillis();
+			string text2 = new java.util.Date().toGMTString();
+			text2 = text2.Replace(" ", "");
+			text2 = text2.Replace(":", "");
+			text = directory + "\\" + text2 + "_" + num2 + ".xml";
+
+			CQConnectorUtil.WriteStringToLog(text);
+			if (!new java.io.File(text).exists())
+			{
+				num = 1;
+			}
+		}
+		return text;
+	}
+
+	private static bool checkIfNodeNameIsValid(string name, bool updateFileName)
+	{
+		int num = (updateFileName ? 1 : 0);
+		string text;
+		// When updateFileName is set, only the part before the last dot is checked. For "a b.pdf"
+		// the text checked is "a b".
+		if (num == 1 && name.Contains("."))
+		{
+			text = java.lang.String.instancehelper_substring(name, 0, java.lang.String.instancehelper_lastIndexOf(name, "."));
+		}
+		else
+		{
+			text = name;
+		}
+		// Bit 1 of m_iAllowedChar, or any value of 1 or less, allows every name. For example, 3
+		// allows everything, while 2 restricts names to ASCII letters, digits and m_allowedChars.
+		if (m_iAllowedChar <= 1 || (m_iAllowedChar & 1) == 1)
+		{
+			return true;
+		}
+		// If bit 2 is clear and bit 1 is clear as well, as with the value 4, every name passes.
+		if ((m_iAllowedChar & 2) == 2)
+		{
+			for (int i = 0; i < java.lang.String.instancehelper_length(text); i++)
+			{
+				int num2 = java.lang.String.instancehelper_charAt(text, i);
+
+				if ((num2 >= 97 && num2 <= 122) || (num2 >= 65 && num2 <= 90))
+				{
+					continue;
+				}
+				if (num2 >= 48 && num2 <= 57)
+				{
+					continue;
+				}
+				// The non-short-circuit & still calls isEmpty when m_allowedChars is null.
+				if (m_allowedChars != null & !java.lang.String.instancehelper_isEmpty(m_allowedChars))
+				{
+					int num3 = 0;
+					for (int j = 0; j < java.lang.String.instancehelper_length(m_allowedChars); j++)
+					{
+						if (num2 == java.lang.String.instancehelper_charAt(m_allowedChars, j))
+						{
+							num3 = 1;
+							break;
+						}
+					}
+					if (num3 == 0)
+					{
+						return false;
+					}
+				}
+				else
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
+	private static void nodeInternalError()
+	{
+		m_executor.InternalError();
+	}
+
+	private static string addFolderName(string cmsSession, CQNode node, string folderName, bool alreadyExistAsError)
+	{
+		int num = (alreadyExistAsError ? 1 : 0);
+		string text = node.getPath() + "/" + folderName;
+		CQConnectorUtil.WriteStringToLog("{addFolderName}: cmsObjectPath" + text);
+		try
+		{
+			if (folderName == null || java.lang.String.instancehelper_isEmpty(java.lang.String.instancehelper_trim(folderName)))
+			{
+				CQConnectorUtil.WriteStringToLog("{addFolderName}: folder name empty");
+				return null;
+			}
+			// When an existing folder is not treated as an error, an existing node at the target
+			// path is reused and its path returned instead of creating a new one.
+			if (num == 0)
+			{
+				CQNode cQNode = new CQNode(cmsSession, null, text, MyHttpClient.GetUserID(cmsSession));
+				CQConnectorUtil.WriteStringToLog("  {addFolderName} Folder already exists", folderName);
+				if (cQNode.exists())
+				{
+					return cQNode.getPath();
+				}
+			}
+			CQConnectorUtil.WriteStringToLog("  {addFolderName} Trying to create folder", folderName);
+			if (!MyHttpClient.CreateFolder(cmsSession, node.getPath(), folderName, node.isDamAsset()))
+			{
+				// The permission check runs only after a failure, so that the error message can
+				// distinguish an access problem from other failures.
+				if (!checkPermission(cmsSession, node.getPath(), "add_node"))
+				{
+					SetErrorMessage("Creation failed : " + folderName + " (Access denied in " + node.getPath() + ")");
+				}
+				else
+				{
+					SetErrorMessage("Creation failed: " + folderName);
+				}
+				// Every failure path returns null and records a message through SetErrorMessage.
+				// Callers must treat null as failure.
+				return null;
+			}
+			CQConnectorUtil.WriteStringToLog("  {addFolder} Folder created", folderName);
+			CQConnectorUtil.WriteStringToLog("{addFolderName}:return value " + text);
+			return text;
+		}
+		catch (System.Exception ex)
+		{
+			java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+			if (ex2 == null)
+			{
+				throw;
+			}
+			java.lang.Exception ex3 = ex2;
+			CQConnectorUtil.WriteStackToLog(ex3, text);
+			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+
+			return null;
+		}
+	}
+
+	private void ClearOperationState(bool clearRenterantData)
+	{
+		int num = (clearRenterantData ? 1 : 0);
+		CQConnectorUtil.WriteStringToLog("CLEARED DATA");
+		setInternalError(0);
+		clearCountMap();
+		m_newNodePathSet.clear();
+		m_propertyMap.clear();
+		// Reentrant data is kept unless it is requested, so a nested operation can clear its own
+		// state without losing the outer call's data.
+		if (num != 0)
+		{
+			ClearRenterantData();
+		}
+		m_uploadMainNodePath = null;
+		CQNodeToken.ClearNodeTokenList();
+		CQConnectorUtil.ClearLogStack();
+	}
+
+	public virtual void initExecutor()
+	{
+		m_executor.initCQExecutor();
+	}
+
+	private void uploadAllNodes(string session, CQNode parentNode, ArrayList files, string baseFilePath)
+	{
+		CQStopWatch cQStopWatch = CQConnectorUtil.StartTime();
+		CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:parentNode " + parentNode);
+		CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:list of files " + CQConnectorUtil.ArrayListToStringNode(files));
+		CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:baseFilePath " + baseFilePath);
+		if (files.size() == 0)
+		{
+			return;
+		}
+		string firstFile = ((CQFileNode)files.get(0)).getFile();
+		string path = parentNode.getPath();
+		string userID = parentNode.getUserID();
+		// This set is shared by every task started here. It is seeded with the parent path so the
+		// tasks can see that folder as already present.
+		ConcurrentHashSet concurrentHashSet = new ConcurrentHashSet();
+		concurrentHashSet.add(path);
+		java.util.Iterator iterator = files.iterator();
+		while (iterator.hasNext())
+		{
+			CQFileNode cQFileNode = (CQFileNode)iterator.next();
+			string file = cQFileNode.getFile();
+			if (new java.io.File(file).exists())
+			{
+				// Tasks run asynchronously. This method returns after queuing them, and
+				// exitExecutor is what waits for them to finish.
+				ExecuteTask(new j(this, cQFileNode, path, firstFile, baseFilePath, concurrentHashSet, session, parentNode, userID));
+				continue;
+			}
+			CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} File doesn't exists: ", file);
+			// Missing files are recorded relative to baseFilePath when one is given, and otherwise
+			// by their path alone.
+			if (baseFilePath != null && !java.lang.String.instancehelper_isEmpty(baseFilePath))
+			{
+				AddToMissingFile(file, baseFilePath);
+			}
+			else
+			{
+				AddToMissingFile(file);
+			}
+		}
+
+		// The timing covers only the queuing of the tasks, not the uploads themselves.
+		CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
+	}
+
+	public virtual void exitExecutor()
+	{
+		// Polls every 10 ms until the task counter reaches zero, then shuts down the executor.
+		// Shutting down first would reject tasks that running tasks still submit.
+		while (CQTask.getConcurrentTasks().get() > 0)
+		{
+			try
+			{
+				java.lang.Thread.sleep(10L);
+			}
+			catch (java.lang.InterruptedException)
+			{
+			}
+		}
+		m_executor.shutdown();
+		while (!m_executor.isTerminated())
+		{
+			try
+			{
+				m_executor.awaitTermination(5L, TimeUnit.SECONDS);
+			}
+			catch (java.lang.InterruptedException)
+			{
+			}
+		}
+	}
+
+	private bool updateProperties(string cmsSession, string nodePath, java.util.concurrent.ConcurrentHashMap propsMap)
+	{
+		CQStopWatch cQStopWatch = CQConnectorUtil.StartTime();
+		CQConnectorUtil.WriteStringToLog("{updateProperties} propsMap ");
+		printStringPropertyMap(propsMap);
+		CQConnectorUtil.WriteStringToLog("{updateProperties} nodePath " + nodePath);
+		// The stopwatch stops before the HTTP update, so the logged time excludes the request.
+		CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
+		return MyHttpClient.UpdateProperties(cmsSession, nodePath, propsMap);
+	}
+
+	public static void printStringPropertyMap(java.util.concurrent.ConcurrentHashMap currentMap)
+	{
+		if (CQConnectorUtil.DEBUGLOGGING)
+		{
+			try
+			{
+				if (currentMap != null)
+				{
+					java.util.Iterator iterator = currentMap.entrySet().iterator();
+					while (iterator.hasNext())
+					{
+						java.util.Map.Entry entry = (java.util.Map.Entry)iterator.next();
+						string text = (string)entry.getKey();
+						// Values are expected to be ArrayLists of strings. Any other type raises a
+						// cast exception, which is caught, logged and recorded as the error
+						// message.
+						ArrayList arrayList = (ArrayList)entry.getValue();
+						CQConnectorUtil.WriteStringToLog("printStringPropertyMap: key" + text + " ");
+						if (arrayList != null && arrayList.size() > 0)
+						{
+							java.util.Iterator iterator2 = arrayList.iterator();
+							while (iterator2.hasNext())
+							{
+								string text2 = (string)iterator2.next();
+								CQConnectorUtil.WriteStringToLog("printStringPropertyMap : key" + text + " values" + text2);
+							}
+						}
+					}
+				}
+			}
+			catch (System.Exception ex)
+			{
+				java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+				if (ex2 == null)
+				{
+					throw;
+				}
+				java.lang.Exception ex3 = ex2;
+				CQConnectorUtil.WriteStackToLog(ex3);
+				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+			}
+		}
+	}
+
+	public static void printStringOfFolderDependency(java.util.List currentMap)
+	{
+		if (CQConnectorUtil.DEBUGLOGGING)
+		{
+			try
+			{
+				if (currentMap != null && currentMap.size() > 0)
+				{
+					int num = 0;
+					while (num < currentMap.size())
+					{
+						// Each list element must be a Map.Entry whose value is a list of
+						// CQFileNode.
+						java.util.Map.Entry entry = (java.util.Map.Entry)currentMap.get(num);
+						string text = (string)entry.getKey();
+						ArrayList arrayList = (ArrayList)entry.getValue();
+						CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency: key" + text + " ");
+						if (arrayList != null && arrayList.size() > 0)
+						{
+							java.util.Iterator iterator = arrayList.iterator();
+							while (iterator.hasNext())
+							{
+								CQFileNode cQFileNode = (CQFileNode)iterator.next();
+								CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency : key" + text + " values" + cQFileNode.getFile());
+							}
+						}
+						num++;
+					}
+				}
+			}
+			catch (System.Exception ex)
+			{
+				java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+				if (ex2 == null)
+				{
+					throw;
+				}
+				java.lang.Exception ex3 = ex2;
+				CQConnectorUtil.WriteStackToLog(ex3);
+				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+			}
+		}
+	}
+}

@@ -1,0 +1,424 @@
+using System;
+using System.Runtime.CompilerServices;
+
+public partial class CQConnectorInterface : Object {
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private  String downloadNodeAndDependents(String cmsSession, CQNode node, String objectNodePath, bool curDirIsViewOnly) {
+		bool curDirIsViewOnly2 = curDirIsViewOnly;
+		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
+		String text = "";
+		CQNode cqnode;
+		try {
+			cqnode = null;
+			String userID = MyHttpClient.GetUserID(cmsSession);
+			int num = 0;
+			int num2 = 0;
+			java.util.LinkedList linkedList = new java.util.LinkedList();
+			// The seen-path set keeps shared or cyclic dependents from being queued twice, so the
+			// walk ends even when files reference each other.
+			if (node != null && !IsnodeIsSeen(node.getPath()) && node.exists()) {
+				linkedList.add(node);
+				num = 0;
+				nodeIsSeen(node.getPath());
+				CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}Adding root to queue " + node.getPath());
+			}
+			else {
+				return null;
+			}
+			while (!linkedList.isEmpty()) {
+			
+				CQNode cqnode2 = (CQNode)linkedList.remove();
+				String text2 = downloadNodeAndDependentsImpl(cmsSession, cqnode2, cqnode2.getPath(), curDirIsViewOnly2);
+				// Only the first node taken from the queue is the root, so only its download path
+				// is returned.
+				if (num2 == 0) {
+					num2 = 1;
+					text = text2;
+				}
+
+				java.util.List fmDependents = cqnode2.getFmDependents();
+				try {
+					CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}All DEPS-- ");
+					for (int i = 0; i < fmDependents.size(); i++) {
+						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}list of dependants " + (String)fmDependents.get(i));
+					}
+				}
+				catch (Exception ex) {
+				}
+
+				if (fmDependents != null && fmDependents.size() > 0) {
+					CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}processing current node dependants " + cqnode2.getPath());
+					java.util.Iterator iterator = fmDependents.iterator();
+					while (iterator.hasNext()) {
+						// Dependent names are relative to the parent's folder; for /a/b/doc.fm
+						// with dependent img.png this prefix gives /a/b/img.png.
+						String str = cqnode2.getPath().Substring(0, cqnode2.getPath().LastIndexOf("/") + 1);
+						String text3 = "";
+						String ctemp = (String)iterator.next();
+						// The flag is read from the root node, not the current one, so a single
+						// mode applies to the whole walk.
+						if (node != null && node.isusedApiForDependats()) {
+							text3 = ctemp;
+						} else {
+							text3 = str + ctemp;
+						}
+
+						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}current dep path " + text3);
+						cqnode = null;
+						try {
+							if (getResolveLevelOneDep()) {
+								cqnode = new CQNode(cmsSession, null, text3, userID, java.lang.Boolean.FALSE);
+							}
+							else {
+								cqnode = new CQNode(cmsSession, null, text3, userID, java.lang.Boolean.FALSE);
+							}
+						}
+						catch (Exception tex) {
+							Exception ex2 = tex;
+							CQConnectorUtil.WriteStackToLog(ex2, text3);
+						}
+
+						// A dependent is marked seen before it is queued, so a later reference to
+						// the same path is skipped.
+						if (cqnode != null && !IsnodeIsSeen(cqnode.getPath()) && cqnode.exists()) {
+							if (!cqnode.exists()) {
+								CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + text3);
+								AddToMissingFile(text3);
+							}
+							else {
+								nodeIsSeen(cqnode.getPath());
+								// The counter holds the number of nodes already processed, so it
+								// is 0 only while the root's dependents are handled; with
+								// level-one resolution only those are queued.
+								if (num < 1 && getResolveLevelOneDep()) {
+									linkedList.add(cqnode);
+								}
+								else if (!getResolveLevelOneDep()) {
+									linkedList.add(cqnode);
+								}
+							}
+						}
+						else if (cqnode == null) {
+							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + text3);
+							AddToMissingFile(text3);
+						}
+					}
+				}
+
+				num++;
+			}
+
+			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
+			return text;
+		}
+		catch (Exception ex4) {
+			Exception ex5 = ex4;
+			CQConnectorUtil.WriteStackToLog(ex5, node.getPath());
+			SetErrorMessage(ex5.Message);
+			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
+		}
+		return null;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private  void ClearCyclicDependancyMap() {
+		m_nodePathMapCheckCylicDependancy.clear();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void ClearMissingFile() {
+		m_executor.ClearMissingFileList();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void ResetErrorMessage() {
+		m_executor.ClearTaskMessage();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void setInternalError(int value) {
+		m_executor.SetInternalError(value);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void clearCountMap() {
+		m_executor.ClearCountMap();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public virtual  void ClearRenterantData() {
+		CQConnectorUtil.WriteStringToLog("CLEARED REENTRANT DATA");
+		inmemCache.clearCache();
+		m_nodePathMap.clear();
+		m_markNodePathMap.clear();
+		ClearMissingFile();
+		ResetErrorMessage();
+	}
+
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public virtual bool CQShouldIgnoreLockTokens(String cmsSession, String path) {
+		java.util.HashMap sessionIgnoreLockTokensMap = CQConnectorUtil.m_sessionIgnoreLockTokensMap;
+
+		bool containsKey = sessionIgnoreLockTokensMap.containsKey(cmsSession);
+		if (containsKey) {
+			return ((java.lang.Boolean)sessionIgnoreLockTokensMap.get(cmsSession)).booleanValue();
+		}
+
+
+		bool flag = MyHttpClient.IsVersionAPIPackageInstalled(cmsSession, path);
+		if (flag) {
+			sessionIgnoreLockTokensMap.put(cmsSession, java.lang.Boolean.valueOf(flag));
+		}
+
+		return flag;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void WriteTokenInfo(String cmsSession, String userId) {
+		try {
+			ConcurrentHashSet nodeTokenList = CQNodeToken.GetNodeTokenList();
+			if (nodeTokenList.isEmpty()) {
+				return;
+			}
+
+			java.util.List lockTokenInfo = getLockTokenInfo(cmsSession, userId);
+			bool flag = lockTokenInfo == null;
+			if (flag) {
+				lockTokenInfo = new java.util.ArrayList();
+			}
+
+			java.util.Iterator iterator = nodeTokenList.iterator();
+			while (iterator.hasNext()) {
+				CQNodeToken cqnodeToken = (CQNodeToken)iterator.next();
+				bool flag2 = false;
+				java.io.File file = new java.io.File(cqnodeToken.getFilePath());
+				// The local file's time is preferred; the time held on the token is the fallback
+				// once the file is gone.
+				long num = !file.exists() ? cqnodeToken.getFileModTime() : file.lastModified();
+				int num2 = 0;
+				while (num2 < lockTokenInfo.size()) {
+					if (((String)lockTokenInfo.get(num2)).Length > 0 && !((String)lockTokenInfo.get(num2)).Equals("")) {
+						String text = (String)lockTokenInfo.get(num2);
+						int num3 = 0;
+						// The path is the text before the first "::"; for "/c/d.fm::tok::1234"
+						// that is "/c/d.fm".
+						String text2 = text.Substring(num3, text.IndexOf("::"));
+						bool flag3 = text2.Equals(cqnodeToken.getNodePath());
+						if (flag3) {
+							lockTokenInfo.set(num2, cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + num);
+							flag2 = true;
+						}
+					}
+
+					num2++;
+				}
+
+				bool flag4 = !flag2;
+				if (flag4) {
+					lockTokenInfo.add(cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + num);
+				}
+			}
+
+			// The whole list is written back, so entries for nodes not held in this process are
+			// kept.
+			setLockTockenInfo(cmsSession, userId, lockTokenInfo);
+		}
+		catch (Exception ex) {
+			Exception ex2 = ex;
+			CQConnectorUtil.WriteStackToLog(getStackTrace(ex2));
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private String downloadContent2(String cmsSession, CQNode cmsObjectNode, String nodePath, bool isReadOnly, bool curDirIsViewOnly) {
+		bool curDirIsViewOnly2 = curDirIsViewOnly;
+		bool isReadOnly2 = isReadOnly;
+		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
+		// Server paths use '/' but the working folder is a Windows path, so separators are
+		// converted.
+		String text = (m_currentDir + nodePath).Replace('/', '\\');
+		CQConnectorUtil.WriteStringToLog(" downloadContent2 newFilePath" + text);
+		// Checked before any file access so a node path containing ".." cannot reach outside the
+		// working folder.
+		if (!IsPathInsideFolder(("" + m_currentDir).Replace('/', '\\'), text)) {
+			CQConnectorUtil.WriteStringToLog(" downloadContent2 path outside working folder " + nodePath);
+			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
+			return null;
+		}
+		java.io.File fileInfo = new java.io.File(text);
+
+		if (!cmsObjectNode.exists()) {
+			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
+			return null;
+		}
+
+		int num = 0;
+		// num 1 means read-only: always when the folder is view-only, and for read-only requests
+		// unless the current user holds the checkout.
+		if (curDirIsViewOnly2 || (isReadOnly2 && !cmsObjectNode.isCheckedOutByCurrentUser())) {
+			CQConnectorUtil.WriteStringToLog(" downloadContent2 curDirIsViewOnly isReadOnly == true");
+			num = 1;
+		}
+
+		if (fileInfo.exists()) {
+			// A local copy of a file checked out by this user may hold unsaved edits, so it is
+			// never overwritten here; only its writable flag is set.
+			if (cmsObjectNode.isCheckedOutByCurrentUser()) {
+				fileInfo.setWritable(num == 0);
+				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((num == 0) ? "true" : "false"));
+				return text;
+			}
+
+			java.util.Date lastModified = cmsObjectNode.getLastModified();
+			// A local copy at least as new as the server's version is kept; only older copies are
+			// downloaded again.
+			if (lastModified.getTime() <= fileInfo.lastModified()) {
+				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((num == 0) ? "true" : "false"));
+				fileInfo.setWritable(num == 0);
+				CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
+				return text;
+			}
+		}
+
+		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath);
+		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, text, num != 0));
+		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath, true);
+		CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
+		return text;
+	}
+
+	private static bool IsPathInsideFolder(String baseDir, String filePath) {
+		try {
+			// The trailing separator keeps C:\work from matching C:\work2\x; an empty base means
+			// the process's current directory.
+			String root = System.IO.Path.GetFullPath(String.IsNullOrEmpty(baseDir) ? "." : baseDir).TrimEnd('\\', '/') + "\\";
+			String full = System.IO.Path.GetFullPath(filePath);
+			return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+		}
+		catch (Exception) {
+			return false;
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public static void ExecuteTask(CQTask task) {
+		// Prerun runs on the calling thread before the task is handed to the executor.
+		task.Prerun();
+		m_executor.execute(task);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public static java.util.List getLockTokenInfo(String cmsSession, String userId) {
+		try {
+			CQNode cqnode = userPrefNode(cmsSession, userId);
+			CQConnectorUtil.WriteStringToLog("Get User Lock TOKEN preference", userId);
+			// An empty user preference counts as absent, so the Everyone group's preference is
+			// used instead.
+			bool flag = cqnode != null && cqnode.exists() && !cqnode.getFmPreference().isEmpty();
+			if (flag) {
+				return cqnode.getFmPreference();
+			}
+
+			CQConnectorUtil.WriteStringToLog("Get Everyone Lock TOKEN preference");
+			return MyHttpClient.GetGroupPreferenceNodeInfo(cmsSession, string.Concat(new String[] { COMMON_EVERYONE_FOLDER, "/", COMMON_PREFERENCE_FILE, "/", userId, ".1.json" }), userId);
+		}
+		catch (Exception ex) {
+			Exception ex2 = ex;
+			CQConnectorUtil.WriteStackToLog(ex2);
+		}
+
+		return null;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void RemoveToken(String cmsSession, String userId) {
+		try {
+			ConcurrentHashSet nodeTokenList = CQNodeToken.GetNodeTokenList();
+			if (!nodeTokenList.isEmpty()) {
+				java.util.List lockTokenInfo = getLockTokenInfo(cmsSession, userId);
+				bool flag = lockTokenInfo != null;
+				if (flag) {
+					java.util.Iterator iterator = nodeTokenList.iterator();
+					while (iterator.hasNext()) {
+						CQNodeToken cqnodeToken = (CQNodeToken)iterator.next();
+						int num = 0;
+						while (num < lockTokenInfo.size()) {
+							String text = ((String)lockTokenInfo.get(num)).Substring(0, ((String)lockTokenInfo.get(num)).IndexOf("::"));
+							String lockToken = cqnodeToken.getLockToken();
+							bool flag2 = text.Equals(cqnodeToken.getNodePath());
+							if (flag2) {
+								String text2 = (String)lockTokenInfo.get(num);
+								int num2 = text2.IndexOf("::");
+								// Takes the token between the first and the last "::";
+								// "p::tok::123" gives "tok", and an entry without a time keeps all
+								// of "tok".
+								String text3 = text2.Substring(num2 + 2);
+								int num3 = text3.LastIndexOf("::");
+								bool flag3 = num3 != -1;
+								if (flag3) {
+									text3 = text3.Substring(0, num3);
+								}
+
+								bool flag4 = text3.Equals(lockToken);
+								if (flag4) {
+									lockTokenInfo.remove(num);
+									// Only the first matching entry for each token is removed.
+									break;
+								}
+							}
+
+							num++;
+						}
+					}
+
+					setLockTockenInfo(cmsSession, userId, lockTokenInfo);
+				}
+			}
+		}
+		catch (Exception ex) {
+			Exception ex2 = ex;
+			CQConnectorUtil.WriteStackToLog(getStackTrace(ex2));
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public virtual String CQNodeGetServerPathFromLocalPath(String cmsSession, String localpath) {
+		try {
+			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: " + cmsSession + " " + localpath);
+			String absolutePath = CQConnectorUtil.getWorkingApplicationDir(cmsSession).getAbsolutePath();
+			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: " + absolutePath);
+			// The working-folder prefix is removed only when the local path is longer and starts
+			// with it; C:\w\a\b.fm under C:\w becomes /a/b.fm.
+			bool flag = localpath.Length > absolutePath.Length;
+			if (flag) {
+				localpath = (localpath.StartsWith(absolutePath) ? localpath.Substring(absolutePath.Length) : localpath);
+			}
+
+			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: Got local path " + localpath);
+			localpath = localpath.Replace('\\', '/');
+			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: Returning local path " + localpath);
+			return localpath;
+		}
+		catch (Exception ex) {
+			Exception ex2 = ex;
+			CQConnectorUtil.WriteStackToLog(ex2, localpath);
+			SetErrorMessage(ex2.Message);
+		}
+		return null;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void addVersionLabelOnAllNodes(String cmsSession, String versionLabel, bool ignoreLockTokens) {
+		// The executor is started before labels are queued and shut down once all are queued.
+		initExecutor();
+		java.util.Iterator iterator = m_newNodePathSet.iterator();
+		while (iterator.hasNext()) {
+			String text = (String)iterator.next();
+			ExecuteTask(new CQConnectorInterface.CQAddVersionLabelTask(this, text, cmsSession, versionLabel, ignoreLockTokens));
+		}
+
+		exitExecutor();
+	}
+}

@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using ArrayList = java.util.ArrayList;
+using BasicNameValuePair = org.apache.http.message.BasicNameValuePair;
+using CloseableHttpClient = org.apache.http.impl.client.CloseableHttpClient;
+using UrlEncodedFormEntity = org.apache.http.client.entity.UrlEncodedFormEntity;
+using HttpEntityEnclosingRequestBase = org.apache.http.client.methods.HttpEntityEnclosingRequestBase;
+using HttpPost = org.apache.http.client.methods.HttpPost;
+using HttpHost = org.apache.http.HttpHost;
+using HttpRequest = org.apache.http.HttpRequest;
+using HttpResponse = org.apache.http.HttpResponse;
+using RequestConfig = org.apache.http.client.config.RequestConfig;
+using HttpEntity = org.apache.http.HttpEntity;
+using EntityUtils = org.apache.http.util.EntityUtils;
+using HttpClient = org.apache.http.client.HttpClient;
+
+public partial class MyHttpClient : java.lang.Object
+{
+    // interface function to call FMDependency Service
+    public static bool SetFMDependencyProperty(string session, string path, string[] dependents, bool retry)
+    {
+        try
+        {
+            CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getClient();
+            HttpHost targetHost = (HttpHost)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
+            string url = MyHttpClient.encodeQuery(targetHost.toURI() + path);
+
+            org.apache.http.client.methods.HttpPost httpPost = new HttpPost(url);
+
+            MyHttpClient.AddOauthHeader(httpPost, java.lang.Boolean.valueOf(false));
+
+            CQConnectorUtil.WriteStringToLog("{SetFMDependencyProperty} HttpPost uri " + url);
+
+            ArrayList arrayList = new ArrayList();
+            ((java.util.List)arrayList).add((object)new BasicNameValuePair("_charset_", "utf-8"));
+            if (dependents != null && dependents.Length > 0)
+            {
+                int num = 0;
+                while (true)
+                {
+                    if (num >= dependents.Length)
+                        break;
+                    ((java.util.List)arrayList).add((object)new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, dependents[num]));
+                    num = num + 1;
+                }
+            }
+            else
+                ((java.util.List)arrayList).add((object)new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, (string)null));
+
+            CQConnectorUtil.WriteStringToLog("{SetFMDependencyProperty} BasicNameValuePair " + (dependents != null ? dependents.ToString() : "null"));
+
+            UrlEncodedFormEntity urlEncodedFormEntity = new UrlEncodedFormEntity((java.util.List)arrayList, "UTF-8");
+            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)urlEncodedFormEntity);
+            RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getRequestConfig();
+            if (requestConfig != null)
+                ((org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
+            HttpResponse httpResponse = ((HttpClient)closeableHttpClient).execute(targetHost, (HttpRequest)httpPost, (org.apache.http.protocol.HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
+
+            try
+            {
+                CQConnectorUtil.WriteStringToLog("set fmdependencyproperty :: response " + httpResponse.getStatusLine().getReasonPhrase());
+            }
+            catch (Exception ex1)
+            {
+                java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex1, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+                if (ex2 == null)
+                    throw;
+                CQConnectorUtil.WriteStackToLog(ex2);
+            }
+
+            int statusCode = httpResponse.getStatusLine().getStatusCode();
+            CQConnectorUtil.WriteStringToLog("Set FMDependency Property: Response status is: " + statusCode, path);
+            if (statusCode >= 200 && statusCode < 400)
+            {
+                EntityUtils.consume(httpResponse.getEntity());
+                CQConnectorUtil.WriteStringToLog("Set FMDependency Property: Response is OK", path);
+                return true;
+            }
+            EntityUtils.consume(httpResponse.getEntity());
+        }
+        catch (java.util.NoSuchElementException noSuchElementException)
+        {
+            CQConnectorUtil.WriteStackToLog(noSuchElementException, path);
+            if (retry)
+            {
+                CQConnectorUtil.WriteStringToLog("Retry Set FMDependency Property: ", path);
+                return MyHttpClient.SetFMDependencyProperty(session, path, dependents, false);
+            }
+        }
+        catch (Exception ex1)
+        {
+            java.lang.Exception exception = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex1, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+            if (exception == null)
+                throw;
+            CQConnectorUtil.WriteStackToLog(exception, path);
+        }
+        CQConnectorUtil.WriteStringToLog("!!! Set FMDependency Property: Response is BAD !!!", path);
+        return false;
+    }
+
+    // interface function to call UpdateMixinProperties Service
+    public static bool UpdateMixinProperties(string session, string path, bool retry)
+    {
+        try
+        {
+            CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getClient();
+            HttpHost targetHost = (HttpHost)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
+            string url = MyHttpClient.encodeQuery(targetHost.toURI() + path);
+            org.apache.http.client.methods.HttpPost httpPost = new HttpPost(url);
+            MyHttpClient.AddOauthHeader(httpPost, java.lang.Boolean.valueOf(false));
+
+            ArrayList arrayList = new ArrayList();
+            ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:mixinTypes", "mix:lockable"));
+            ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:mixinTypes", "mix:versionable"));
+
+            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)new UrlEncodedFormEntity((java.util.List)arrayList));
+
+            CQConnectorUtil.WriteStringToLog("{UpdateMixinProperties} HttpPost uri " + url);
+
+            CQConnectorUtil.WriteStringToLog("{UpdateMixinProperties} HttpPost BasicNameValuePair ./jcr:mixinTypes mix:lockable" + "./jcr:mixinTypes mix:versionable");
+
+            RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)session)).getRequestConfig();
+            if (requestConfig != null)
+                ((org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
+
+            HttpResponse httpResponse = ((HttpClient)closeableHttpClient).execute(targetHost, (HttpRequest)httpPost, (org.apache.http.protocol.HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
+
+            try
+            {
+                CQConnectorUtil.WriteStringToLog("updatemixinproperties :: response " + httpResponse.getStatusLine().getReasonPhrase());
+            }
+            catch (Exception ex1)
+            {
+                java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex1, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+                if (ex2 == null)
+                    throw;
+                CQConnectorUtil.WriteStackToLog(ex2);
+            }
+
+            int statusCode = httpResponse.getStatusLine().getStatusCode();
+            CQConnectorUtil.WriteStringToLog("Update Mixin Properties: Response status is: " + statusCode, path);
+            if (statusCode >= 200 && statusCode < 400)
+            {
+                EntityUtils.consume(httpResponse.getEntity());
+                CQConnectorUtil.WriteStringToLog("Update Mixin Properties: Response is OK", path);
+                return true;
+            }
+            EntityUtils.consume(httpResponse.getEntity());
+        }
+        catch (java.util.NoSuchElementException noSuchElementException)
+        {
+            CQConnectorUtil.WriteStackToLog(noSuchElementException, path);
+            if (retry)
+            {
+                CQConnectorUtil.WriteStringToLog("Retry Update Mixin Properties: ", path);
+                return MyHttpClient.UpdateMixinProperties(session, path, false);
+            }
+        }
+        catch (Exception ex1)
+        {
+            java.lang.Exception exception = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex1, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+            if (exception == null)
+                throw;
+            CQConnectorUtil.WriteStackToLog(exception, path);
+        }
+        CQConnectorUtil.WriteStringToLog("!!! Update Mixin Properties: Response is BAD !!!", path);
+        return false;
+    }
+
+    public static bool CreateFolder(string session, string parent, string folder, bool isDAM, bool retry)
+    {
+        try
+        {
+            CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getClient();
+            HttpHost targetHost = (HttpHost)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
+            string url = MyHttpClient.encodeQuery(targetHost.toURI() + parent + "/" + folder);
+            org.apache.http.client.methods.HttpPost httpPost = new HttpPost(url);
+
+            MyHttpClient.AddOauthHeader(httpPost, java.lang.Boolean.valueOf(false));
+
+            ArrayList arrayList = new ArrayList();
+            ((java.util.List)arrayList).add((object)new BasicNameValuePair("_charset_", "utf-8"));
+            if (isDAM)
+            {
+                ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.SLING_ORDERED_FOLDER));
+                ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:content/jcr:primaryType", CQConnectorInterface.NT_UNSTRUCTURED));
+            }
+            else
+                ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.NT_FOLDER));
+
+            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)new UrlEncodedFormEntity((java.util.List)arrayList));
+
+            CQConnectorUtil.WriteStringToLog("{CreateFolder} HttpPost uri " + url);
+
+            CQConnectorUtil.WriteStringToLog("{CreateFolder} HttpPost BasicNameValuePair ./jcr:primaryType " + CQConnectorInterface.SLING_ORDERED_FOLDER);
+
+            CQConnectorUtil.WriteStringToLog("{CreateFolder} HttpPost BasicNameValuePair ./jcr:content/jcr:primaryType" + CQConnectorInterface.NT_UNSTRUCTURED);
+
+            CQConnectorUtil.WriteStringToLog("{CreateFolder} HttpPost if not dam BasicNameValuePair ./jcr:primaryType" + CQConnectorInterface.NT_FOLDER);
+
+            RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)session)).getRequestConfig();
+            if (requestConfig != null)
+                ((org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
+
+            HttpResponse httpResponse = ((HttpClient)closeableHttpClient).execute(targetHost, (HttpRequest)httpPost, (org.apache.http.protocol.HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
+
+            try
+            {
+                CQConnectorUtil.WriteStringToLog("createfolder :: response " + httpResponse.getStatusLine().getReasonPhrase());
+            }
+            catch (Exception ex1)
+            {
+                java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex1, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+                if (ex2 == null)
+                    throw;
+                CQConnectorUtil.WriteStackToLog(ex2);
+            }
+
+            int statusCode = httpResponse.getStatusLine().getStatusCode();
+            CQConnectorUtil.WriteStringToLog("Create Folder: Response status is: " + statusCode, parent + "/" + folder);
+            if (statusCode >= 200 && statusCode < 400)
+            {
+                EntityUtils.consume(httpResponse.getEntity());
+                CQConnectorUtil.WriteStringToLog("Create Folder: Response is OK", parent + "/" + folder);
+                return true;
+            }
+            EntityUtils.consume(httpResponse.getEntity());
+        }
+        catch (java.util.NoSuchElementException noSuchElementException)
+        {
+            CQConnectorUtil.WriteStackToLog(noSuchElementException, folder);
+            if (retry)
+            {
+                CQConnectorUtil.WriteStringToLog("Retry Create Folder: ", folder);
+                return MyHttpClient.CreateFolder(session, parent, folder, isDAM, false);
+            }
+        }
+        catch (Exception ex1)
+        {
+            java.lang.Exception exception = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex1, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+            if (exception == null)
+                throw;
+            CQConnectorUtil.WriteStackToLog(exception, parent + "/" + folder);
+        }
+        CQConnectorUtil.WriteStringToLog("!!! Create Folder: Response is BAD !!!", parent + "/" + folder);
+        return false;
+    }
+}

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface
 {
@@ -45,7 +46,7 @@ public partial class CQConnectorInterface
 		{
 			CQConnectorUtil.WriteStackToLog(e, nodePath);
 			// On failure the error message is kept for the caller, and null is returned.
-			this.SetErrorMessage(e.Message);
+			SetErrorMessage(e.Message);
 		}
 		CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		return toReturn;
@@ -100,7 +101,7 @@ public partial class CQConnectorInterface
 
 			CQConnectorUtil.WriteStringToLog("{NodeDownloadVersion} Download file version", toReturn);
 			this.initExecutor();
-			this.ExecuteTask(new CQDownloadTask(cmsSession, versionNodePath, toReturn, false));
+			ExecuteTask(new CQDownloadTask(cmsSession, versionNodePath, toReturn, false));
 
 			java.io.File file = new java.io.File(toReturn);
 			this.exitExecutor();
@@ -115,7 +116,7 @@ public partial class CQConnectorInterface
 		catch (Exception e)
 		{
 			CQConnectorUtil.WriteStackToLog(e, nodePath + "_" + version);
-			this.SetErrorMessage(e.Message);
+			SetErrorMessage(e.Message);
 		}
 		CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		return toReturn;
@@ -159,10 +160,10 @@ public partial class CQConnectorInterface
 			}
 			else
 			{
-				lockTokenInfo = (java.util.List)this.getLockTokenInfo(cmsSession, userID);
+				lockTokenInfo = (java.util.List)getLockTokenInfo(cmsSession, userID);
 			}
 
-			this.ExecuteTask(new CancelCheckoutInit(this, cmsSession, nodePath, revertAllFile, revertUnchangedFiles, userID, lockTokenInfo, hasLockToken));
+			ExecuteTask(new CancelCheckoutInit(this, cmsSession, nodePath, revertAllFile, revertUnchangedFiles, userID, lockTokenInfo, hasLockToken));
 
 			this.exitExecutor();
 			CQConnectorUtil.WriteStringToLog("{NodeCancelCheckout} Cancel Checkout File", true);
@@ -175,7 +176,7 @@ public partial class CQConnectorInterface
 		catch (Exception e)
 		{
 			CQConnectorUtil.WriteStackToLog(e, nodePath);
-			this.SetErrorMessage(e.Message);
+			SetErrorMessage(e.Message);
 		}
 		CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		// The result is the executor task status, so it reflects the cancel tasks rather than
@@ -273,7 +274,7 @@ public partial class CQConnectorInterface
 				if (path == null || path.Length == 0 || path.StartsWith("..", StringComparison.Ordinal))
 				{
 					CQConnectorUtil.WriteStringToLog("{CRXNodeCheckin} AddToMissingFile " + path);
-					this.AddToMissingFile("Checkin failed (Cannot resolve node): " + path);
+					AddToMissingFile("Checkin failed (Cannot resolve node): " + path);
 				}
 				else
 				{
@@ -285,7 +286,7 @@ public partial class CQConnectorInterface
 			// When lock tokens are ignored, an empty token list is passed and the tokens are not
 			// removed afterwards.
 			bool flag = this.CQShouldIgnoreLockTokens(cmsSession, path);
-			java.util.List lockToken = flag ? new java.util.ArrayList() : (java.util.List)this.getLockTokenInfo(cmsSession, userid);
+			java.util.List lockToken = flag ? new java.util.ArrayList() : (java.util.List)getLockTokenInfo(cmsSession, userid);
 
 
 			CQConnectorUtil.WriteStringToLog("{CRXNodeCheckin} getLockTokenInfo " + CQConnectorUtil.ListToString(lockToken));
@@ -309,7 +310,7 @@ public partial class CQConnectorInterface
 				{
 					CQConnectorUtil.WriteStringToLog("CHECKIN: Now processing: " + file.getFile());
 
-					this.ExecuteTask(new CheckinOrUploadTask(cmsSession, file, versionLabel, userid, curDirPath, isDAM == 1, lockToken, flag));
+					ExecuteTask(new CheckinOrUploadTask(cmsSession, file, versionLabel, userid, curDirPath, isDAM == 1, lockToken, flag));
 
 
 					// Without check-in of dependents, the loop stops once the file that maps to
@@ -342,7 +343,7 @@ public partial class CQConnectorInterface
 			}
 			CQConnectorUtil.WriteStringToLog("CHECKIN: Add Version Labels");
 			// Version labels are added here only when the custom package is absent.
-			if (!this.CQIsCustomPackageInstalled(cmsSession))
+			if (!CQIsCustomPackageInstalled(cmsSession))
 			{
 				this.addVersionLabelOnAllNodes(cmsSession, versionLabel, flag);
 			}
@@ -350,7 +351,7 @@ public partial class CQConnectorInterface
 		catch (Exception e)
 		{
 			CQConnectorUtil.WriteStackToLog(e);
-			this.SetErrorMessage(e.Message);
+			SetErrorMessage(e.Message);
 		}
 		finally
 		{
@@ -393,7 +394,7 @@ public partial class CQConnectorInterface
 			if (!includeDependents && folderHasLockedNodes(cmsSession, cqRootNode))
 			{
 				hadError.set(false);
-				this.SetErrorMessage("Check permissions, and lock status.");
+				SetErrorMessage("Check permissions, and lock status.");
 			}
 			else
 			{
@@ -401,7 +402,7 @@ public partial class CQConnectorInterface
 
 				if (!hadError.get())
 				{
-					this.SetErrorMessage("Check file permissions, and lock status.");
+					SetErrorMessage("Check file permissions, and lock status.");
 				}
 
 			}
@@ -419,7 +420,7 @@ public partial class CQConnectorInterface
 				while (nodePaths.hasNext())
 				{
 					string _nodePath = (string)nodePaths.next();
-					this.ExecuteTask(new DeleteNodeTask(this, _nodePath, cmsSession, cmsNodePath, hadError));
+					ExecuteTask(new CQDeleteNodeTask(this, _nodePath, cmsSession, cmsNodePath, hadError));
 				}
 
 				this.exitExecutor();
@@ -432,7 +433,7 @@ public partial class CQConnectorInterface
 		catch (Exception e)
 		{
 			CQConnectorUtil.WriteStackToLog(e, cmsNodePath);
-			this.SetErrorMessage(e.Message);
+			SetErrorMessage(e.Message);
 			CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 			// Any exception is reported as a failed delete, whatever the flag held.
 			return false;
@@ -469,7 +470,7 @@ public partial class CQConnectorInterface
 		catch (Exception e)
 		{
 			CQConnectorUtil.WriteStackToLog(e);
-			this.SetErrorMessage(e.Message);
+			SetErrorMessage(e.Message);
 			CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 
 			return null;

@@ -6,7 +6,7 @@ using System.IO;
 
 using org.apache.commons.io;
 
-using Nodes;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 
 public partial class CQConnectorInterface

@@ -1,5 +1,6 @@
 using System;
 using javax.jcr;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 
 public partial class CQConnectorInterface : java.lang.Object

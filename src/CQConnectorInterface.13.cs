@@ -1,4 +1,5 @@
 using System;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface : java.lang.Object
 {

@@ -1,4 +1,5 @@
 using IKVM.Runtime;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface : java.lang.Object
 {

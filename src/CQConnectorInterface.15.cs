@@ -6,6 +6,7 @@ using IKVM.Attributes;
 using java.lang;
 using java.net;
 using java.util;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface
 {
@@ -90,12 +91,12 @@ public partial class CQConnectorInterface
 
             // The status is set only when cancelling succeeds. A failure leaves the status
             // untouched.
-            if (cQInstance.cancelCheckoutFiles(cmsSession, cqnode, nodePath, userId,
+            if (cQInstance.allNodeCancelCheckout(cmsSession, cqnode, nodePath, userId,
 				revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens))
             {
                 CQConnectorInterface.wrapper().SetTaskStatus(true);
             }
-            // Nothing here catches an exception, so an exception from cancelCheckoutFiles skips
+            // Nothing here catches an exception, so an exception from allNodeCancelCheckout skips
             // this timing line.
             CQConnectorUtil.EndTime(startTime, new java.lang.Exception().getStackTrace()[0].getMethodName());
         }
@@ -231,8 +232,10 @@ public partial class CQConnectorInterface
     }
 
     // Represents a task that uploads all the nodes within a directory to CQCMS.
-    internal partial class j : CQTask
+    internal partial class FileUploadWrapperTask : CQTask
     {
+        private string be => value1; private string bf => value2; private string bg => value3; private ConcurrentHashSet bh => processedSet;
+        private string bi => value4; private CQNode bj => node; private string bk => value5;
         // Represents a task that uploads all the nodes within a directory to CQCMS.
         [LineNumberTable(new byte[] {
             156, 205, 66, 135, 107, 136, 120, 127, 17, 127,
@@ -536,7 +539,7 @@ public partial class CQConnectorInterface
 
                     // A failed download stops here, so the dependents of a file that did not
                     // arrive are never fetched.
-                    if (!cQInstance.DownloadCqNode(cmsSession,
+                    if (!cQInstance.NodeTryCheckout(cmsSession,
                         node, nodePath, isNodeDamAsset, node.getUserID(), filePath, ignoreLockTokens))
                     {
                         return;

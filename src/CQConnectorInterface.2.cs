@@ -1,26 +1,20 @@
 using System.Linq;
 using System.IO.Compression;
 using System.Collections.Generic;
-using ikvm.runtime;
-using javax.jcr;
-using javax.jcr.nodetype;
 using org.apache.commons.io;
 using javax.xml.parsers;
 using javax.xml.transform;
 using javax.xml.transform.dom;
 using javax.xml.transform.stream;
 using System.Xml.XPath;
-using org.apache.jackrabbit.commons.cnd;
-using org.apache.jackrabbit.value;
 using java.io;
 using java.net;
 using java.util;
 using java.lang;
-using java.util.regex;
-using java.util.concurrent;
 using java.util.concurrent.atomic;
 using org.w3c.dom;
 using System.Security.Cryptography;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 
 public partial class CQConnectorInterface
@@ -104,7 +98,7 @@ public partial class CQConnectorInterface
 
                 // Each dependent is queued with the same status and flag, so removal spreads
                 // through the dependency tree.
-                ExecuteTask(new CQRemoveFileTask(this, cmsDependentPath, cmsSession, cmsNode, dependent, status));
+                ExecuteTask(new CQDeleteDependentTask(this, cmsDependentPath, cmsSession, cmsNode, dependent, status));
             }
         }        
 	}

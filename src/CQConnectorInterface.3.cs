@@ -4,8 +4,6 @@ using System.IO;
 
 using System.Net.Sockets;
 
-using javax.jcr;
-using java.io;
 
 using System.Diagnostics;
 
@@ -25,13 +23,9 @@ using org.w3c.dom;
 using java.util;
 using javax.xml.parsers;
 using System.Security.Cryptography.X509Certificates;
-using org.apache.http.impl.auth;
-using org.apache.jackrabbit.commons.cnd;
-using org.apache.jackrabbit.commons;
-using org.json;
 using org.json.simple;
 
-using org.apache.jackrabbit.util;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface
 {

@@ -1,5 +1,6 @@
 using java.util;
 using java.util.concurrent;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface : java.lang.Object
 {
@@ -265,7 +266,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			{
 				// Tasks run asynchronously. This method returns after queuing them, and
 				// exitExecutor is what waits for them to finish.
-				ExecuteTask(new j(this, cQFileNode, path, firstFile, baseFilePath, concurrentHashSet, session, parentNode, userID));
+				ExecuteTask(new FileUploadWrapperTask(this, cQFileNode, path, firstFile, baseFilePath, concurrentHashSet, session, parentNode, userID));
 				continue;
 			}
 			CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} File doesn't exists: ", file);

@@ -1,7 +1,8 @@
 using System;
 using System.Runtime.CompilerServices;
+namespace com.adobe.eacp.connectors.cqconnector;
 
-public partial class CQConnectorInterface : Object {
+public partial class CQConnectorInterface : java.lang.Object {
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private  String downloadNodeAndDependents(String cmsSession, CQNode node, String objectNodePath, bool curDirIsViewOnly) {
@@ -416,7 +417,7 @@ public partial class CQConnectorInterface : Object {
 		java.util.Iterator iterator = m_newNodePathSet.iterator();
 		while (iterator.hasNext()) {
 			String text = (String)iterator.next();
-			ExecuteTask(new CQConnectorInterface.CQAddVersionLabelTask(this, text, cmsSession, versionLabel, ignoreLockTokens));
+			ExecuteTask(new AddVersionLabelTask(this, text, cmsSession, versionLabel, ignoreLockTokens));
 		}
 
 		exitExecutor();

@@ -1,19 +1,13 @@
-using java;
 using java.lang;
 using java.util;
-using java.util.concurrent;
 using java.io;
 using java.net;
 using org.json.simple;
 using org.json.simple.parser;
-using javax.jcr;
-using javax.jcr.version;
 using org.apache.http;
 using org.apache.http.message;
 using org.w3c.dom;
-using System.Security.Cryptography.Xml;
-using javax.xml.parsers;
-using javax.jcr.@lock;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 
  public partial class CQConnectorInterface

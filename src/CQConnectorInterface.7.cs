@@ -1,10 +1,7 @@
 using System;
-using ikvm.@internal;
 using java.io;
-using java.util;
-using javax.jcr;
-using org.apache.jackrabbit.util;
 using org.apache.commons.io;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface
 {
@@ -53,7 +50,7 @@ public partial class CQConnectorInterface
             if (revertUnchangedFiles)
             {
                 File file = new File(caFilePath);
-                long versionUpdatedAt = CQConnectorInterface.getCreationTimeInfo(cmsSession, cmsNodePath, tokens);
+                long versionUpdatedAt = getCreationTimeInfo(cmsSession, cmsNodePath, tokens);
                 long fileTimestamp = !file.exists() ? 0 : file.lastModified();
                 if (versionUpdatedAt < fileTimestamp)
                 {
@@ -262,7 +259,7 @@ public partial class CQConnectorInterface
         // returned even if that earlier download failed.
         if (fileAlreadyProcessed(node.getPath()))
         {
-            ds.stop();
+            CQConnectorUtil.EndTime(ds, new java.lang.Exception().getStackTrace()[0].getMethodName());
             return (this.m_currentDir.ToString() + objectNodePath).Replace('/', '\\');
         }
         try

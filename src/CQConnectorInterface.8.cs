@@ -1,6 +1,7 @@
 using org.json.simple;
 using org.json.simple.parser;
 using org.w3c.dom;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface : java.lang.Object
 {

@@ -13,6 +13,7 @@ using org.json.simple.parser;
 using org.w3c.dom;
 using Exception = java.lang.Exception;
 using Throwable = java.lang.Throwable;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface
 	: java.lang.Object

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using java.lang;
 using java.util;
 using java.util.concurrent;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class CQConnectorInterface : java.lang.Object
 {
@@ -137,7 +138,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
             // The upload runs through ExecuteTask outside the lock, so other paths are not blocked
             // while a file is sent.
-            ExecuteTask(new UploadNodeTask(session, node, nodeName, localFilePath, dependency, isMainNode, baseFilePath));
+            ExecuteTask(new CQUploadTask(session, node, nodeName, localFilePath, dependency, isMainNode, baseFilePath));
         }
         catch (System.Exception ex)
         {
@@ -535,6 +536,10 @@ public partial class CQConnectorInterface : java.lang.Object
     private static CQExecutorService m_executor;
 
     private static string m_uploadMainNodePath;
+
+    internal static CQExecutorService wrapper() => m_executor;
+
+    internal static void SetMainNodePath(string path) => m_uploadMainNodePath = path;
 
     /// <summary>
     /// Set of node paths already claimed for upload or dependency processing. All access in this

@@ -1,5 +1,6 @@
 using System;
 using org.apache.commons.io;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public class CQConnectorUtil : java.lang.Object
 {
@@ -20,6 +21,10 @@ public class CQConnectorUtil : java.lang.Object
 	internal static java.util.HashMap m_sessionIgnoreLockTokensMap;
 
 	public const string LOGIN_TOKEN = "login-token";
+
+	public const bool TRUE = true;
+
+	public const bool FALSE = false;
 
 	private static string m_msgNodeIsLocked;
 
@@ -873,6 +878,8 @@ public class CQConnectorUtil : java.lang.Object
 
 		internal static CQPrefOauthKeys aemConfigIdValue;
 
+		public static CQPrefOauthKeys ClientId, ClientSecret, Scope, PrivateKey;
+
 		private string cqprefkey;
 
 		private static java.util.Map lookup;
@@ -914,12 +921,20 @@ public class CQConnectorUtil : java.lang.Object
 			portValue = new CQPrefOauthKeys("PORT", 1, "port");
 			protocolValue = new CQPrefOauthKeys("PROTOCOL", 2, "protocol");
 			aemConfigIdValue = new CQPrefOauthKeys("AEMCONFIGID", 3, "aemcongifid");
+			ClientId = new CQPrefOauthKeys("CLIENTID", 4, "clientid");
+			ClientSecret = new CQPrefOauthKeys("CLIENTSECRET", 5, "clientsecret");
+			Scope = new CQPrefOauthKeys("SCOPE", 6, "scope");
+			PrivateKey = new CQPrefOauthKeys("PRIVATEKEY", 7, "privatekey");
 			allValues = new CQPrefOauthKeys[]
 			{
 				hostValue,
 				portValue,
 				protocolValue,
-				aemConfigIdValue
+				aemConfigIdValue,
+				ClientId,
+				ClientSecret,
+				Scope,
+				PrivateKey
 			};
 			// The lookup map is filled after allValues exists, because values() clones that array.
 			lookup = new java.util.HashMap();

@@ -1,3 +1,4 @@
+namespace com.adobe.eacp.connectors.cqconnector;
 /// <summary>
 /// Holds one lock token for a node path and user, with either a file modification time or a file
 /// path, never both.

@@ -1,3 +1,4 @@
+namespace com.adobe.eacp.connectors.cqconnector;
 public class CQStopWatch : object
 {
 	private readonly long start;

@@ -1,5 +1,6 @@
 using System;
 using java.util.concurrent.atomic;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 /// <summary>
 /// Counts running tasks in a static counter shared by every task type.

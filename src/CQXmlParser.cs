@@ -6,6 +6,7 @@ using javax.xml.parsers;
 using javax.xml.xpath;
 using org.w3c.dom;
 using org.xml.sax;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public class CQXmlParser : object
 {

@@ -1,4 +1,5 @@
 using org.apache.http.client;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 /// <summary>
 /// Mutable holder whose public fields are set and read directly by callers.

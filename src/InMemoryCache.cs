@@ -1,6 +1,7 @@
 using java.lang;
 using java.time;
 using java.util;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 /// <summary>
 /// Cache of lookups keyed by the Java string hash of node path and address. The map keeps entries

@@ -1,8 +1,8 @@
 using System;
 
 using global::java.io;
-using global::java.lang;
 using global::java.util;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 /// <summary>
 /// Set whose elements are the keys of the given map. It keeps a reference to the map and does not

@@ -10,6 +10,7 @@ using org.apache.http.entity;
 using org.apache.http.impl.client;
 using org.apache.http.message;
 using org.apache.http.util;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class MyHttpClient : java.lang.Object
 {

@@ -4,17 +4,12 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Text;
 using IKVM.Attributes;
-using IKVM.Runtime;
-using org.apache.http;
 using org.apache.http.auth;
-using org.apache.http.entity;
-using org.apache.http.client;
 using org.apache.http.client.methods;
 using org.apache.http.impl.auth;
 using org.apache.http.impl.client;
 using org.apache.http.client.protocol;
-using org.apache.http.util;
-using org.apache.http.client.config;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class MyHttpClient : java.lang.Object {
     public interface InputStreamProvider {

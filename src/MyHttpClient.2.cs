@@ -13,6 +13,7 @@ using org.apache.http.util;
 using org.json.simple;
 using org.json.simple.parser;
 using IKVM.Runtime;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class MyHttpClient
 {

@@ -13,12 +13,12 @@ using org.apache.http.client.utils;
 using org.apache.http.entity;
 using org.apache.http.impl.client;
 using org.apache.http.message;
-using org.apache.http.protocol;
 using org.apache.http.util;
 using org.json.simple;
 using org.json.simple.parser;
 using String = java.lang.String;
 using Exception = java.lang.Exception;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class MyHttpClient
 {

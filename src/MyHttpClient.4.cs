@@ -13,6 +13,7 @@ using org.apache.http.protocol;
 using org.apache.http.util;
 using org.json.simple;
 using org.json.simple.parser;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class MyHttpClient : Object
 {

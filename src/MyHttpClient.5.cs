@@ -9,8 +9,8 @@ using org.apache.http.client.methods;
 using org.apache.http.client.utils;
 using org.apache.http.impl.client;
 using org.apache.http.message;
-using org.apache.http.protocol;
 using org.apache.http.util;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class MyHttpClient : java.lang.Object
 {
@@ -175,7 +175,7 @@ public partial class MyHttpClient : java.lang.Object
 				{
 					Gson gson = new Gson();
 					text = EntityUtils.toString(entity, "UTF-8");
-					Type type = new k().getType();
+					Type type = new StringListTypeToken().getType();
 					list = (List)gson.fromJson(text, type);
 					// Gson returns null for an empty body, so callers always get a list, never
 					// null.
@@ -237,7 +237,7 @@ public partial class MyHttpClient : java.lang.Object
 				{
 					Gson gson = new Gson();
 					string text2 = EntityUtils.toString(entity, "UTF-8");
-					Type type = new l().getType();
+					Type type = new LongListTypeToken().getType();
 					list = (List)gson.fromJson(text2, type);
 					// The reply must be a JSON array whose first element is a Long. An empty array
 					// or another element type throws a Java exception, which is logged, and 0 is

@@ -13,6 +13,7 @@ using RequestConfig = org.apache.http.client.config.RequestConfig;
 using HttpEntity = org.apache.http.HttpEntity;
 using EntityUtils = org.apache.http.util.EntityUtils;
 using HttpClient = org.apache.http.client.HttpClient;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class MyHttpClient : java.lang.Object
 {

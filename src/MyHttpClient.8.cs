@@ -8,6 +8,7 @@ using org.apache.http.entity.mime.content;
 using org.apache.http.impl.client;
 using org.apache.http.message;
 using org.apache.http.util;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public partial class MyHttpClient
 {

@@ -11,6 +11,7 @@ using org.apache.http.message;
 using org.apache.http.util;
 using org.json.simple;
 using org.json.simple.parser;
+namespace com.adobe.eacp.connectors.cqconnector;
 public partial class  MyHttpClient  {
 private static int MAX_PROPS;
 private const string  LOCK_TOKEN_HEADER = "Lock-Token";

@@ -6,7 +6,7 @@ using java.nio.charset;
 using System;
 using System.Runtime.CompilerServices;
 using IKVM.Attributes;
-using IKVM.Runtime;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public sealed class URIParserUtil : java.lang.Object {
     private const string EXCLUDED_CHARS = "<>\"{}|\\^`";

@@ -7,6 +7,7 @@ using java.net;
 using java.nio.charset;
 using IKVM.Runtime;
 using IKVM.Attributes;
+namespace com.adobe.eacp.connectors.cqconnector;
 
 public sealed class URIUtils : java.lang.Object {
     private const int RADIX = 16;

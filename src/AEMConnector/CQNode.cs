@@ -4,9 +4,8 @@ using System.IO;
 using org.json.simple;
 using org.json.simple.parser;
 using org.apache.commons.io;
-using CyteLioConnector;
 
-namespace AEMConnector
+namespace com.adobe.eacp.connectors.cqconnector
 {
     /// <summary>
     /// Holds one repository item's metadata, fetched lazily from the server as JSON on the first

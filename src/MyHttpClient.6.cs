@@ -183,13 +183,9 @@ public partial class MyHttpClient : java.lang.Object
 			CQConnectorUtil.WriteStringToLog("Received URL:" + querystr);
 			java.net.URL url = new java.net.URL(querystr);
 			string query = url.getQuery();
+			// The URI constructor quotes what is illegal in each part, so the query is handed to it
+			// as it is and reaches the server encoded once.
 			string newquery = query;
-			// Only the query part is re-encoded; scheme, host, port, path and fragment are passed
-			// back unchanged through the URI constructor.
-			if (!string.ReferenceEquals(query, null) && query.Length != 0)
-			{
-				newquery = URIUtils.urlEncode(query);
-			}
 			URI uri = new URI(url.getProtocol(), url.getUserInfo(), url.getHost(), url.getPort(), url.getPath(), newquery, url.getRef());
 			url = uri.toURL();
 			CQConnectorUtil.WriteStringToLog("Encoded URL:" + ((object)url).ToString());

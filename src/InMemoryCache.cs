@@ -21,7 +21,7 @@ public class InMemoryCache
             if(!hashSet.contains(Integer.valueOf(hashOfIncommingMsg))){
                 // Evicts one entry only when the map size equals the capacity exactly.
                 if (!doublyQueue.isEmpty() && doublyQueue.size() > 0 && doublyQueue.size() == CACHE_SIZE) {
-                  // remove from last
+                  // remove the eldest
                   CustomPair LruInCacheObject  =  FindLasstEntryWithArrayMethod();
                   if(LruInCacheObject != null){
                      CQConnectorUtil.WriteStringToLog("REMOVING FROM CACHE SINCE FULL" + LruInCacheObject.keyS + " = " + LruInCacheObject.valueS + " ," + LruInCacheObject.ecpochTime);
@@ -120,9 +120,9 @@ public class InMemoryCache
        private  CustomPair FindLasstEntryWithArrayMethod()
          {
             if (!doublyQueue.isEmpty() && doublyQueue.size() > 0) {
-               // Copies all entries to an array and takes the last one in the map's iteration
-               // order.
-               return  (CustomPair)((Map.Entry)((object[]) doublyQueue.entrySet().toArray())[doublyQueue.size() - 1]).getValue();
+               // Copies all entries to an array and takes the eldest one: the map keeps insertion
+               // order, so the least recently added entry comes first.
+               return  (CustomPair)((Map.Entry)((object[]) doublyQueue.entrySet().toArray())[0]).getValue();
             }
             return null;
          }

@@ -31,6 +31,7 @@ while ((line = input.ReadLine()) != null)
         name = name.Substring(dot + 1);
     }
     var method = type?.GetMethods(target == null ? BindingFlags.Public | BindingFlags.Static : BindingFlags.Public | BindingFlags.Instance)
+        .OrderBy(m => m.GetParameters().Count(p => !typeof(IConvertible).IsAssignableFrom(p.ParameterType)))
         .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == words.Count - 1);
     if (method == null) { Console.WriteLine("no such call: " + words[0] + " with " + (words.Count - 1) + " arguments"); continue; }
     try

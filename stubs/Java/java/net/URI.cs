@@ -98,7 +98,7 @@ namespace java.net
         void parse(string s)
         {
             str = s;
-            if (s.Length == 0) { path = ""; return; }
+            if (s.Length == 0) { path = ""; ssp = ""; return; }
             int i = 0, n = s.Length;
             int colon = s.IndexOfAny(new[] { ':', '/', '?', '#' });
             if (colon > 0 && s[colon] == ':')

@@ -1,7 +1,8 @@
 // The start: stands in for the host desktop application that loads the connector and calls
 // CQConnectorInterface. One call a line: the public method's name, then its arguments
 // (string, bool, int; null for a null; double quotes keep spaces). Class.Method calls a public
-// static method of that public connector class. Prints the result, then the error message and
+// static method of that public connector class; among overloads with as many parameters, one
+// taking only such words is preferred. Prints the result, then the error message and
 // the missing-file alert when they are not empty, as the host shows them.
 using System;
 using System.Collections;

@@ -23,11 +23,3 @@ namespace javax.jcr
     }
 }
 
-// Namespaces the connector imports without using anything from them.
-namespace javax.jcr.version { internal static class Marker { } }
-namespace javax.jcr.@lock { internal static class Marker { } }
-namespace javax.jcr.nodetype { internal static class Marker { } }
-namespace org.apache.jackrabbit.commons { internal static class Marker { } }
-namespace org.apache.jackrabbit.commons.cnd { internal static class Marker { } }
-namespace org.apache.jackrabbit.value { internal static class Marker { } }
-namespace org.json { internal static class Marker { } }

@@ -1,5 +1,4 @@
-// Stand-in for javax.xml.transform (TransformerFactory, Transformer, OutputKeys, Source, Result, TransformerException) and
-// javax.xml.transform.dom.DOMSource, javax.xml.transform.stream.StreamResult (JAXP): the identity transform of a DOM to a file, over System.Xml.XmlWriter
+// Stand-in for javax.xml.transform (TransformerFactory, Transformer, OutputKeys, Source, Result, TransformerException) and javax.xml.transform.dom.DOMSource, javax.xml.transform.stream.StreamResult (JAXP): the identity transform of a DOM to a file, over System.Xml.XmlWriter
 using System.Collections.Generic;
 using System.Xml;
 

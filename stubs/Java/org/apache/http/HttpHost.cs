@@ -1,5 +1,4 @@
-// Stand-in for the org.apache.http core types (HttpHost, HttpMessage, HttpRequest, HttpResponse, HttpEntity, Header, StatusLine,
-// NameValuePair) and for org.apache.http.protocol / auth / client / conn interfaces and small classes (Apache HttpClient 4.5)
+// Stand-in for the org.apache.http core types (HttpHost, HttpMessage, HttpRequest, HttpResponse, HttpEntity, Header, StatusLine, NameValuePair) and for org.apache.http.protocol / auth / client / conn interfaces and small classes (Apache HttpClient 4.5)
 using System.Collections.Generic;
 
 namespace org.apache.http

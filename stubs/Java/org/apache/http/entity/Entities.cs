@@ -1,6 +1,4 @@
-// Stand-in for org.apache.http request entities (entity.AbstractHttpEntity, StringEntity, FileEntity, client.entity.UrlEncodedFormEntity,
-// entity.mime.MultipartEntity with content.StringBody / FileBody), client.utils.URLEncodedUtils and util.EntityUtils (Apache HttpClient 4.5),
-// each entity turned into a System.Net.Http.HttpContent when sent
+// Stand-in for org.apache.http request entities (entity.AbstractHttpEntity, StringEntity, FileEntity, client.entity.UrlEncodedFormEntity, entity.mime.MultipartEntity with content.StringBody / FileBody), client.utils.URLEncodedUtils and util.EntityUtils (Apache HttpClient 4.5), each entity turned into a System.Net.Http.HttpContent when sent
 using System.Net.Http;
 using System.Text;
 using org.apache.http.message;

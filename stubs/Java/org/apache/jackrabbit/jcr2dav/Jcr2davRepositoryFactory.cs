@@ -1,5 +1,4 @@
-// Stand-in for org.apache.jackrabbit.jcr2dav.Jcr2davRepositoryFactory (Jackrabbit spi2dav), over System.Net.Http:
-// asks the server for its repository descriptors (a WebDAV REPORT) and returns a Repository when it answers.
+// Stand-in for org.apache.jackrabbit.jcr2dav.Jcr2davRepositoryFactory (Jackrabbit spi2dav), over System.Net.Http: asks the server for its repository descriptors (a WebDAV REPORT) and returns a Repository when it answers.
 using System.Net.Http;
 using System.Xml;
 

@@ -1,5 +1,4 @@
-// Stand-in for org.apache.http.client.methods (HttpRequestBase, HttpEntityEnclosingRequestBase, HttpGet/Post/Put/Delete, HttpUriRequest,
-// CloseableHttpResponse), client.config.RequestConfig and client.protocol.HttpClientContext (Apache HttpClient 4.5)
+// Stand-in for org.apache.http.client.methods (HttpRequestBase, HttpEntityEnclosingRequestBase, HttpGet/Post/Put/Delete, HttpUriRequest, CloseableHttpResponse), client.config.RequestConfig and client.protocol.HttpClientContext (Apache HttpClient 4.5)
 using org.apache.http.client.config;
 
 namespace org.apache.http.client.methods

@@ -1,6 +1,4 @@
-// Stand-in for org.apache.http.impl.client (CloseableHttpClient, HttpClients, HttpClientBuilder, BasicCredentialsProvider, BasicAuthCache)
-// (Apache HttpClient 4.5): a real client over System.Net.Http.SocketsHttpHandler; one cookie store per client, preemptive Basic auth
-// from the context's auth cache, GET follows 301/302/303/307, a proxy from the request's RequestConfig.
+// Stand-in for org.apache.http.impl.client (CloseableHttpClient, HttpClients, HttpClientBuilder, BasicCredentialsProvider, BasicAuthCache) (Apache HttpClient 4.5): a real client over System.Net.Http.SocketsHttpHandler; one cookie store per client, preemptive Basic auth from the context's auth cache, GET follows 301/302/303/307, a proxy from the request's RequestConfig.
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
@@ -118,7 +116,11 @@ namespace org.apache.http.impl.client
                 {
                     var entity = er.getEntity();
                     msg.Content = entity == null ? new ByteArrayContent(new byte[0]) : ((org.apache.http.entity.AbstractHttpEntity)entity).toContent();
-                    if (entity?.getContentType() != null) msg.Content.Headers.TryAddWithoutValidation("Content-Type", entity.getContentType().getValue());
+                    if (entity?.getContentType() != null)
+                    {
+                        msg.Content.Headers.Remove("Content-Type");
+                        msg.Content.Headers.TryAddWithoutValidation("Content-Type", entity.getContentType().getValue());
+                    }
                 }
                 var explicitContent = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
                 foreach (var h in req.getAllHeaders())

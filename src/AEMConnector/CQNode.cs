@@ -159,6 +159,7 @@ namespace com.adobe.eacp.connectors.cqconnector
         /// </summary>
         public virtual java.util.List getFmDependents()
         {
+            ensureInit();
             if (this.updateDependants)
             {
                 CustomPair Status1AndFmDependents = CQConnectorInterface.CheckandGetFMDependants(this.cmsSession, this.nodePath);

@@ -402,10 +402,10 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 	{
 		CloseableHttpClient httpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost targetHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-		string text = encodeQuery(targetHost.toURI() + nodeName);
+		string text = encodeQuery(targetHost.toURI() + getServerRootPath(cmsSession) + nodeName);
 		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost uri " + text);
-		// The node path is appended to the host URI and encoded with encodeQuery, the same way as
-		// in the other methods.
+		// The node path is appended to the WebDAV root, as LOCK and UNLOCK build theirs, and
+		// encoded with encodeQuery.
 		MyHttpClient.LabelMethod labelMethod = new MyHttpClient.LabelMethod(java.net.URI.create(text));
 		// label is placed directly inside the D:label-name element of the request body.
 		string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + label + "</D:label-name></D:set></D:label>";

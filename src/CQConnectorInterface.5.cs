@@ -391,10 +391,10 @@ public partial class CQConnectorInterface : java.lang.Object {
 			String absolutePath = CQConnectorUtil.getWorkingApplicationDir(cmsSession).getAbsolutePath();
 			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: " + absolutePath);
 			// The working-folder prefix is removed only when the local path is longer and starts
-			// with it; C:\w\a\b.fm under C:\w becomes /a/b.fm.
+			// with it, whichever separator either uses; C:\w\a\b.fm under C:\w becomes /a/b.fm.
 			bool flag = localpath.Length > absolutePath.Length;
 			if (flag) {
-				localpath = (localpath.StartsWith(absolutePath) ? localpath.Substring(absolutePath.Length) : localpath);
+				localpath = (localpath.Replace('\\', '/').StartsWith(absolutePath.Replace('\\', '/')) ? localpath.Substring(absolutePath.Length) : localpath);
 			}
 
 			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: Got local path " + localpath);

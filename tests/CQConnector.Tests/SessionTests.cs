@@ -53,9 +53,12 @@ public class SessionTests
         Assert.False(cq.CRXNodeRefresh("j1b", "/content/dam/nothere"));
         Assert.True(cq.CRXSessionRefresh("j1b"));
         Assert.True(Directory.Exists(Path.Combine(area, "j1b")));
+        string viewOnly = Directory.CreateDirectory(Path.Combine(area, "j1b_viewOnly")).FullName;
 
+        // Logout drops the client and the (empty) view-only folder.
         cq.CRXSessionLogout("j1b");
         Assert.Equal("", cq.GetErrorMessage());
+        Assert.False(Directory.Exists(viewOnly));
         server.ClearLog();
         Assert.False(cq.CRXNodeRefresh("j1b", "/content/dam/j1b"));
         Assert.Empty(server.Log);
@@ -99,7 +102,6 @@ public class SessionTests
         finally
         {
             File.Delete(pref);
-            CQConnectorUtil.SetisSingleSignOn(false);
         }
     }
 

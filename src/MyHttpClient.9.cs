@@ -86,7 +86,7 @@ public partial class MyHttpClient : java.lang.Object
 			string url = MyHttpClient.encodeQuery(targetHost.toURI() + MyHttpClient.getServerRootPath(cmsSession) + remoteURI);
 			CQConnectorUtil.WriteStringToLog("HTTP UNLOCK TOKEN ", url);
 			UnlockMethod method = new UnlockMethod(URI.create(url));
-			method.addHeader(LOCK_TOKEN_HEADER, lockToken);
+			method.addHeader(LOCK_TOKEN_HEADER, "<" + lockToken + ">");
 			RequestConfig clientConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (clientConfig != null)
 			{

@@ -269,9 +269,9 @@ public static bool CreateFolder(string session, string parent, string folder, bo
 [MethodImpl(MethodImplOptions.NoInlining)]
 public static bool PutNodeContent(string cmsSession, string uri, string fileName, string comment, string type)
 {
-	// This is evaluated once and reused by both branches, so each call makes a single package
-	// check.
-	bool num = IsCustomPackageInstalled(cmsSession);
+	// The session's package answer (probed at login) is reused by both branches: the request
+	// cache would hand parallel check-in tasks an entry still waiting for its answer (false).
+	bool num = CQConnectorInterface.CQIsCustomPackageInstalled(cmsSession);
 	if (num && String.instancehelper_equals(type, "checkin"))
 	{
 		CQConnectorUtil.WriteStringToLog("PutNodeContent is custom package and type equals checkin");

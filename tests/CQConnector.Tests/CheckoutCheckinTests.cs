@@ -13,12 +13,12 @@ namespace CQConnector.Tests;
 public class CheckoutCheckinTests
 {
     // Logs in as admin and uploads a.fm (dependent b.png), b.png and c.txt to /content/dam/<name>.
-    static (Server server, CQConnectorInterface cq, string dir, string work) Start(bool plain, string name)
+    static (Server server, CQConnectorInterface cq, string dir, string work) Start(bool plain, string name, bool checkinWithDep = false)
     {
         var server = TestEnv.StartServer(plain);
         var cq = new CQConnectorInterface();
         string area = TestEnv.Folder(name), src = TestEnv.Folder(name + "-src"), w = src.Replace('/', '\\');
-        Assert.True(cq.CreateCRXSession(name, server.BaseUrl + "/crx/server", "admin", "admin", "crx.default", area, "1", "NO", false, false, false, false));
+        Assert.True(cq.CreateCRXSession(name, server.BaseUrl + "/crx/server", "admin", "admin", "crx.default", area, "1", "NO", false, false, checkinWithDep, false));
         foreach (var f in new[] { "a.fm", "b.png", "c.txt" }) File.WriteAllText(Path.Combine(src, f), f + " v1");
         string dir = cq.CRXAddFolder(name, "/content/dam", name, false);
         cq.CRXUploadFile(name, dir, Manifest(src, $"<node>{w}\\a.fm<dep>b.png</dep></node><node>{w}\\b.png</node><node>{w}\\c.txt</node>"));
@@ -90,7 +90,7 @@ public class CheckoutCheckinTests
     public void CheckinUploadsEditsUnlocksAndUploadsNewFileOfTheManifest(bool plain)
     {
         string s = plain ? "j14p" : "j14a";
-        var (server, cq, dir, work) = Start(plain, s);
+        var (server, cq, dir, work) = Start(plain, s, true);
         using var _ = server;
         cq.CRXNodeCheckout(s, dir + "/a.fm", true, true);
         File.WriteAllText(Local(work, dir + "/a.fm"), "a.fm v2");
@@ -111,6 +111,20 @@ public class CheckoutCheckinTests
             var versions = server.Repository.Versions(server.Repository.History(server.Repository.Find(dir + "/a.fm"))).ToList();
             Assert.Equal(plain ? 0 : 1, versions.Count(v => v.Str("comment") == "rel1"));
         }
+    }
+
+    [Fact]
+    public void CheckinWithoutDependentsStopsAfterTheOriginalNode()
+    {
+        var (server, cq, dir, work) = Start(true, "j14s");
+        using var _ = server;
+        cq.CRXNodeCheckout("j14s", dir + "/a.fm", false, true);
+        File.WriteAllText(Local(work, dir + "/a.fm"), "a.fm v2");
+        File.WriteAllText(Local(work, dir + "/new.txt"), "new");
+        string w = work.Replace('/', '\\') + dir.Replace('/', '\\');
+        cq.CRXNodeCheckin("j14s", Manifest(TestEnv.Folder("j14s-m"), $"<node>{w}\\a.fm</node><node>{w}\\new.txt</node>"), "rel1", dir + "/a.fm");
+        Assert.Equal("a.fm v2", Content(server, dir + "/a.fm"));
+        Assert.Null(Find(server, dir + "/new.txt"));
     }
 
     [Theory]

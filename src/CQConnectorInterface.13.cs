@@ -255,6 +255,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public bool UnlockNode(string cmsSession, string nodePath)
 	{
+		m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		try
 		{
 			CQConnectorUtil.WriteStringToLog("UnlockNode :: nodePath " + nodePath);

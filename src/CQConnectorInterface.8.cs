@@ -432,9 +432,10 @@ public partial class CQConnectorInterface : java.lang.Object
             parts = java.lang.String.instancehelper_split(cmsPath, "/");
             cmsPath = "";
             
-            // The first two split parts are dropped: the empty part before a leading slash and the
-            // folder right after it. For example, "\x\a\b" after the area prefix becomes "/a/b".
-            for (int i = 2; i < parts.Length; i++)
+            // The first split parts are dropped: the empty part before a leading slash, the
+            // session folder right after it and, when isMainServer is set, the process folder.
+            // For example, "\x\a\b" after the area prefix becomes "/a/b".
+            for (int i = isMainServer ? 3 : 2; i < parts.Length; i++)
             {
                 cmsPath = $"{cmsPath}/";
                 cmsPath = $"{cmsPath}{parts[i]}";

@@ -49,10 +49,10 @@ public partial class MyHttpClient
                 CQConnectorUtil.WriteStringToLog("[AEM] uri: " + URL);
                 FileBody fileBody = new FileBody(file);
                 MultipartEntity multipartEntity = new MultipartEntity();
-                multipartEntity.addPart("comment", new StringBody(comment));
+                multipartEntity.addPart("comment", new StringBody(comment, java.nio.charset.Charset.forName("UTF-8")));
                 multipartEntity.addPart("operation", new StringBody("postdita"));
                 multipartEntity.addPart("createrev", new StringBody("true"));
-                multipartEntity.addPart("path", new StringBody(uri));
+                multipartEntity.addPart("path", new StringBody(uri, java.nio.charset.Charset.forName("UTF-8")));
                 multipartEntity.addPart("file", fileBody);
                 AEMPost.setEntity(multipartEntity);
                 CQConnectorUtil.WriteStringToLog("{PutNodeContentAEM} HttpPost enitty comment operation createrev path file " + comment + "postdita true " + uri + fileBody.getFilename());

@@ -241,7 +241,7 @@ public partial class MyHttpClient : java.lang.Object
 				if (array2.Length > 0 && array2.Length == 2 && !java.lang.String.instancehelper_isEmpty(array2[1]))
 				{
 					CQConnectorUtil.WriteStringToLog("key in oauth map  " + array2[0]);
-					if (java.lang.String.instancehelper_equalsIgnoreCase(array2[0], (string)CQConnectorInterface.OauthVariables.get("login-token")))
+					if (java.lang.String.instancehelper_equalsIgnoreCase(array2[0], CQConnectorUtil.LOGIN_TOKEN))
 					{
 						customPair.token = array2[1];
 						break;

@@ -12,16 +12,16 @@ namespace CQConnector.Tests;
 
 public class CheckoutCheckinTests
 {
-    // Logs in as admin and uploads a.fm (dependent b.png), b.png and c.txt to /content/dam/<name>.
+    // Logs in as admin and uploads a.fm (dependent b.png), b.png, c.txt and über.fm to /content/dam/<name>.
     static (Server server, CQConnectorInterface cq, string dir, string work) Start(bool plain, string name, bool checkinWithDep = false)
     {
         var server = TestEnv.StartServer(plain);
         var cq = new CQConnectorInterface();
         string area = TestEnv.Folder(name), src = TestEnv.Folder(name + "-src"), w = src.Replace('/', '\\');
         Assert.True(cq.CreateCRXSession(name, server.BaseUrl + "/crx/server", "admin", "admin", "crx.default", area, "1", "NO", false, false, checkinWithDep, false));
-        foreach (var f in new[] { "a.fm", "b.png", "c.txt" }) File.WriteAllText(Path.Combine(src, f), f + " v1");
+        foreach (var f in new[] { "a.fm", "b.png", "c.txt", "über.fm" }) File.WriteAllText(Path.Combine(src, f), f + " v1");
         string dir = cq.CRXAddFolder(name, "/content/dam", name, false);
-        cq.CRXUploadFile(name, dir, Manifest(src, $"<node>{w}\\a.fm<dep>b.png</dep></node><node>{w}\\b.png</node><node>{w}\\c.txt</node>"));
+        cq.CRXUploadFile(name, dir, Manifest(src, $"<node>{w}\\a.fm<dep>b.png</dep></node><node>{w}\\b.png</node><node>{w}\\c.txt</node><node>{w}\\über.fm</node>"));
         Assert.NotNull(Find(server, dir + "/a.fm"));
         cq.ClearRenterantData(); // the host's next operation starts afresh (uploaded paths are kept as processed)
         return (server, cq, dir, Path.Combine(area, name));
@@ -93,12 +93,15 @@ public class CheckoutCheckinTests
         var (server, cq, dir, work) = Start(plain, s, true);
         using var _ = server;
         cq.CRXNodeCheckout(s, dir + "/a.fm", true, true);
+        cq.CRXNodeCheckout(s, dir + "/über.fm", false, true);
         File.WriteAllText(Local(work, dir + "/a.fm"), "a.fm v2");
+        File.WriteAllText(Local(work, dir + "/über.fm"), "über.fm v2");
         File.WriteAllText(Local(work, dir + "/new.txt"), "new");
         string w = work.Replace('/', '\\') + dir.Replace('/', '\\');
         string outside = TestEnv.Folder(s + "-out").Replace('/', '\\') + "\\x.txt";
-        cq.CRXNodeCheckin(s, Manifest(TestEnv.Folder(s + "-m"), $"<node>{w}\\a.fm<dep>b.png</dep></node><node>{w}\\b.png</node><node>{w}\\new.txt</node><node>{outside}</node>"), "rel1", dir + "/a.fm");
+        cq.CRXNodeCheckin(s, Manifest(TestEnv.Folder(s + "-m"), $"<node>{w}\\a.fm<dep>b.png</dep></node><node>{w}\\b.png</node><node>{w}\\new.txt</node><node>{w}\\über.fm</node><node>{outside}</node>"), "révision", dir + "/a.fm");
         Assert.Equal("a.fm v2", Content(server, dir + "/a.fm"));
+        Assert.Equal("über.fm v2", Content(server, dir + "/über.fm"));
         Assert.Equal("new", Content(server, dir + "/new.txt"));
         Assert.Null(Owner(server, dir + "/a.fm"));
         Assert.Null(Owner(server, dir + "/b.png"));
@@ -109,7 +112,7 @@ public class CheckoutCheckinTests
         lock (server.Repository)
         {
             var versions = server.Repository.Versions(server.Repository.History(server.Repository.Find(dir + "/a.fm"))).ToList();
-            Assert.Equal(plain ? 0 : 1, versions.Count(v => v.Str("comment") == "rel1"));
+            Assert.Equal(plain ? 0 : 1, versions.Count(v => v.Str("comment") == "révision"));
         }
     }
 
@@ -172,7 +175,7 @@ public class CheckoutCheckinTests
     public void LockNodeAndUnlockNodeOnlyByTheLockOwner(bool plain)
     {
         string s = plain ? "j17p" : "j17a";
-        var (server, cq, dir, _) = Start(plain, s);
+        var (server, cq, dir, work) = Start(plain, s);
         using var _s = server;
         Assert.True(cq.LockNode(s, dir + "/c.txt"));
         Assert.Equal("admin", Owner(server, dir + "/c.txt"));
@@ -183,5 +186,11 @@ public class CheckoutCheckinTests
         Assert.True(cq.UnlockNode(s, dir + "/c.txt"));
         Assert.Null(Owner(server, dir + "/c.txt"));
         Assert.Equal("", Tokens(server));
+        // The host's next run logs in and unlocks a file checked out before: its local copy is read-only again.
+        Assert.NotNull(cq.CRXNodeCheckout(s, dir + "/c.txt", false, true));
+        var next = new CQConnectorInterface();
+        Assert.True(next.CreateCRXSession(s, server.BaseUrl + "/crx/server", "admin", "admin", "crx.default", TestEnv.Folder(s), "1", "NO", false, false, false, false));
+        Assert.True(next.UnlockNode(s, dir + "/c.txt"));
+        Assert.True(new FileInfo(Local(work, dir + "/c.txt")).IsReadOnly);
     }
 }

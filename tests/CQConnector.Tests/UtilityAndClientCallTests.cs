@@ -156,10 +156,8 @@ public class UtilityAndClientCallTests
         Assert.Equal("/content/x", MyHttpClient.removePrefix("/content/x", "/dam"));
         Assert.Equal("a.json", MyHttpClient.removeSuffix("a.json.json", ".json"));
         Assert.Null(MyHttpClient.parseTokenForOauth(""));
-        Assert.Equal("", MyHttpClient.parseTokenForOauth("login-token=xyz").token); // no login-token name configured
-        CQConnectorInterface.OauthVariables.put("login-token", "LOGIN-TOKEN");
-        try { Assert.Equal("xyz", MyHttpClient.parseTokenForOauth("a=1;b=;login-token=xyz;c=2").token); }
-        finally { CQConnectorInterface.OauthVariables.remove("login-token"); }
+        Assert.Equal("", MyHttpClient.parseTokenForOauth("token=xyz").token);
+        Assert.Equal("xyz", MyHttpClient.parseTokenForOauth("a=1;b=;login-token=xyz;c=2").token);
         var cp = new CustomPair { protocol = "https", host = "h", port = "443" };
         Assert.Equal("https://h", MyHttpClient.createURLOauth(cp));
         cp.port = "8443";

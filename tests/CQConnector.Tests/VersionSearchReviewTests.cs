@@ -229,6 +229,9 @@ public class VersionSearchReviewTests
         Assert.Contains("\"source\":\"/content/dam/r24/a.txt\"", json);
         Assert.Contains("\"comment\":\"check & fix\",\"status\":\"resolved\"", json);
         Assert.Contains("\"reply\":\"fixed\"", json);
+        // With mainIsServer YES the local copies sit in a process folder under the session's.
+        Assert.True(cq.CreateCRXSession("s24y", server.BaseUrl + "/crx/server", "admin", "admin", "crx.default", area, "7", "YES", false, false, false, false));
+        Assert.Equal(1, cq.CQIsUnderReview("s24y", Path.Combine(area, "s24y/7/content/dam/r24/a.txt")));
     }
 
     [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for org.apache.http request entities (entity.AbstractHttpEntity, StringEntity, FileEntity, client.entity.UrlEncodedFormEntity, entity.mime.MultipartEntity with content.StringBody / FileBody), client.utils.URLEncodedUtils and util.EntityUtils (Apache HttpClient 4.5), each entity turned into a System.Net.Http.HttpContent when sent
+// Stand-in for org.apache.http request entities (entity.AbstractHttpEntity, StringEntity, FileEntity, client.entity.UrlEncodedFormEntity, entity.mime.MultipartEntity with content.StringBody (text in a charset, US-ASCII unless given) / FileBody), client.utils.URLEncodedUtils and util.EntityUtils (Apache HttpClient 4.5), each entity turned into a System.Net.Http.HttpContent when sent
 using System.Net.Http;
 using System.Text;
 using org.apache.http.message;
@@ -101,9 +101,15 @@ namespace org.apache.http.entity.mime.content
     public class StringBody : java.lang.Object, ContentBody
     {
         internal readonly byte[] content;
-        public StringBody(string text) { content = Encoding.ASCII.GetBytes(text ?? throw new java.lang.IllegalArgumentException("Text may not be null")); }
+        readonly java.nio.charset.Charset charset;
+        public StringBody(string text) : this(text, null) { }
+        public StringBody(string text, java.nio.charset.Charset charset)
+        {
+            this.charset = charset ?? java.nio.charset.Charset.forName("US-ASCII");
+            content = this.charset.encoding.GetBytes(text ?? throw new java.lang.IllegalArgumentException("Text may not be null"));
+        }
         public virtual string getMimeType() => "text/plain";
-        public virtual string getCharset() => "US-ASCII";
+        public virtual string getCharset() => charset.name();
         public virtual string getTransferEncoding() => "8bit";
         public virtual string getFilename() => null;
     }

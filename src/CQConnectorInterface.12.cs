@@ -406,7 +406,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     // repository paths.
                     CQNode node = new CQNode(cmsSession, null, ((string)entry.getKey()).Replace('\\', '/'), userID);
                     CQConnectorUtil.WriteStringToLog("{CQDownloadAllNodes} downloadNodeAndDependents entry.getKey()" + (string)entry.getKey() + " node " + node.getPath());
-                    downloadNodeAndDependents(cmsSession, node, ((string)entry.getKey()).Replace('\\', '/'), readOnly);
+                    if (downloadNodeAndDependents(cmsSession, node, ((string)entry.getKey()).Replace('\\', '/'), readOnly) != null) CQConnectorInterface.wrapper().SetTaskStatus(true);
                     // The cyclic-dependency map is cleared after each root node, so each root's
                     // walk over its dependents starts fresh.
                     ClearCyclicDependancyMap();

@@ -72,7 +72,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 								cqnode = new CQNode(cmsSession, null, text3, userID, java.lang.Boolean.FALSE);
 							}
 							else {
-								cqnode = new CQNode(cmsSession, null, text3, userID, java.lang.Boolean.FALSE);
+								cqnode = new CQNode(cmsSession, null, text3, userID);
 							}
 						}
 						catch (Exception tex) {
@@ -82,7 +82,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 
 						// A dependent is marked seen before it is queued, so a later reference to
 						// the same path is skipped.
-						if (cqnode != null && !IsnodeIsSeen(cqnode.getPath()) && cqnode.exists()) {
+						if (cqnode != null && !IsnodeIsSeen(cqnode.getPath())) {
 							if (!cqnode.exists()) {
 								CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + text3);
 								AddToMissingFile(text3);

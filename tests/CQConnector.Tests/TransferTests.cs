@@ -13,10 +13,10 @@ public class TransferTests
     static string Win(string p) => p.Replace('/', '\\');
     static string Unix(string p) => p.Replace('\\', '/');
 
-    static CQConnectorInterface Login(Server server, string session, string area, string user = "admin")
+    static CQConnectorInterface Login(Server server, string session, string area, string user = "admin", bool levelOne = false)
     {
         var cq = new CQConnectorInterface();
-        Assert.True(cq.CreateCRXSession(session, server.BaseUrl + "/crx/server", user, user, "crx.default", area, "1", "NO", false, false, false, false));
+        Assert.True(cq.CreateCRXSession(session, server.BaseUrl + "/crx/server", user, user, "crx.default", area, "1", "NO", false, levelOne, false, false));
         return cq;
     }
 
@@ -24,16 +24,18 @@ public class TransferTests
 
     static int Gets(Server server, string path) => server.Log.Count(l => l == "GET " + path + " 200");
 
-    /// book.fm (dependents sub/fig.png and chap.fm), its dependents, and gone.fm, listed but not on disk.
+    /// book.fm (dependents sub/fig.png and chap.fm, whose dependents are sub/fig2.png and gone.fm), its dependents,
+    /// and gone.fm, listed but not on disk.
     static string Book(string dir)
     {
         Directory.CreateDirectory(dir + "/sub");
         File.WriteAllText(dir + "/book.fm", "book");
         File.WriteAllText(dir + "/sub/fig.png", "fig");
+        File.WriteAllText(dir + "/sub/fig2.png", "fig2");
         File.WriteAllText(dir + "/chap.fm", "chap");
         string d = Win(dir), manifest = dir + "/manifest.xml";
         File.WriteAllText(manifest, $"<nodes><node>{d}\\book.fm<dep>sub/fig.png</dep><dep>chap.fm</dep></node>" +
-            $"<node>{d}\\sub\\fig.png</node><node>{d}\\chap.fm</node><node>{d}\\gone.fm</node></nodes>");
+            $"<node>{d}\\sub\\fig.png</node><node>{d}\\chap.fm<dep>sub/fig2.png</dep><dep>gone.fm</dep></node><node>{d}\\sub\\fig2.png</node><node>{d}\\gone.fm</node></nodes>");
         return manifest;
     }
 
@@ -120,10 +122,19 @@ public class TransferTests
         string fig = area + "/j12_viewOnly/content/dam/j12/sub/fig.png";
         Assert.True(File.Exists(fig));
         Assert.True((File.GetAttributes(fig) & FileAttributes.ReadOnly) != 0);
+        // chap.fm's own dependent comes too, once; its dependent not on the server is named.
+        Assert.Equal(1, Gets(server, "/content/dam/j12/sub/fig2.png"));
+        Assert.Contains("/content/dam/j12/gone.fm", cq.GetMissingFileAlert());
         Assert.Equal(Win(area + "/j12/content/dam/j12/book.fm"), cq.CRXNodeOpenReadOnly("j12", "\\content\\dam\\j12\\book.fm", false));
         Assert.Null(cq.CRXNodeOpenReadOnly("j12", "/content/dam/j12/none.fm", false));
         Assert.Equal(Win(area + "/j12/content/dam/j12/book.fm"), cq.CRXNodeDownloadDependents("j12", "/content/dam/j12/book.fm"));
         Assert.True(File.Exists(area + "/j12/content/dam/j12/chap.fm"));
+        // With level-one resolution (login flag) only book.fm's own dependents come.
+        string one = TestEnv.Folder("j12l");
+        int fig2 = Gets(server, "/content/dam/j12/sub/fig2.png");
+        Login(server, "j12l", one, levelOne: true).CRXNodeDownloadDependents("j12l", "/content/dam/j12/book.fm");
+        Assert.True(File.Exists(one + "/j12l/content/dam/j12/chap.fm"));
+        Assert.Equal(fig2, Gets(server, "/content/dam/j12/sub/fig2.png"));
     }
 
     [Fact]
@@ -155,15 +166,16 @@ public class TransferTests
         cq.CQMarkNodeForOperation("j16", root + "/book.fm", true, true);
         cq.CQMarkNodeForOperation("j16", root + "/sub/fig.png", true, false);
         cq.ClearProcessedCacheForConnector(); // the upload's processed paths would be skipped
-        cq.CQDownloadAllNodes("j16");
-        foreach (var f in new[] { "/book.fm", "/chap.fm", "/sub/fig.png" })
+        Assert.True(cq.CQDownloadAllNodes("j16"));
+        foreach (var f in new[] { "/book.fm", "/chap.fm", "/sub/fig.png", "/sub/fig2.png" })
         {
             Assert.Equal(1, Gets(server, root + f));
             Assert.True(File.Exists(TestEnv.Folder("j16") + "/j16" + root + f));
         }
         server.ClearLog();
         cq.CQMarkNodeForOperation("j16", root + "/book.fm", false, true);
-        cq.CQDownloadAllNodes("j16");
+        cq.CQMarkNodeForOperation("j16", "/content/dam/none16.fm", true, false);
+        Assert.False(cq.CQDownloadAllNodes("j16")); // book.fm is already visited, none16.fm is missing
         Assert.DoesNotContain(server.Log, l => l.Contains(root));
     }
 

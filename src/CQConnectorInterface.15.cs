@@ -560,6 +560,7 @@ public partial class CQConnectorInterface
                 {
                     // The kept prefix includes the trailing '/'. Dependent names are resolved
                     // against the node's own folder; for example, "/a/b/x.doc" gives "/a/b/".
+                    // Dependents from the add-on's walk are repository paths and are used as they are.
                     string path = nodePath.Substring(0, nodePath.LastIndexOf('/') + 1);
 
                     Iterator dependentIterator = dependents.iterator();
@@ -568,7 +569,7 @@ public partial class CQConnectorInterface
 
                     while (dependentIterator.hasNext())
                     {
-                        string temp = path + dependentIterator.next();
+                        string temp = node.isusedApiForDependats() ? (string)dependentIterator.next() : path + dependentIterator.next();
                         CQNode cqdep = new CQNode(cmsSession, null, temp, userId);
 
                         CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", temp);

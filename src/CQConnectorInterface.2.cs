@@ -218,9 +218,10 @@ public partial class CQConnectorInterface
                             // Dependents here are joined to the parent folder by plain
                             // concatenation, not through relativizeNodePath:
                             // "/content/dam/a/main.fm" with "img/x.png" gives
-                            // "/content/dam/a/img/x.png". Dependents that do not exist are
-                            // skipped.
-                            string cmsDependentURL = cmsNodePath.Substring(0,cmsNodePath.LastIndexOf(@"/")+1) + (string)iterListFmDependents.next();
+                            // "/content/dam/a/img/x.png"; those from the add-on's walk are
+                            // repository paths, used as they are. Dependents that do not exist
+                            // are skipped.
+                            string cmsDependentURL = cmsNode.isusedApiForDependats() ? (string)iterListFmDependents.next() : cmsNodePath.Substring(0,cmsNodePath.LastIndexOf(@"/")+1) + (string)iterListFmDependents.next();
                             CQNode cmsDependentNode = new CQNode(cmsSession, null, cmsDependentURL, userId);
                             
                             if(!cmsDependentNode.exists()) {

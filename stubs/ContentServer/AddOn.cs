@@ -2,11 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using System.Xml;
 
 namespace ContentServer;
 
@@ -223,10 +225,16 @@ public sealed partial class Server
         return Err(400, "unknown operation " + op);
     }
 
-    static List<string> Deps(Node n) => n.Child("jcr:content")?.Get("fmDependents") switch
+    // A file's own references, as the add-on reads them from its XML content: href and conref values without a
+    // scheme, on elements not scoped external, the part before '#'. Content that is not XML has none.
+    static List<string> Deps(Node n)
     {
-        object[] a => a.Select(Repo.Text).Where(s => s != "").ToList(), string s when s != "" => new List<string> { s }, _ => new List<string>(),
-    };
+        var x = new XmlDocument();
+        try { x.Load(XmlReader.Create(new MemoryStream(Repo.Resource(n)?.Get("jcr:data") as byte[] ?? []), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore })); }
+        catch (XmlException) { return new List<string>(); }
+        return x.SelectNodes("//*[not(@scope='external')]/@*[name()='href' or name()='conref']").Cast<XmlNode>().Select(a => a.Value.Split('#')[0])
+            .Where(s => s != "" && !Regex.IsMatch(s, "^[A-Za-z][A-Za-z0-9+.-]*:")).ToList();
+    }
 
     Resp Visit(List<KeyValuePair<string, string>> ps)
     {

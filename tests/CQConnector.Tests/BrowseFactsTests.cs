@@ -148,6 +148,16 @@ public class BrowseFactsTests
         Assert.Equal("(missing)", (string)direct.Single(e => (string)e.Attribute("name") == "gone.png").Attribute("serverpath"));
         var all = Names(cq.CRXNodeShowDependents("j20", "/content/dam/j20/book.fm", true));
         Assert.Equal(new[] { "chap.fm", "fig1.png", "fig2.png", "gone.png" }, all.Order());
+
+        // A DITA map's dependents come from the add-on's walk of its content, which lists the map first.
+        string dir = TestEnv.Folder("j20-dita"), w = dir.Replace('/', '\\');
+        File.WriteAllText(Path.Combine(dir, "map.ditamap"), "<map><topicref href=\"t1.dita\"/><topicref href=\"t2.dita\"/><topicref href=\"gone.dita\"/></map>");
+        foreach (var t in new[] { "t1.dita", "t2.dita" }) File.WriteAllText(Path.Combine(dir, t), "<topic/>");
+        File.WriteAllText(Path.Combine(dir, "m.xml"), $"<nodes><node>{w}\\map.ditamap</node><node>{w}\\t1.dita</node><node>{w}\\t2.dita</node></nodes>");
+        cq.CRXUploadFile("j20", "/content/dam/j20", Path.Combine(dir, "m.xml"));
+        var dita = Nodes(cq.CRXNodeShowDependents("j20", "/content/dam/j20/map.ditamap", true));
+        Assert.Equal(new[] { "gone.dita", "t1.dita", "t2.dita" }, dita.Select(e => (string)e.Attribute("name")).Order());
+        Assert.Equal("(missing)", (string)dita.Single(e => (string)e.Attribute("name") == "gone.dita").Attribute("serverpath"));
         cq.SetMissingFileMessage("");
     }
 

@@ -34,6 +34,17 @@ public class CheckoutCheckinTests
         return path;
     }
 
+    // Uploads map.ditamap, whose content references t1.dita and t2.dita, and both topics to dir.
+    static void UploadMap(CQConnectorInterface cq, string s, string dir)
+    {
+        string src = TestEnv.Folder(s + "-dita"), w = src.Replace('/', '\\');
+        File.WriteAllText(Path.Combine(src, "map.ditamap"), "<map><topicref href=\"t1.dita\"/><topicref href=\"t2.dita\"/></map>");
+        foreach (var t in new[] { "t1.dita", "t2.dita" }) File.WriteAllText(Path.Combine(src, t), "<topic/>");
+        cq.CRXUploadFile(s, dir, Manifest(src, $"<node>{w}\\map.ditamap</node><node>{w}\\t1.dita</node><node>{w}\\t2.dita</node>"));
+        cq.ClearRenterantData();
+    }
+    static readonly string[] Dita = { "map.ditamap", "t1.dita", "t2.dita" };
+
     static Node Find(Server s, string path) { lock (s.Repository) return s.Repository.Find(path); }
     static string Owner(Server s, string path) => Find(s, path)?.Str("jcr:lockOwner");
     static string Content(Server s, string path) { lock (s.Repository) return Encoding.UTF8.GetString((byte[])Repo.Resource(s.Repository.Find(path)).Get("jcr:data")); }
@@ -61,6 +72,12 @@ public class CheckoutCheckinTests
         }
         Assert.Null(Owner(server, dir + "/c.txt"));
         Assert.Equal(plain, server.Log.Any(l => l.StartsWith("LOCK ")));
+        if (plain) return;
+        // A DITA map's dependents come from the add-on's walk as repository paths.
+        UploadMap(cq, "j13a", dir);
+        Assert.Equal((work + dir + "/map.ditamap").Replace('/', '\\'), cq.CRXNodeCheckout("j13a", dir + "/map.ditamap", true, true));
+        Assert.All(Dita, f => Assert.Equal("admin", Owner(server, dir + "/" + f)));
+        Assert.All(Dita, f => Assert.False(new FileInfo(Local(work, dir + "/" + f)).IsReadOnly));
     }
 
     [Fact]
@@ -143,6 +160,11 @@ public class CheckoutCheckinTests
         Assert.Equal("a.fm v1", File.ReadAllText(Local(work, dir + "/a.fm")));
         Assert.True(new FileInfo(Local(work, dir + "/a.fm")).IsReadOnly);
         Assert.Equal("", Tokens(server));
+        if (plain) return;
+        UploadMap(cq, s, dir);
+        cq.CRXNodeCheckout(s, dir + "/map.ditamap", true, true);
+        Assert.True(cq.CRXNodeCancelCheckout(s, dir + "/map.ditamap", true, false));
+        Assert.All(Dita, f => Assert.Null(Owner(server, dir + "/" + f)));
     }
 
     [Theory]

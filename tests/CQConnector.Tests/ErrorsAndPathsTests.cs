@@ -30,7 +30,8 @@ public class ErrorsAndPathsTests
         Assert.True(cq.CreateCRXSession("j25", url, "admin", "admin", "crx.default", area, "1", "NO", false, false, false, false));
         Assert.True(cq.CreateCRXSession("j25o", url, "other", "other", "crx.default", area, "1", "NO", false, false, false, false));
         string a = Local(dir, "a.fm"), bad = Local(dir, "b c.fm"), gone = Local(dir, "gone.fm", false);
-        string map = Local(dir, "m.ditamap"), topic = Local(dir, "t.dita");
+        File.WriteAllText(Path.Combine(dir, "m.ditamap"), "<map><topicref href=\"t.dita\"/><topicref href=\"gone.dita\"/></map>");
+        string map = Local(dir, "m.ditamap", false), topic = Local(dir, "t.dita");
         try
         {
             // Overall: a file not on disk and a name SetAllowedChar refuses.
@@ -69,7 +70,6 @@ public class ErrorsAndPathsTests
         Assert.Equal("/content/dam/a.fm (locked by someone else)\n", cq.GetMissingFileAlert());
 
         // A dependent that is not on the server is named with the host's message.
-        lock (server.Repository) server.Repository.Find("/content/dam/m.ditamap/jcr:content").Props["fmDependents"] = new object[] { "t.dita", "gone.dita" };
         cq.SetMissingFileMessage("(not on server)");
         string report = File.ReadAllText(cq.CRXNodeShowDependents("j25", "/content/dam/m.ditamap", true));
         Assert.Contains("<node name=\"gone.dita\" serverpath=\"(not on server)\"", report);

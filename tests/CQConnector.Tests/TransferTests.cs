@@ -132,14 +132,12 @@ public class TransferTests
         using var server = TestEnv.StartServer();
         string local = TestEnv.Folder("j12d"), d = Win(local);
         Directory.CreateDirectory(local + "/topics");
-        File.WriteAllText(local + "/map.ditamap", "<map/>");
+        File.WriteAllText(local + "/map.ditamap", "<map><topicref href=\"topics/t.dita\"/></map>");
         File.WriteAllText(local + "/topics/t.dita", "<topic/>");
         File.WriteAllText(local + "/m.xml", $"<nodes><node>{d}\\map.ditamap<dep>topics/t.dita</dep></node><node>{d}\\topics\\t.dita</node></nodes>");
         var cq = Login(server, "j12d", local);
         cq.CRXAddFolder("j12d", "/content/dam", "j12d", false);
         cq.CRXUploadFile("j12d", "/content/dam/j12d", local + "/m.xml");
-        // DITA files get no fmDependents from the upload; the add-on's walk knows the map's references.
-        lock (server.Repository) server.Repository.Find("/content/dam/j12d/map.ditamap").Child("jcr:content").Props["fmDependents"] = new object[] { "topics/t.dita" };
         cq.CRXNodeDownloadDependents("j12d", "/content/dam/j12d/map.ditamap");
         Assert.Contains(server.Log, l => l.StartsWith("GET /bin/publishlistener?operation=visit"));
         Assert.True(File.Exists(local + "/j12d/content/dam/j12d/topics/t.dita"));

@@ -788,15 +788,16 @@ public class CQConnectorUtil : java.lang.Object
 	{
 		try
 		{
-			// "rw" creates the file if it is missing and writes from offset 0 without truncating.
-			// channel.@lock() blocks until an exclusive lock on the whole file is granted. All
-			// failures are silently ignored.
+			// "rw" creates the file if it is missing; the file is truncated once the lock is held, so
+			// it holds only the new data. channel.@lock() blocks until an exclusive lock on the whole
+			// file is granted. All failures are silently ignored.
 			java.io.RandomAccessFile randomAccessFile = new java.io.RandomAccessFile(fName, "rw");
 			java.nio.channels.FileChannel channel = randomAccessFile.getChannel();
 			java.nio.channels.FileLock fileLock = null;
 			try
 			{
 				fileLock = channel.@lock();
+				channel.truncate(0L);
 				java.nio.ByteBuffer byteBuffer = java.nio.ByteBuffer.wrap(java.lang.String.instancehelper_getBytes(data));
 				channel.write(byteBuffer);
 				channel.close();

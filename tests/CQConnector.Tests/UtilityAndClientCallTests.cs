@@ -20,6 +20,9 @@ public class UtilityAndClientCallTests
         string dir = TestEnv.Folder("j28urls");
         var urls = URIParserUtil.pathToURLs(dir + Path.PathSeparator + Path.PathSeparator + Path.Combine(dir, "f.txt"));
         Assert.Equal(new[] { "file:" + dir + "/", "file:" + dir + "/f.txt" }, urls.Select(u => u.toString()));
+        File.WriteAllText(Path.Combine(dir, "w.txt"), "a longer text");
+        CQConnectorUtil.WriteStringToFile(Path.Combine(dir, "w.txt"), "short");
+        Assert.Equal("short", File.ReadAllText(Path.Combine(dir, "w.txt")));
         Assert.Equal("a+b%26c%3D%C3%A9", URIUtils.urlEncode("a b&c=é"));
         Assert.Equal("{a=2, b=, x=p=q}", URIUtils.parseQueryString("A=1&b&x=p=q&a=2").ToString());
         Assert.Equal("a/b", URIUtils.getStem("a/b/c.txt"));

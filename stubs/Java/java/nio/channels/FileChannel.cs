@@ -53,6 +53,19 @@ namespace java.nio.channels
             return n;
         }
 
+        public virtual FileChannel truncate(long size)
+        {
+            if (size < 0) throw new java.lang.IllegalArgumentException("Negative size");
+            var s = open();
+            try
+            {
+                if (size < s.Length) s.SetLength(size);
+                if (s.Position > size) s.Position = size;
+            }
+            catch (SIO.IOException e) { throw new java.io.IOException(e.Message, e); }
+            return this;
+        }
+
         public virtual FileLock @lock()
         {
             var fs = System.OperatingSystem.IsMacOS() ? null : open() as SIO.FileStream;

@@ -27,9 +27,9 @@ public sealed class URIParserUtil : java.lang.Object {
     }
 
     /// <summary>
-    /// Returns null if either URI is null or only one is absolute. Only scheme-specific parts are
-    /// compared. With base "//h/a/b/c" and target "//h/a/x/y", the shared prefix is "//h/a/", and
-    /// one '/' follows the mismatch in the base, giving "../x/y".
+    /// Returns null if either URI is null or only one is absolute. Only the raw (still escaped)
+    /// scheme-specific parts are compared. With base "//h/a/b/c" and target "//h/a/x/y", the
+    /// shared prefix is "//h/a/", and one '/' follows the mismatch in the base, giving "../x/y".
     /// </summary>
     [Throws(new string[] {
         "java.net.URISyntaxException"
@@ -49,11 +49,11 @@ public sealed class URIParserUtil : java.lang.Object {
         if (baseURI.isAbsolute() ^ toBeRelativizedURI.isAbsolute()) {
             return null;
         }
-        string basePart = baseURI.getSchemeSpecificPart();
-        string targetPart = toBeRelativizedURI.getSchemeSpecificPart();
+        string basePart = baseURI.getRawSchemeSpecificPart();
+        string targetPart = toBeRelativizedURI.getRawSchemeSpecificPart();
         int baseLength = basePart.Length;
         int targetLength = targetPart.Length;
-        // An empty base yields the target's scheme-specific part unchanged.
+        // An empty base yields the target's raw scheme-specific part unchanged.
         if (baseLength == 0) {
             return targetPart;
         }
@@ -163,7 +163,8 @@ public sealed class URIParserUtil : java.lang.Object {
         for (int i = 0; i < s.Length; i++) {
             char c = s[i];
             if (isExcluded(c)) {
-                byte[] bytes = java.lang.String.instancehelper_getBytes(Character.toString(c), StandardCharsets.UTF_8);
+                // A surrogate pair is encoded as the one character it stands for.
+                byte[] bytes = java.lang.String.instancehelper_getBytes(char.IsSurrogatePair(s, i) ? s.Substring(i++, 2) : Character.toString(c), StandardCharsets.UTF_8);
                 for (int j = 0; j < bytes.Length; j++) {
                     stringBuilder.append('%');
                     stringBuilder.append("0123456789abcdef"[bytes[j] >> 4]);

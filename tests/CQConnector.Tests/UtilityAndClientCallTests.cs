@@ -17,6 +17,8 @@ public class UtilityAndClientCallTests
         Assert.Equal("bd", URIParserUtil.relativize(new java.net.URI("//h/a/bc"), new java.net.URI("//h/a/bd")));
         Assert.Null(URIParserUtil.relativize("http://h/a", "a"));
         Assert.Equal("a%20b%3c%c3%a9", URIParserUtil.escapeChars("a b<é"));
+        Assert.Equal("x%20y", URIParserUtil.relativize("http://h/a%20b/c", "http://h/a%20b/x%20y"));
+        Assert.Equal("a%f0%9f%98%80", URIParserUtil.escapeChars("a\U0001F600"));
         string dir = TestEnv.Folder("j28urls");
         var urls = URIParserUtil.pathToURLs(dir + Path.PathSeparator + Path.PathSeparator + Path.Combine(dir, "f.txt"));
         Assert.Equal(new[] { "file:" + dir + "/", "file:" + dir + "/f.txt" }, urls.Select(u => u.toString()));

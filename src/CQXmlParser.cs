@@ -274,9 +274,8 @@ public class CQXmlParser : object
 					{
 						if (temp.getNodeType() == Node.__Fields.ELEMENT_NODE)
 						{
-							// Unlike parseXML, "%20" is not decoded first, so it stays as a
-							// literal sequence after decoding.
-							string node = java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_trim(temp.getFirstChild().getNodeValue()), "%", "%25"), "\\+", "%2b");
+							// As in parseXML, only the "%20" spaces are decoded.
+							string node = java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_trim(temp.getFirstChild().getNodeValue()), "%20", " "), "%", "%25"), "\\+", "%2b");
 							node = URLDecoder.decode(node, "UTF-8");
 							File myNode = new File(node);
 							if (myNode.isAbsolute())

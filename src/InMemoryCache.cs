@@ -47,7 +47,8 @@ public class InMemoryCache
                 // Math.abs also counts a stored time later than now as elapsed. For example, with
                 // a TTL of 1000, a stored time of 5000 and now at 6200, 1200 > 1000, so the entry
                 // has expired.
-                if ( (Math.abs(currentimemilisec - NodeToBeReturned.ecpochTime) > ttlTouseBasedOnNestedOR)){
+                // An entry stored for another pair with the same hash is replaced as if expired.
+                if ( (Math.abs(currentimemilisec - NodeToBeReturned.ecpochTime) > ttlTouseBasedOnNestedOR) || !string.Equals(NodeToBeReturned.keyS, nodepath) || !string.Equals(NodeToBeReturned.valueS, Uri)){
                   // TTL expired 
                   // remove and set flag to readd
                   addFlag = 1;
@@ -81,7 +82,7 @@ public class InMemoryCache
 
    /// <summary>
    /// Stores the lookup result on an entry added by refer. Does nothing when the key is not in the
-   /// set.
+   /// set or its entry holds another pair with the same hash.
    /// </summary>
    public virtual void UpdateQueueObjectWithResponse( string nodepath ,  string Uri,  bool val1, List values)
          {
@@ -90,6 +91,7 @@ public class InMemoryCache
             
             if(hashSet.contains(Integer.valueOf(hashOfIncommingMsg))){
                CustomPair currentqueuenodeobject =  (CustomPair)doublyQueue.get(Integer.valueOf(hashOfIncommingMsg));
+               if (!string.Equals(currentqueuenodeobject.keyS, nodepath) || !string.Equals(currentqueuenodeobject.valueS, Uri)) return;
                currentqueuenodeobject.key = val != 0;
                currentqueuenodeobject.value = values;
                doublyQueue.put(Integer.valueOf(hashOfIncommingMsg),currentqueuenodeobject);

@@ -6,6 +6,8 @@ public class CQConnectorUtil : java.lang.Object
 {
 	private static string userAreaDir;
 
+	// One stack a thread, so start and end entries of concurrent threads pair up.
+	[ThreadStatic]
 	public static java.util.Stack dateStack;
 
 	public static bool m_enableLogging;
@@ -452,7 +454,7 @@ public class CQConnectorUtil : java.lang.Object
 
 	public static void ClearLogStack()
 	{
-		dateStack.clear();
+		dateStack?.clear();
 	}
 
 	/// <summary>
@@ -594,14 +596,13 @@ public class CQConnectorUtil : java.lang.Object
 				writeStringToFile(filenameToUse, new java.lang.StringBuilder().append(header).append(nodeText).append(message).append(" start = (").append(timestamp).append(") \n").toString());
 				// The start time is pushed only after the start line is written, so a failed write
 				// leaves no stack entry.
-				dateStack.push(localTime);
+				(dateStack ??= new java.util.Stack()).push(localTime);
 			}
 			else
 			{
 				// Every end=true call pops the start time pushed by an earlier end=false call on
-				// the shared static stack. An end without a matching start empties the stack; the
-				// pop exception is then swallowed and the end line is lost. Calls nested across
-				// threads interleave on this one stack.
+				// this thread's stack. An end without a matching start finds no start time; the
+				// exception is then swallowed and the end line is lost.
 				java.util.Date startTime = (java.util.Date)dateStack.pop();
 				writeStringToFile(filenameToUse, new java.lang.StringBuilder().append(header).append(nodeText).append(message).append(" end = (").append(timestamp).append("), duration = (").append(localTime.getTime() - startTime.getTime()).append(" ms)) \n").toString());
 			}
@@ -625,9 +626,9 @@ public class CQConnectorUtil : java.lang.Object
 		logFile = new java.io.File(fileNames);
 		try
 		{
-			// The lock is taken on a File object newly created for this call, so two threads never
-			// contend for the same monitor. Each append opens and closes its own writer.
-			lock (logFile)
+			// The lock is taken on the class, so appends from two threads never interleave. Each
+			// append opens and closes its own writer, also when the write fails.
+			lock (ikvm.@internal.ClassLiteral<CQConnectorUtil>.Value)
 			{
 				if (!logFile.exists())
 				{
@@ -637,9 +638,15 @@ public class CQConnectorUtil : java.lang.Object
 				// entry straight away.
 				java.io.FileWriter fileWriter = new java.io.FileWriter(logFile.getAbsoluteFile(), true);
 				java.io.BufferedWriter bufferedWriter = new java.io.BufferedWriter(fileWriter);
-				bufferedWriter.write(data);
-				bufferedWriter.close();
-				fileWriter.close();
+				try
+				{
+					bufferedWriter.write(data);
+				}
+				finally
+				{
+					bufferedWriter.close();
+					fileWriter.close();
+				}
 			}
 		}
 		catch (System.Exception)
@@ -768,14 +775,20 @@ public class CQConnectorUtil : java.lang.Object
 		try
 		{
 			java.io.FileInputStream fileInputStream = new java.io.FileInputStream(new java.io.File(fileName));
-			java.nio.channels.FileChannel channel = fileInputStream.getChannel();
-			// The whole file is mapped read-only and decoded with the platform default charset, so
-			// non-default encodings may decode incorrectly. Any failure, including a missing file,
-			// returns null.
-			java.nio.MappedByteBuffer mappedByteBuffer = channel.map(java.nio.channels.FileChannel.MapMode.READ_ONLY, 0L, channel.size());
-			string text = java.nio.charset.Charset.defaultCharset().decode(mappedByteBuffer).toString();
-			fileInputStream.close();
-			result = text;
+			try
+			{
+				java.nio.channels.FileChannel channel = fileInputStream.getChannel();
+				// The whole file is mapped read-only and decoded with the platform default charset,
+				// so non-default encodings may decode incorrectly. Any failure, including a missing
+				// file, returns null; the stream is closed either way.
+				java.nio.MappedByteBuffer mappedByteBuffer = channel.map(java.nio.channels.FileChannel.MapMode.READ_ONLY, 0L, channel.size());
+				string text = java.nio.charset.Charset.defaultCharset().decode(mappedByteBuffer).toString();
+				result = text;
+			}
+			finally
+			{
+				fileInputStream.close();
+			}
 		}
 		catch (System.Exception)
 		{
@@ -800,7 +813,6 @@ public class CQConnectorUtil : java.lang.Object
 				channel.truncate(0L);
 				java.nio.ByteBuffer byteBuffer = java.nio.ByteBuffer.wrap(java.lang.String.instancehelper_getBytes(data));
 				channel.write(byteBuffer);
-				channel.close();
 			}
 			catch (java.io.IOException)
 			{
@@ -817,6 +829,9 @@ public class CQConnectorUtil : java.lang.Object
 					{
 					}
 				}
+				// Closing the channel closes the file too, whether or not the lock and the write
+				// succeeded.
+				channel.close();
 			}
 		}
 		catch (System.Exception)

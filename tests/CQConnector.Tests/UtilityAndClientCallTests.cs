@@ -17,9 +17,14 @@ public class UtilityAndClientCallTests
         Assert.Equal("bd", URIParserUtil.relativize(new java.net.URI("//h/a/bc"), new java.net.URI("//h/a/bd")));
         Assert.Null(URIParserUtil.relativize("http://h/a", "a"));
         Assert.Equal("a%20b%3c%c3%a9", URIParserUtil.escapeChars("a b<é"));
+        Assert.Equal("x%20y", URIParserUtil.relativize("http://h/a%20b/c", "http://h/a%20b/x%20y"));
+        Assert.Equal("a%f0%9f%98%80", URIParserUtil.escapeChars("a\U0001F600"));
         string dir = TestEnv.Folder("j28urls");
         var urls = URIParserUtil.pathToURLs(dir + Path.PathSeparator + Path.PathSeparator + Path.Combine(dir, "f.txt"));
         Assert.Equal(new[] { "file:" + dir + "/", "file:" + dir + "/f.txt" }, urls.Select(u => u.toString()));
+        File.WriteAllText(Path.Combine(dir, "w.txt"), "a longer text");
+        CQConnectorUtil.WriteStringToFile(Path.Combine(dir, "w.txt"), "short");
+        Assert.Equal("short", File.ReadAllText(Path.Combine(dir, "w.txt")));
         Assert.Equal("a+b%26c%3D%C3%A9", URIUtils.urlEncode("a b&c=é"));
         Assert.Equal("{a=2, b=, x=p=q}", URIUtils.parseQueryString("A=1&b&x=p=q&a=2").ToString());
         Assert.Equal("a/b", URIUtils.getStem("a/b/c.txt"));

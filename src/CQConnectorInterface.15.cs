@@ -275,7 +275,7 @@ public partial class CQConnectorInterface
                 if (!isMainNode)
                 {
                     string parentPath = "../"; // parent
-                    string fileRelPath = CQConnectorUtil.getRelativePath(localFilePath, bf, "\\");
+                    string fileRelPath = CQConnectorUtil.getRelativePath(fileNode.getFile(), bf, "\\");
                     CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:relNodePath " + fileRelPath);
 
                     if ((fileRelPath == null) || fileRelPath.Length == 0)
@@ -348,7 +348,7 @@ public partial class CQConnectorInterface
                 }
 
                 // Substring the nodename from the full localpath and add to the parentPath (that'll be the parent)
-                string nodeName = localFilePath.Substring(localFilePath.LastIndexOf('\\') + 1);
+                string nodeName = fileNode.getFile().Substring(fileNode.getFile().LastIndexOf('\\') + 1);
 
                 string[] dependents = (string[])fileNode.getDependents().toArray(
                     new string[fileNode.getDependents().size()]);

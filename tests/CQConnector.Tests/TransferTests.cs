@@ -62,6 +62,14 @@ public class TransferTests
         var book = Find(server, root + "/book.fm");
         Assert.True(book.HasMixin("mix:versionable") && book.HasMixin("mix:lockable"));
         Assert.Equal(new object[] { "sub/fig.png", "chap.fm" }, book.Child("jcr:content").Get("fmDependents"));
+        // '%' and '+' in local folder and file names are kept: the node's name, the dependent's folder.
+        string odd = TestEnv.Folder(s + "-50%+1");
+        Directory.CreateDirectory(odd + "/sub");
+        File.WriteAllText(odd + "/r+d%.fm", "x");
+        File.WriteAllText(odd + "/sub/f.png", "f");
+        File.WriteAllText(odd + "/m.xml", $"<nodes><node>{Win(odd)}\\r+d%.fm<dep>sub/f.png</dep></node><node>{Win(odd)}\\sub\\f.png</node></nodes>");
+        Assert.Equal(root + "/r+d%.fm", cq.CRXUploadFile(s, root, odd + "/m.xml"));
+        Assert.NotNull(Find(server, root + "/sub/f.png"));
         Assert.Null(cq.CRXUploadFile(s, root + "/nofolder", TestEnv.Folder(s) + "/src/manifest.xml"));
     }
 

@@ -177,11 +177,11 @@ public partial class CQConnectorInterface
 		{
 			CQConnectorUtil.WriteStackToLog(e, nodePath);
 			SetErrorMessage(e.Message);
+			m_executor.SetTaskStatus(false);
 		}
 		CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		// The result is the executor task status, so it reflects the cancel tasks rather than
-		// hadError. If an exception is thrown before the tasks run, this is the status left from
-		// an earlier run.
+		// hadError. An exception, even one thrown before the tasks run, makes it false.
 		return m_executor.GetTaskStatus();
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -158,6 +158,7 @@ public class CheckoutCheckinTests
         cq.CRXNodeCheckout(s, dir + "/a.fm", true, true);
         File.WriteAllText(Local(work, dir + "/a.fm"), "local edit");
         Assert.True(cq.CRXNodeCancelCheckout(s, dir + "/a.fm", true, false));
+        Assert.False(cq.CRXNodeCancelCheckout(s + "none", dir + "/a.fm", true, false)); // a session not logged in
         Assert.Null(Owner(server, dir + "/a.fm"));
         Assert.Null(Owner(server, dir + "/b.png"));
         Assert.Equal("a.fm v1", File.ReadAllText(Local(work, dir + "/a.fm")));

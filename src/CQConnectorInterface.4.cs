@@ -126,8 +126,8 @@ public partial class CQConnectorInterface : java.lang.Object
 				{
 					continue;
 				}
-				// The non-short-circuit & still calls isEmpty when m_allowedChars is null.
-				if (m_allowedChars != null & !java.lang.String.instancehelper_isEmpty(m_allowedChars))
+				// With no extra characters configured, any other character makes the name invalid.
+				if (m_allowedChars != null && !java.lang.String.instancehelper_isEmpty(m_allowedChars))
 				{
 					int num3 = 0;
 					for (int j = 0; j < java.lang.String.instancehelper_length(m_allowedChars); j++)

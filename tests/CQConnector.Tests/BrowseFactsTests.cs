@@ -130,6 +130,9 @@ public class BrowseFactsTests
             Assert.False(cq.GetNodeInternalErrorStatus());
             Assert.Equal("/content/dam/j8/ok_name-1", cq.CRXAddFolder("j8", "/content/dam/j8", "ok_name-1", false));
             Assert.True(cq.GetNodeInternalErrorStatus());
+            cq.SetAllowedChar(2, null);
+            Assert.Null(cq.CRXAddFolder("j8", "/content/dam", "bad name", false));
+            Assert.False(cq.GetNodeInternalErrorStatus());
         }
         finally { cq.SetAllowedChar(0, null); }
         lock (server.Repository) Assert.Null(server.Repository.Find("/content/dam/bad*name"));

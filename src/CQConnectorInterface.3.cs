@@ -353,7 +353,7 @@ public partial class CQConnectorInterface
                 }
 
                 CQConnectorUtil.WriteStringToLog("{parseJson} outside loop ownerStatus fileUser" + fileUser + " strCheckedOut " + strCheckedOut
-                            + " values[0] " + values[0] + " values[1] " + values[1]);
+                            + " values[0] " + values[0] + " values[1] " + (values.Length > 1 ? values[1] : null));
             }
 
             // set is checked out based on lock status

@@ -316,13 +316,19 @@ public partial class CQConnectorInterface
             // file level dependency of children of parent node are retrieved
             ConcurrentHashSet nodes = new ConcurrentHashSet();
             initExecutor();
-            fileAlreadyProcessed(cqNode.getPath());
-            getDependencyData(cqNode, cmsSession, doc, allDependents, nodes);
-            // The executor is shut down before the set is read, so iteration sees the finished
-            // collection. The cyclic-dependency map is cleared afterwards so the next call starts
-            // empty.
-            exitExecutor();
-            ClearCyclicDependancyMapDep();
+            try
+            {
+                fileAlreadyProcessed(cqNode.getPath());
+                getDependencyData(cqNode, cmsSession, doc, allDependents, nodes);
+            }
+            finally
+            {
+                // The executor is shut down before the set is read, so iteration sees the finished
+                // collection. The cyclic-dependency map is cleared afterwards so the next call
+                // starts empty, also when the walk throws.
+                exitExecutor();
+                ClearCyclicDependancyMapDep();
+            }
 
             java.util.Iterator nodeIterator = nodes.iterator();
             while (nodeIterator.hasNext())

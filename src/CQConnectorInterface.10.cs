@@ -35,10 +35,16 @@ public partial class CQConnectorInterface
 			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file", nodePath);
 			this.initExecutor();
 			CQConnectorUtil.WriteStringToLog("{CRXNodeDownload} downloadContent2 ");
-			// The executor must be started before the download and stopped after it, because the
-			// work runs as tasks on it.
-			toReturn = this.downloadContent2(cmsSession, cqRootNode, nodePath, true, false);
-			this.exitExecutor();
+			// The executor must be started before the download and stopped after it, also when the
+			// download throws, because the work runs as tasks on it.
+			try
+			{
+				toReturn = this.downloadContent2(cmsSession, cqRootNode, nodePath, true, false);
+			}
+			finally
+			{
+				this.exitExecutor();
+			}
 			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file returnnode", toReturn);
 			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file", nodePath, true);
 		}
@@ -243,6 +249,7 @@ public partial class CQConnectorInterface
 		this.ClearOperationState();
 		this.m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog("{CRXNodeCheckin} working dir " + this.m_currentDir);
+		bool executorStarted = false;
 
 		try
 		{
@@ -252,6 +259,7 @@ public partial class CQConnectorInterface
 			CQConnectorUtil.WriteStringToLog("{NodeCheckin} Checkin file(s)");
 
 			this.initExecutor();
+			executorStarted = true;
 			// Whether the content is a DAM asset is decided from the first file only and then
 			// applied to every file in the batch.
 			int isDAM = 0;
@@ -352,6 +360,9 @@ public partial class CQConnectorInterface
 		{
 			CQConnectorUtil.WriteStackToLog(e);
 			SetErrorMessage(e.Message);
+			// Waits for the queued tasks and shuts the executor down when the failure came after
+			// it was started.
+			if (executorStarted) this.exitExecutor();
 		}
 		finally
 		{
@@ -372,6 +383,7 @@ public partial class CQConnectorInterface
 		// locked nodes block the delete or when removeFilesFromCQ reports a failure. The second
 		// pass below runs only while it is still true.
 		java.util.concurrent.atomic.AtomicBoolean hadError = new java.util.concurrent.atomic.AtomicBoolean(true);
+		bool executorStarted = false;
 		this.m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog("{CRXNodeDelete} working dir " + this.m_currentDir);
 		try
@@ -388,6 +400,7 @@ public partial class CQConnectorInterface
 
 			CQConnectorUtil.WriteStringToLog("{NodeDelete} Delete file(s)", cmsNodePath);
 			this.initExecutor();
+			executorStarted = true;
 
 			// Without dependents, a folder that holds locked nodes is refused before anything is
 			// removed. That way nothing is left half deleted.
@@ -434,6 +447,7 @@ public partial class CQConnectorInterface
 		{
 			CQConnectorUtil.WriteStackToLog(e, cmsNodePath);
 			SetErrorMessage(e.Message);
+			if (executorStarted) this.exitExecutor();
 			CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 			// Any exception is reported as a failed delete, whatever the flag held.
 			return false;

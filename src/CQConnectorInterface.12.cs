@@ -362,6 +362,8 @@ public partial class CQConnectorInterface : java.lang.Object
 				throw;
 			}
 			CQConnectorUtil.WriteStackToLog(e);
+			SetErrorMessage(e.getMessage());
+			m_executor.SetTaskStatus(false);
 		}
 		CQConnectorUtil.EndTime(started, new java.lang.Exception().getStackTrace()[0].getMethodName());
         return m_executor.GetTaskStatus();
@@ -436,6 +438,8 @@ public partial class CQConnectorInterface : java.lang.Object
                 throw;
             }
             CQConnectorUtil.WriteStackToLog(e2);
+            SetErrorMessage(e2.getMessage());
+            m_executor.SetTaskStatus(false);
         }
         CQConnectorUtil.WriteStringToLog("{CQDownloadAllNodes} m_executor.GetTaskStatus() " + java.lang.Boolean.toString(m_executor.GetTaskStatus()));
         CQConnectorUtil.EndTime(started, new java.lang.Exception().getStackTrace()[0].getMethodName());

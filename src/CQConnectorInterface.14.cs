@@ -312,6 +312,8 @@ public partial class CQConnectorInterface : java.lang.Object
                 java.lang.Exception mapped = ByteCodeHelper.MapException<java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
                 if (object.ReferenceEquals(mapped, (object) null))
                     throw;
+                CQConnectorUtil.WriteStackToLog(mapped, dependent);
+                CQConnectorInterface.SetErrorMessage(mapped.getMessage());
             }
         }
     }

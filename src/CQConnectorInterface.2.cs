@@ -201,6 +201,7 @@ public partial class CQConnectorInterface
             return false;
         }
         
+		bool dependentsCancelled = true;
 		try {
 			executeCancelCheckout(cmsSession, cmsNode, cmsNodePath, revertFile, userId, tokens, ignoreLockToken);
 			if (revertAllFile) {
@@ -228,9 +229,9 @@ public partial class CQConnectorInterface
                                 continue;
                             }
 
-                            // no need to catch exception since we are within a try-catch block
-                            // in case of an error the exception makes sense when called outside this context.
-                            allNodeCancelCheckout(cmsSession, cmsDependentNode, cmsDependentURL, userId, revertAllFile, revertFile, tokens, ignoreLockToken);
+                            // The call catches its own errors and returns false; a dependent whose
+                            // cancel fails makes the whole cancel fail.
+                            dependentsCancelled &= allNodeCancelCheckout(cmsSession, cmsDependentNode, cmsDependentURL, userId, revertAllFile, revertFile, tokens, ignoreLockToken);
                         }
                     }
                 }
@@ -240,7 +241,7 @@ public partial class CQConnectorInterface
 			SetErrorMessage(e.getMessage());
 			return false;
 		}
-		return true;
+		return dependentsCancelled;
 	}
 
 	private string checkoutFiles(string cmsSession, CQNode node, string objectNodePath, bool curDirIsViewOnly, string userId, bool checkoutWithDependents, bool ignoreLockTokens, bool downloadcontent) {

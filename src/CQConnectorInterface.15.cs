@@ -632,7 +632,7 @@ public class CQConnectorTest
         }
         catch (System.Exception ex)
         {
-            java.lang.System.@out.println(Throwable.instancehelper_getStackTrace(ex));
+            java.lang.System.@out.println(CQConnectorInterface.getStackTrace(ex));
         }
     }
 }

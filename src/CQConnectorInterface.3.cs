@@ -540,8 +540,8 @@ public partial class CQConnectorInterface
         {
             try
             {
-                // getElementsByTagName searches all descendants, not only direct children, so
-                // nested node elements also take part in the comparison.
+                // getElementsByTagName searches all descendants; only direct children of root can
+                // be the insertion point, so nested node elements are passed over.
                 org.w3c.dom.NodeList lst = root.getElementsByTagName("node");
                 for (int i = 0; i < lst.getLength(); i++)
                 {
@@ -550,7 +550,7 @@ public partial class CQConnectorInterface
                     string val2 = elem.getAttributes().getNamedItem("name").getNodeValue();
                     // The first element whose name sorts after the new name, ignoring case, is the
                     // insertion point; null means append at the end.
-                    if (string.Compare(val2, name, StringComparison.OrdinalIgnoreCase) > 0)
+                    if (elem.getParentNode() == root && string.Compare(val2, name, StringComparison.OrdinalIgnoreCase) > 0)
                     {
                         return elem;
                     }

@@ -310,9 +310,9 @@ public partial class CQConnectorInterface : java.lang.Object
             CQConnectorUtil.WriteStackToLog(getStackTrace(mappedException));
             var lockOwner = node.getLockOwner();
             CQConnectorUtil.WriteStringToLog("{NodeTryCheckout} lockOwner" + lockOwner);
-            // The "is locked by" message is used only when the lock owner equals this session's
-            // own user ID. For any other owner, the raw exception message is recorded instead.
-            if (lockOwner != null && java.lang.String.instancehelper_equals(lockOwner, MyHttpClient.GetUserID(cmsSession)))
+            // The "is locked by" message is used when another user holds the lock. For a lock of
+            // this session's own user, or none, the raw exception message is recorded instead.
+            if (lockOwner != null && !java.lang.String.instancehelper_equals(lockOwner, MyHttpClient.GetUserID(cmsSession)))
             {
                 CQConnectorUtil.WriteStringToLog($"{{NodeTryCheckout}} is locked by {lockOwner}");
                 setListOfMissingFile($"{nodePath} is locked by {lockOwner}");

@@ -280,7 +280,7 @@ public partial class CQConnectorInterface
 
                     if ((fileRelPath == null) || fileRelPath.Length == 0)
                     {
-                        AddToMissingFileWrapper(localFilePath, bg);
+                        AddToMissingFileWrapper(fileNode.getFile(), bg);
                         return;
                     }
                     fileRelPath = fileRelPath.Replace('\\', '/');
@@ -332,7 +332,7 @@ public partial class CQConnectorInterface
                 // the file is recorded as missing and nothing is uploaded.
                 if ((curParentNodePath == null) || curParentNodePath.Length == 0)
                 {
-                    AddToMissingFileWrapper(localFilePath, bg);
+                    AddToMissingFileWrapper(fileNode.getFile(), bg);
                     return;
                 }
 

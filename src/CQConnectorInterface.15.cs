@@ -275,12 +275,12 @@ public partial class CQConnectorInterface
                 if (!isMainNode)
                 {
                     string parentPath = "../"; // parent
-                    string fileRelPath = CQConnectorUtil.getRelativePath(localFilePath, bf, "\\");
+                    string fileRelPath = CQConnectorUtil.getRelativePath(fileNode.getFile(), bf, "\\");
                     CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:relNodePath " + fileRelPath);
 
                     if ((fileRelPath == null) || fileRelPath.Length == 0)
                     {
-                        AddToMissingFileWrapper(localFilePath, bg);
+                        AddToMissingFileWrapper(fileNode.getFile(), bg);
                         return;
                     }
                     fileRelPath = fileRelPath.Replace('\\', '/');
@@ -332,7 +332,7 @@ public partial class CQConnectorInterface
                 // the file is recorded as missing and nothing is uploaded.
                 if ((curParentNodePath == null) || curParentNodePath.Length == 0)
                 {
-                    AddToMissingFileWrapper(localFilePath, bg);
+                    AddToMissingFileWrapper(fileNode.getFile(), bg);
                     return;
                 }
 
@@ -348,7 +348,7 @@ public partial class CQConnectorInterface
                 }
 
                 // Substring the nodename from the full localpath and add to the parentPath (that'll be the parent)
-                string nodeName = localFilePath.Substring(localFilePath.LastIndexOf('\\') + 1);
+                string nodeName = fileNode.getFile().Substring(fileNode.getFile().LastIndexOf('\\') + 1);
 
                 string[] dependents = (string[])fileNode.getDependents().toArray(
                     new string[fileNode.getDependents().size()]);
@@ -632,7 +632,7 @@ public class CQConnectorTest
         }
         catch (System.Exception ex)
         {
-            java.lang.System.@out.println(Throwable.instancehelper_getStackTrace(ex));
+            java.lang.System.@out.println(CQConnectorInterface.getStackTrace(ex));
         }
     }
 }

@@ -231,8 +231,9 @@ public partial class MyHttpClient : java.lang.Object
 				}
 				FileOutputStream fout = new FileOutputStream(outputFile);
 				IOUtils.copyLarge(instream, fout);
-				// The caller's input stream is closed here after copying. On failure only the
-				// message is printed, and neither stream is closed.
+				// The caller's input stream is closed here after copying. On failure the message is
+				// printed and the failure is passed on, so the caller does not report a file that
+				// was not written; neither stream is closed.
 				instream.close();
 				fout.flush();
 				fout.close();
@@ -241,6 +242,7 @@ public partial class MyHttpClient : java.lang.Object
 			catch (Exception e)
 			{
 				java.lang.System.@out.println(java.lang.Throwable.instancehelper_getMessage(e));
+				throw;
 			}
 
 		}

@@ -105,6 +105,11 @@ public class BrowseFactsTests
         Assert.Contains("\"dc:format\":\"application/vnd.framemaker\"", File.ReadAllText(meta));
         Assert.Null(cq.CRXNodeShowMetadata("j7", "/content/dam/j7/nosuch.fm"));
         Assert.Null(cq.CRXNodeShowProperties("j7", "/content/dam/j7/nosuch.fm"));
+        // A file that cannot be written (a folder holding files has its name) gives no path.
+        File.Delete(props);
+        Directory.CreateDirectory(Path.Combine(props, "keep"));
+        try { Assert.Null(cq.CRXNodeShowProperties("j7", "/content/dam/j7/book.fm")); }
+        finally { Directory.Delete(props, true); }
     }
 
     [Fact]

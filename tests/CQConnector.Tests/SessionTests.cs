@@ -64,6 +64,19 @@ public class SessionTests
         Assert.Empty(server.Log);
     }
 
+    // The session's preferences (where a plain server's lock tokens go) are its user's own, also when
+    // another user's name contains the user's.
+    [Fact]
+    public void PreferencesAreTheUsersOwn()
+    {
+        using var server = new ContentServer.Server(new Dictionary<string, string> { { "another", "another" }, { "other", "other" } }, null, true).Start();
+        var cq = new CQConnectorInterface();
+        Assert.True(cq.CreateCRXSession("j1p", server.BaseUrl + "/crx/server", "other", "other", "crx.default", TestEnv.Folder("j1p"), "1", "NO", false, false, false, false));
+        Assert.Equal("/content/dam/j1p", cq.CRXAddFolder("j1p", "/content/dam", "j1p", false));
+        Assert.True(cq.LockNode("j1p", "/content/dam/j1p"));
+        Assert.Contains("POST /home/users/o/other/preferences 200", server.Log);
+    }
+
     [Fact]
     public void LoginFailuresGiveFalse()
     {

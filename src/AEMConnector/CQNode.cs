@@ -154,8 +154,9 @@ namespace com.adobe.eacp.connectors.cqconnector
         }
 
         /// <summary>
-        /// Dependents from the API are appended to the list each time this runs with fetching
-        /// enabled. The list is returned even when the API reports failure.
+        /// Dependents from the API replace the list each time this runs with fetching enabled, so
+        /// those read while parsing are not listed twice. The list is returned even when the API
+        /// reports failure.
         /// </summary>
         public virtual java.util.List getFmDependents()
         {
@@ -170,6 +171,7 @@ namespace com.adobe.eacp.connectors.cqconnector
                 if (status1 == 1)
                 {
                     this.usedApiForDependats = true;
+                    this.fmDependents.clear();
                     for (int index = 0; index < fmDependants.size(); index++)
                     {
                         this.fmDependents.add(fmDependants.get(index));

@@ -143,7 +143,7 @@ public class TransferTests
         using var server = TestEnv.StartServer();
         string local = TestEnv.Folder("j12d"), d = Win(local);
         Directory.CreateDirectory(local + "/topics");
-        File.WriteAllText(local + "/map.ditamap", "<map><topicref href=\"topics/t.dita\"/></map>");
+        File.WriteAllText(local + "/map.ditamap", "<map><topicref href=\"topics/t.dita\"/><topicref href=\"gone.dita\"/></map>");
         File.WriteAllText(local + "/topics/t.dita", "<topic/>");
         File.WriteAllText(local + "/m.xml", $"<nodes><node>{d}\\map.ditamap<dep>topics/t.dita</dep></node><node>{d}\\topics\\t.dita</node></nodes>");
         var cq = Login(server, "j12d", local);
@@ -152,6 +152,7 @@ public class TransferTests
         cq.CRXNodeDownloadDependents("j12d", "/content/dam/j12d/map.ditamap");
         Assert.Contains(server.Log, l => l.StartsWith("GET /bin/publishlistener?operation=visit"));
         Assert.True(File.Exists(local + "/j12d/content/dam/j12d/topics/t.dita"));
+        Assert.Equal("/content/dam/j12d/gone.dita\n", cq.GetMissingFileAlert()); // named once
     }
 
     [Fact]

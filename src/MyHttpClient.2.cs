@@ -250,8 +250,8 @@ public partial class MyHttpClient
     /// <summary>
     /// Asks /bin/publishlistener for the paths that the node references directly, one level deep,
     /// and returns the strings from "paths" followed by those from "missing". Failures are logged
-    /// and give a list holding whatever had been gathered, often empty. The result is recorded
-    /// against the request URL in the connector cache.
+    /// and give a list holding whatever had been gathered, often empty. Only an answer read in full
+    /// is recorded against the request URL in the connector cache.
     /// </summary>
     public static List GetAllDependantsByBFSLevel1(string cmsSession, string path)
     {
@@ -275,7 +275,7 @@ public partial class MyHttpClient
             // A cached answer, when present, is returned before any request is sent. The stopwatch
             // is not ended on this path.
             CustomPair pair = CQConnectorInterface.addToCache(path, uri);
-            if (pair != null)
+            if (pair != null && pair.value != null)
                 return (List)pair.value;
             HttpGet httpGet = new HttpGet(uri);
             AddOauthHeader((HttpRequestBase)httpGet, Boolean.valueOf(true));
@@ -298,7 +298,7 @@ public partial class MyHttpClient
             }
             int statusCode = response.getStatusLine().getStatusCode();
             // Only a 2xx or 3xx status with a body parses the reply. A good status with no entity
-            // falls through to the shared exit, which caches the empty list.
+            // falls through to the shared exit, which returns the empty list without caching it.
             if (statusCode >= 200 && statusCode < 400)
             {
                 CQConnectorUtil.WriteStringToLog(new StringBuilder().append("HTTP GetAllDependantsByBFS response is GOOD = ").append(statusCode).toString(), uri);
@@ -360,9 +360,9 @@ public partial class MyHttpClient
             CQConnectorUtil.WriteStackToLog(e);
         }
         CQConnectorUtil.EndTime(stopWatch, Throwable.instancehelper_getStackTrace((Exception)new Exception())[0].getMethodName());
-        // The fallback path stores the partial or empty list under the same URL, so a failed
-        // lookup is cached as well.
-        CQConnectorInterface.updateWithResponse(path, url, false, arrayList1);
+        // The fallback path leaves the entry under the same URL without a result, so a failed
+        // lookup is asked again instead of being answered from the cache.
+        CQConnectorInterface.updateWithResponse(path, url, false, null);
         return arrayList1;
     }
 }

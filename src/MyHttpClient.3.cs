@@ -53,10 +53,10 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 			text2 = text2 + "?" + URLEncodedUtils.format((List)parameters, "utf-8");
 			text = text2;
 			HttpGet httpGet = new HttpGet(text2);
-			// A non-null pair means this path and URL already have a cached result, so it is
+			// A pair holding a list means this path and URL already have a cached result, so it is
 			// returned without any network call.
 			CustomPair customPair = CQConnectorInterface.addToCache(path, text2);
-			if (customPair != null)
+			if (customPair != null && customPair.value != null)
 			{
 				return customPair.value;
 			}
@@ -155,9 +155,9 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 			CQConnectorUtil.WriteStackToLog(ex2);
 		}
 		// Reached on a bad status, a success with no entity, or an exception. The empty or partial
-		// list is still written to the cache.
+		// list is returned but not cached, so the next call asks the server again.
 		CQConnectorUtil.EndTime(cqStopWatch, Throwable.instancehelper_getStackTrace(new Exception())[0].getMethodName());
-		CQConnectorInterface.updateWithResponse(path, text, false, arrayList);
+		CQConnectorInterface.updateWithResponse(path, text, false, null);
 		return arrayList;
 }
 

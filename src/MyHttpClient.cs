@@ -262,7 +262,8 @@ catch (System.Exception e) {
 CQConnectorUtil.WriteStackToLog(e);
 }
 java.util.ArrayList lockTokenList = new java.util.ArrayList(java.util.Arrays.asList(new object[] { dashno }));
-CQConnectorInterface.updateWithResponse(path, userNamepath, false, lockTokenList);
+// A failed lookup leaves dashno at null:null and is not cached, so the next call asks again.
+CQConnectorInterface.updateWithResponse(path, userNamepath, false, dashno.Equals(CQConnectorUtil.NULLSTRING + CQConnectorUtil.OWNERSTATUSSEPARATOR + CQConnectorUtil.NULLSTRING) ? null : lockTokenList);
 return dashno;
 }
 public static void LogoutHttpClient(string cmsSession)

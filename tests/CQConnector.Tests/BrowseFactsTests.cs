@@ -1,5 +1,6 @@
 // Jobs J5 (browse), J6 (node facts), J7 (properties and metadata), J8 (new folder) and J20
 // (dependents report), run through CQConnectorInterface against the server stand-in.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -164,6 +165,36 @@ public class BrowseFactsTests
         Assert.Equal(new[] { "gone.dita", "t1.dita", "t2.dita" }, dita.Select(e => (string)e.Attribute("name")).Order());
         Assert.Equal("(missing)", (string)dita.Single(e => (string)e.Attribute("name") == "gone.dita").Attribute("serverpath"));
         cq.SetMissingFileMessage("");
+    }
+
+    // A dependents lookup that failed (the server could not be reached) is asked again, also while
+    // lookups are kept (MultiLevelTTL in CQPreference.xml).
+    [Fact]
+    public void FailedDependentsLookupIsAskedAgain()
+    {
+        string pref = Path.Combine(TestEnv.AppData, "Adobe", "FrameMaker", "16", "CQPreference.xml");
+        var saved = CQConnectorUtil.MultiLevelTTL;
+        Directory.CreateDirectory(Path.GetDirectoryName(pref));
+        File.WriteAllText(pref, "<p><MultiLevelTTL value=\"600000\"/></p>");
+        try
+        {
+            using var server = new Server(new Dictionary<string, string> { { "admin", "admin" } }, null, false, SessionTests.FreePort()).Start();
+            var cq = Login(server, "ttl");
+            string dir = TestEnv.Folder("ttl-local"), w = dir.Replace('/', '\\');
+            File.WriteAllText(Path.Combine(dir, "map.ditamap"), "<map><topicref href=\"t.dita\"/></map>");
+            File.WriteAllText(Path.Combine(dir, "t.dita"), "<topic/>");
+            File.WriteAllText(Path.Combine(dir, "m.xml"), $"<nodes><node>{w}\\map.ditamap</node><node>{w}\\t.dita</node></nodes>");
+            cq.CRXUploadFile("ttl", "/content/dam", Path.Combine(dir, "m.xml"));
+            server.Stop();
+            Assert.False(cq.CRXNodeContainsFMDependents("ttl", "/content/dam/map.ditamap"));
+            server.Start();
+            Assert.True(cq.CRXNodeContainsFMDependents("ttl", "/content/dam/map.ditamap"));
+        }
+        finally
+        {
+            File.Delete(pref);
+            CQConnectorUtil.MultiLevelTTL = saved;
+        }
     }
 
     // The listing's dependents menu rests on reading the node's fmDependents: shown only for a

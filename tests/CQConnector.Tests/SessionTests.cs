@@ -19,7 +19,7 @@ public class SessionTests
         lock (server.Repository) return server.Repository.Find(path)?.Str("jcr:createdBy");
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();

@@ -384,7 +384,7 @@ public static bool SetNodeVersionLabelHttp(string cmsSession, string nodeName, s
 
 /// <summary>
 /// Sends a WebDAV LABEL request that sets label on nodeName. On success it returns the value of the
-/// LOCK_TOKEN_HEADER header, otherwise it returns null.
+/// LOCK_TOKEN_HEADER header, or "" when the answer has none, otherwise it returns null.
 /// </summary>
 [MethodImpl(MethodImplOptions.NoInlining)]
 [LineNumberTable(new byte[]
@@ -441,8 +441,9 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 		{
 			CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is GOOD, code = " + statusCode, nodeName);
 			BufferedHeader firstHeader = (BufferedHeader)((HttpMessage)response).getFirstHeader(LOCK_TOKEN_HEADER);
-			// Strips the angle brackets, so a header value of "<abc>" is returned as "abc".
-			return firstHeader.getValue().Replace("<", "").Replace(">", "");
+			// Strips the angle brackets, so a header value of "<abc>" is returned as "abc". A LABEL
+			// answer normally has no such header; the label is set all the same.
+			return firstHeader == null ? "" : firstHeader.getValue().Replace("<", "").Replace(">", "");
 		}
 		CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is BAD, code = " + statusCode, nodeName);
 	}

@@ -78,6 +78,8 @@ public class VersionSearchReviewTests
             var v = server.Repository.Find(labelLine.Split(' ')[1]["/crx/server/crx.default/jcr:root".Length..]);
             Assert.Equal(v.Str("jcr:uuid"), v.Parent.Child("jcr:versionLabels").Str("gold"));
         }
+        // A LABEL answer carries no lock token: success is told by a non-null answer.
+        Assert.Equal("", MyHttpClient.SetNodeVersionLabelWebdav("s19", labelLine.Split(' ')[1]["/crx/server/crx.default/jcr:root".Length..], "silver"));
     }
 
     [Fact]

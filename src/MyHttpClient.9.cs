@@ -175,7 +175,11 @@ public partial class MyHttpClient : java.lang.Object
 		Gson gson = new Gson();
 		try
 		{
-			gson.fromJson(Json, ClassLiteral<java.lang.Object>.Value);
+			// Empty or null text parses to null, which is no JSON either.
+			if (gson.fromJson(Json, ClassLiteral<java.lang.Object>.Value) == null)
+			{
+				return false;
+			}
 			// A bare word also parses, to a String, so that result is rejected here. The text is
 			// parsed twice, once above and once here.
 			java.lang.Class mclass = java.lang.Object.instancehelper_getClass(gson.fromJson(Json, ClassLiteral<java.lang.Object>.Value));

@@ -152,6 +152,7 @@ public class UtilityAndClientCallTests
         Assert.True(MyHttpClient.isJson("{\"a\":[1]}"));
         Assert.False(MyHttpClient.isJson("word"));
         Assert.False(MyHttpClient.isJson("{\"a\":"));
+        Assert.False(MyHttpClient.isJson(""));
         Assert.Equal("/dam/x", MyHttpClient.removePrefix("/content/dam/x", "/content"));
         Assert.Equal("/content/x", MyHttpClient.removePrefix("/content/x", "/dam"));
         Assert.Equal("a.json", MyHttpClient.removeSuffix("a.json.json", ".json"));

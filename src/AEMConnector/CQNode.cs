@@ -656,10 +656,15 @@ namespace com.adobe.eacp.connectors.cqconnector
         }
 
         /// <summary>
-        /// Fetches again on every call, unlike ensureInit.
+        /// Fetches again on every call, unlike ensureInit. The lists are emptied and the flags that
+        /// parsing only ever switches on are cleared first, so the new answer replaces the old.
         /// </summary>
         public virtual void forceInit()
         {
+            this.children.clear();
+            this.fmPreference.clear();
+            this.fmDependents.clear();
+            this.ce = this.lockable = this.versionable = false;
             this.getNodeInfo();
         }
 

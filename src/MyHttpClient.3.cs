@@ -407,8 +407,8 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 		// The node path is appended to the WebDAV root, as LOCK and UNLOCK build theirs, and
 		// encoded with encodeQuery.
 		MyHttpClient.LabelMethod labelMethod = new MyHttpClient.LabelMethod(java.net.URI.create(text));
-		// label is placed directly inside the D:label-name element of the request body.
-		string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + label + "</D:label-name></D:set></D:label>";
+		// label is escaped for XML and placed inside the D:label-name element of the request body.
+		string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + System.Security.SecurityElement.Escape(label) + "</D:label-name></D:set></D:label>";
 		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost requestBody" + text2);
 		StringEntity stringEntity = new StringEntity(text2, "UTF-8");
 		((AbstractHttpEntity)stringEntity).setContentType("application/xml");

@@ -215,6 +215,7 @@ public partial class MyHttpClient : java.lang.Object
 
 		public static void WriteToFile(InputStream instream, string fileName)
 		{
+			FileOutputStream fout = null;
 			try
 			{
 				File outputFile = new File(fileName);
@@ -229,11 +230,11 @@ public partial class MyHttpClient : java.lang.Object
 				{
 					outputFile.delete();
 				}
-				FileOutputStream fout = new FileOutputStream(outputFile);
+				fout = new FileOutputStream(outputFile);
 				IOUtils.copyLarge(instream, fout);
 				// The caller's input stream is closed here after copying. On failure the message is
-				// printed and the failure is passed on, so the caller does not report a file that
-				// was not written; neither stream is closed.
+				// printed, both streams are closed and the failure is passed on, so the caller does
+				// not report a file that was not written.
 				instream.close();
 				fout.flush();
 				fout.close();
@@ -242,6 +243,11 @@ public partial class MyHttpClient : java.lang.Object
 			catch (Exception e)
 			{
 				java.lang.System.@out.println(java.lang.Throwable.instancehelper_getMessage(e));
+				if (fout != null)
+				{
+					fout.close();
+				}
+				instream.close();
 				throw;
 			}
 

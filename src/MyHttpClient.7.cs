@@ -48,7 +48,7 @@ public partial class MyHttpClient : java.lang.Object
             else
                 ((java.util.List)arrayList).add((object)new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, (string)null));
 
-            CQConnectorUtil.WriteStringToLog("{SetFMDependencyProperty} BasicNameValuePair " + (dependents != null ? dependents.ToString() : "null"));
+            CQConnectorUtil.WriteStringToLog("{SetFMDependencyProperty} BasicNameValuePair " + (dependents != null ? string.Join(", ", dependents) : "null"));
 
             UrlEncodedFormEntity urlEncodedFormEntity = new UrlEncodedFormEntity((java.util.List)arrayList, "UTF-8");
             ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)urlEncodedFormEntity);

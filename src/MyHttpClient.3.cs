@@ -53,10 +53,10 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 			text2 = text2 + "?" + URLEncodedUtils.format((List)parameters, "utf-8");
 			text = text2;
 			HttpGet httpGet = new HttpGet(text2);
-			// A non-null pair means this path and URL already have a cached result, so it is
+			// A pair holding a list means this path and URL already have a cached result, so it is
 			// returned without any network call.
 			CustomPair customPair = CQConnectorInterface.addToCache(path, text2);
-			if (customPair != null)
+			if (customPair != null && customPair.value != null)
 			{
 				return customPair.value;
 			}
@@ -155,9 +155,9 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 			CQConnectorUtil.WriteStackToLog(ex2);
 		}
 		// Reached on a bad status, a success with no entity, or an exception. The empty or partial
-		// list is still written to the cache.
+		// list is returned but not cached, so the next call asks the server again.
 		CQConnectorUtil.EndTime(cqStopWatch, Throwable.instancehelper_getStackTrace(new Exception())[0].getMethodName());
-		CQConnectorInterface.updateWithResponse(path, text, false, arrayList);
+		CQConnectorInterface.updateWithResponse(path, text, false, null);
 		return arrayList;
 }
 
@@ -384,7 +384,7 @@ public static bool SetNodeVersionLabelHttp(string cmsSession, string nodeName, s
 
 /// <summary>
 /// Sends a WebDAV LABEL request that sets label on nodeName. On success it returns the value of the
-/// LOCK_TOKEN_HEADER header, otherwise it returns null.
+/// LOCK_TOKEN_HEADER header, or "" when the answer has none, otherwise it returns null.
 /// </summary>
 [MethodImpl(MethodImplOptions.NoInlining)]
 [LineNumberTable(new byte[]
@@ -407,8 +407,8 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 		// The node path is appended to the WebDAV root, as LOCK and UNLOCK build theirs, and
 		// encoded with encodeQuery.
 		MyHttpClient.LabelMethod labelMethod = new MyHttpClient.LabelMethod(java.net.URI.create(text));
-		// label is placed directly inside the D:label-name element of the request body.
-		string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + label + "</D:label-name></D:set></D:label>";
+		// label is escaped for XML and placed inside the D:label-name element of the request body.
+		string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + System.Security.SecurityElement.Escape(label) + "</D:label-name></D:set></D:label>";
 		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost requestBody" + text2);
 		StringEntity stringEntity = new StringEntity(text2, "UTF-8");
 		((AbstractHttpEntity)stringEntity).setContentType("application/xml");
@@ -441,8 +441,9 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 		{
 			CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is GOOD, code = " + statusCode, nodeName);
 			BufferedHeader firstHeader = (BufferedHeader)((HttpMessage)response).getFirstHeader(LOCK_TOKEN_HEADER);
-			// Strips the angle brackets, so a header value of "<abc>" is returned as "abc".
-			return firstHeader.getValue().Replace("<", "").Replace(">", "");
+			// Strips the angle brackets, so a header value of "<abc>" is returned as "abc". A LABEL
+			// answer normally has no such header; the label is set all the same.
+			return firstHeader == null ? "" : firstHeader.getValue().Replace("<", "").Replace(">", "");
 		}
 		CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is BAD, code = " + statusCode, nodeName);
 	}

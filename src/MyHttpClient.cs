@@ -132,7 +132,9 @@ JSONArray jsonArray = (JSONArray)authorizables;
 for (int i = 0; i < jsonArray.size(); i++) {
 if(jsonArray.get(i) is JSONObject) {
 object jsonObject = jsonArray.get(i);
-if(((JSONObject)jsonObject).containsKey("principal") && ((JSONObject)jsonObject).containsKey("type") && ((JSONObject)jsonObject).containsKey("home")) {
+// The filter also matches authorizables whose names only contain the user's, so the entry must be
+// the user's own; without a user name (single sign-on) the first entry is taken.
+if(((JSONObject)jsonObject).containsKey("principal") && ((JSONObject)jsonObject).containsKey("type") && ((JSONObject)jsonObject).containsKey("home") && (string.IsNullOrEmpty(username) || username.Equals(((JSONObject)jsonObject).get("principal")?.ToString(), StringComparison.OrdinalIgnoreCase))) {
 object principal = ((JSONObject)jsonObject).get("principal");
 object type = ((JSONObject)jsonObject).get("type");
 object home = ((JSONObject)jsonObject).get("home");
@@ -260,7 +262,8 @@ catch (System.Exception e) {
 CQConnectorUtil.WriteStackToLog(e);
 }
 java.util.ArrayList lockTokenList = new java.util.ArrayList(java.util.Arrays.asList(new object[] { dashno }));
-CQConnectorInterface.updateWithResponse(path, userNamepath, false, lockTokenList);
+// A failed lookup leaves dashno at null:null and is not cached, so the next call asks again.
+CQConnectorInterface.updateWithResponse(path, userNamepath, false, dashno.Equals(CQConnectorUtil.NULLSTRING + CQConnectorUtil.OWNERSTATUSSEPARATOR + CQConnectorUtil.NULLSTRING) ? null : lockTokenList);
 return dashno;
 }
 public static void LogoutHttpClient(string cmsSession)

@@ -154,8 +154,9 @@ namespace com.adobe.eacp.connectors.cqconnector
         }
 
         /// <summary>
-        /// Dependents from the API are appended to the list each time this runs with fetching
-        /// enabled. The list is returned even when the API reports failure.
+        /// Dependents from the API replace the list each time this runs with fetching enabled, so
+        /// those read while parsing are not listed twice. The list is returned even when the API
+        /// reports failure.
         /// </summary>
         public virtual java.util.List getFmDependents()
         {
@@ -170,6 +171,7 @@ namespace com.adobe.eacp.connectors.cqconnector
                 if (status1 == 1)
                 {
                     this.usedApiForDependats = true;
+                    this.fmDependents.clear();
                     for (int index = 0; index < fmDependants.size(); index++)
                     {
                         this.fmDependents.add(fmDependants.get(index));
@@ -654,10 +656,15 @@ namespace com.adobe.eacp.connectors.cqconnector
         }
 
         /// <summary>
-        /// Fetches again on every call, unlike ensureInit.
+        /// Fetches again on every call, unlike ensureInit. The lists are emptied and the flags that
+        /// parsing only ever switches on are cleared first, so the new answer replaces the old.
         /// </summary>
         public virtual void forceInit()
         {
+            this.children.clear();
+            this.fmPreference.clear();
+            this.fmDependents.clear();
+            this.ce = this.lockable = this.versionable = false;
             this.getNodeInfo();
         }
 

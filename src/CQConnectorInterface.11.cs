@@ -472,10 +472,10 @@ public partial class CQConnectorInterface
             CQConnectorUtil.WriteStringToLog("{ShowResult} Node allows DAM", nodePath, true);
 
             predicates.append("orderby=path&"); // arrange hits based on path in current version search results
-            // The path and search text are appended as they are, without escaping, so characters
-            // like "&" or "=" in them change the query string.
-            predicates.append("path=" + cqNode.getPath() + "&");
-            predicates.append("fulltext=" + searchString + "&");
+            // The path and search text are escaped, so characters like "&" or "=" in them stay in
+            // their values.
+            predicates.append("path=" + URIUtils.urlEncode(cqNode.getPath()).Replace("+", "%20") + "&");
+            predicates.append("fulltext=" + URIUtils.urlEncode(searchString).Replace("+", "%20") + "&");
             // A limit of -1 with offset 0 asks for every hit in a single page.
             predicates.append("p.limit=-1&");//all results
             predicates.append("p.offset=0");//starts search at 0

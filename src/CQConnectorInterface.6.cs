@@ -36,8 +36,8 @@ namespace com.adobe.eacp.connectors.cqconnector;
                     CQConnectorUtil.WriteStringToLog("{ShowResult} Get Parent", localPath, true);
                 }
 
-                // The query parameters are joined with "&". The path is added without encoding, so
-                // a path that contains "&" or "=" breaks the query.
+                // The query parameters are joined with "&". The path is escaped, so a path that
+                // contains "&" or "=" stays one value.
                 builder.append("p.hitwriter=full&");
 
                 CQConnectorUtil.WriteStringToLog("{ShowResult} Node allows DAM", localPath);
@@ -49,7 +49,7 @@ namespace com.adobe.eacp.connectors.cqconnector;
                 CQConnectorUtil.WriteStringToLog("{ShowResult} Node allows DAM", localPath, true);
 
                 builder.append("orderby=path&");
-                builder.append("path=" + cqNode.getPath() + "&");
+                builder.append("path=" + URIUtils.urlEncode(cqNode.getPath()).Replace("+", "%20") + "&");
                 // A limit of -1 together with offset 0 asks for every hit in one response, with no
                 // paging, so a large folder comes back in a single reply.
                 builder.append("p.limit=-1&");

@@ -190,7 +190,7 @@ public partial class CQConnectorInterface : java.lang.Object
             {
                 Element element = (Element)matchingNodes.item(0);
                 string value = element.getAttribute(attribute);
-                queryBuilder.append($"{queryPrefix}={value}&");
+                queryBuilder.append($"{queryPrefix}={URIUtils.urlEncode(value).Replace("+", "%20")}&");
                 return;
             }
             

@@ -184,12 +184,13 @@ public partial class MyHttpClient : java.lang.Object
 			java.net.URL url = new java.net.URL(querystr);
 			string query = url.getQuery();
 			// The URI constructor quotes what is illegal in each part, so the query is handed to it
-			// as it is and reaches the server encoded once.
+			// as it is and reaches the server encoded once. It also quotes the '%' of an octet a
+			// caller escaped in a value ("%26" for '&'); such octets are put back in the query.
 			string newquery = query;
 			URI uri = new URI(url.getProtocol(), url.getUserInfo(), url.getHost(), url.getPort(), url.getPath(), newquery, url.getRef());
-			url = uri.toURL();
-			CQConnectorUtil.WriteStringToLog("Encoded URL:" + ((object)url).ToString());
-			return ((object)url).ToString();
+			string encoded = newquery == null ? ((object)uri.toURL()).ToString() : ((object)uri.toURL()).ToString().Replace("?" + uri.getRawQuery(), "?" + java.lang.String.instancehelper_replaceAll(uri.getRawQuery(), "%25([0-9a-fA-F]{2})", "%$1"));
+			CQConnectorUtil.WriteStringToLog("Encoded URL:" + encoded);
+			return encoded;
 		}
 		catch (Exception ex)
 		{

@@ -117,7 +117,7 @@ return false;
 }
 public static string GetPreferenceNodePath(string cmsSession, string username)
 {
-string nodeuri = "/bin/security/authorizables.json?filter=" + username;
+string nodeuri = "/bin/security/authorizables.json?filter=" + URIUtils.urlEncode(username ?? "").Replace("+", "%20");
 string userNodePath = null;
 try {
 CQConnectorUtil.WriteStringToLog("Trying to get user preference node", "nodeuri");

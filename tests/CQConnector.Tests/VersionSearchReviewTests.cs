@@ -113,7 +113,7 @@ public class VersionSearchReviewTests
     // Three DAM files in /content/dam/<folder>, one more in its sub folder.
     static void SearchData(CQConnectorInterface cq, string s, string area, string folder)
     {
-        Upload(cq, s, area, "/content/dam", folder, "a.txt", "alpha report", "b.txt", "beta report", "c.png", "PNGDATA alpha",
+        Upload(cq, s, area, "/content/dam", folder, "a.txt", "alpha report", "b.txt", "beta report R&D", "c.png", "PNGDATA alpha",
             "t.xml", "<topic audience=\"expert\"><title>alpha</title></topic>");
         Upload(cq, s, area, "/content/dam/" + folder, "sub", "d.txt", "alpha delta", "u.xml", "<topic audience=\"novice\"/>");
     }
@@ -127,6 +127,7 @@ public class VersionSearchReviewTests
         SearchData(cq, "s21", area, "f21");
         Assert.Equal(new[] { "/content/dam/f21/a.txt", "/content/dam/f21/c.png", "/content/dam/f21/sub/d.txt", "/content/dam/f21/t.xml" },
             Paths(cq.CRXNodeShowResult("s21", "/content/dam/f21", "alpha")));
+        Assert.Equal(new[] { "/content/dam/f21/b.txt" }, Paths(cq.CRXNodeShowResult("s21", "/content/dam/f21", "R&D")));
     }
 
     [Fact]
@@ -138,7 +139,7 @@ public class VersionSearchReviewTests
         SearchData(cq, "s21r", area, "f21r");
         server.ClearLog();
         Assert.Equal(new[] { "/content/dam/f21r/a.txt", "/content/dam/f21r/b.txt" }, Paths(cq.CRXNodeShowResult("s21r", "/content/dam/f21r/b.txt", "report")));
-        Assert.Contains(server.Log, l => l.StartsWith("GET /bin/querybuilder.json?") && l.Contains("&path=/content/dam/f21r&fulltext=report&"));
+        Assert.Contains(server.Log, l => l.StartsWith("GET /bin/querybuilder.json?") && l.Contains("&path=%2Fcontent%2Fdam%2Ff21r&fulltext=report&"));
         Assert.Null(cq.CRXNodeShowResult("s21r", "/content/dam/f21r", "nothinglikethis"));
         server.ClearLog();
         Assert.Null(cq.CRXNodeShowResult("s21r", "/content/dam/f21r", null));

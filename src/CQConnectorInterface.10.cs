@@ -276,7 +276,7 @@ public partial class CQConnectorInterface
 				// The path comes from the first file relative to the working directory. An empty
 				// result or one starting with ".." means the file lies outside that directory and
 				// cannot be mapped to a node. For example, C:\w\content\a.docx under C:\w gives
-				// content\a.docx, which becomes content/a.docx below.
+				// \content\a.docx, which becomes /content/a.docx below.
 				path = CQConnectorUtil.getRelativePath(((CQFileNode)files.get(0)).getFile(), curDirPath, "\\");
 				CQConnectorUtil.WriteStringToLog("{CRXNodeCheckin} filenodepath " + path);
 				if (path == null || path.Length == 0 || path.StartsWith("..", StringComparison.Ordinal))

@@ -707,7 +707,7 @@ public class CQConnectorUtil : java.lang.Object
 		OauthDetails.host = settingval.host;
 		OauthDetails.port = settingval.port;
 		OauthDetails.protocol = settingval.protocol;
-		OauthDetails.ck = settingval.ck;
+		OauthDetails.cookieStore = settingval.cookieStore;
 		// Frame 0 of a fresh exception's stack trace is this method, so its own name is used as
 		// the label for the timing line.
 		EndTime(stopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());

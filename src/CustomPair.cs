@@ -22,7 +22,7 @@ public class CustomPair : object
 	public string host;
 	public string port;
 	public string protocol;
-	public CookieStore ck;
+	public CookieStore cookieStore;
 
 	/// <summary>
 	/// Strings start empty rather than null, but value and tokenurl stay null, as does the cookie
@@ -43,6 +43,6 @@ public class CustomPair : object
 		host = "";
 		port = "";
 		protocol = "";
-		ck = null;
+		cookieStore = null;
 	}
 }

@@ -306,14 +306,13 @@ public class CQConnectorUtil : java.lang.Object
 		}
 	}
 
-	public static void EndTimeF(CQStopWatch cq, string funcname)
+	public static void EndTimeF(CQStopWatch stopWatch, string funcname)
 	{
-		if (cq != null)
+		if (stopWatch != null)
 		{
 			try
 			{
-				double elapsed = (double)cq.elapsedTime();
-				string text = java.lang.Double.toString(elapsed);
+				string text = java.lang.Double.toString(stopWatch.elapsedTime());
 				AlwaysWriteStringToLog(new java.lang.StringBuilder().append(funcname).append("elapsed time :: ").append(text).toString());
 			}
 			catch (System.Exception t)
@@ -337,8 +336,7 @@ public class CQConnectorUtil : java.lang.Object
 		{
 			return null;
 		}
-		CQStopWatch result = new CQStopWatch();
-		return result;
+		return new CQStopWatch();
 	}
 
 	/// <summary>
@@ -361,16 +359,15 @@ public class CQConnectorUtil : java.lang.Object
 		}
 	}
 
-	public static void EndTime(CQStopWatch cq, string funcname)
+	public static void EndTime(CQStopWatch stopWatch, string funcname)
 	{
 		if (DEBUGLOGGING)
 		{
-			if (cq != null)
+			if (stopWatch != null)
 			{
 				try
 				{
-					double elapsed = (double)cq.elapsedTime();
-					string text = java.lang.Double.toString(elapsed);
+					string text = java.lang.Double.toString(stopWatch.elapsedTime());
 					WriteStringToLog(new java.lang.StringBuilder().append(funcname).append("elapsed time :: ").append(text).toString());
 				}
 				catch (System.Exception t)
@@ -618,12 +615,12 @@ public class CQConnectorUtil : java.lang.Object
 		return calendar.getTime();
 	}
 
-	private static void writeStringToFile(string fileNames, string data)
+	private static void writeStringToFile(string fileName, string data)
 	{
 		// The file name is re-derived on each write, so a process that runs past midnight moves to
 		// the next day's log file.
 		SetCurrentDateandDate();
-		logFile = new java.io.File(fileNames);
+		logFile = new java.io.File(fileName);
 		try
 		{
 			// The lock is taken on the class, so appends from two threads never interleave. Each
@@ -782,8 +779,7 @@ public class CQConnectorUtil : java.lang.Object
 				// so non-default encodings may decode incorrectly. Any failure, including a missing
 				// file, returns null; the stream is closed either way.
 				java.nio.MappedByteBuffer mappedByteBuffer = channel.map(java.nio.channels.FileChannel.MapMode.READ_ONLY, 0L, channel.size());
-				string text = java.nio.charset.Charset.defaultCharset().decode(mappedByteBuffer).toString();
-				result = text;
+				result = java.nio.charset.Charset.defaultCharset().decode(mappedByteBuffer).toString();
 			}
 			finally
 			{

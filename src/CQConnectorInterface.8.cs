@@ -421,12 +421,12 @@ public partial class CQConnectorInterface : java.lang.Object
     
     private string getCmsFilePathFromFilePath(string cmsSession, string filePath)
     {
-        java.util.HashMap sessionUserAreaList = CQConnectorUtil.m_sessionUserAreaList;
+        java.util.HashMap sessionUserAreaList = CQConnectorUtil.m_sessionUserAreaMap;
         
         // The return value is "" whenever the path is outside the session's user area.
         if (java.lang.String.instancehelper_startsWith(filePath, (string)sessionUserAreaList.get(cmsSession)))
         {
-            string cmsPath = java.lang.String.instancehelper_substring(filePath, java.lang.String.instancehelper_length((string)CQConnectorUtil.m_sessionUserAreaList.get(cmsSession)));
+            string cmsPath = java.lang.String.instancehelper_substring(filePath, java.lang.String.instancehelper_length((string)CQConnectorUtil.m_sessionUserAreaMap.get(cmsSession)));
             cmsPath = java.lang.String.instancehelper_replace(cmsPath, '\\', '/');
             string[] parts = null;
             parts = java.lang.String.instancehelper_split(cmsPath, "/");

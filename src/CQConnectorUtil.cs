@@ -16,7 +16,7 @@ public class CQConnectorUtil : java.lang.Object
 
 	internal static java.util.HashMap m_sessionConnNameMap;
 
-	internal static java.util.HashMap m_sessionUserAreaList;
+	internal static java.util.HashMap m_sessionUserAreaMap;
 
 	internal static java.util.HashMap m_sessionCustomPackageInstalledMap;
 
@@ -229,11 +229,11 @@ public class CQConnectorUtil : java.lang.Object
 		string pathname;
 		if (CQConnectorInterface.isMainServer)
 		{
-			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaList.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("\\").append(CQConnectorInterface.m_fmprocid).toString();
+			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaMap.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("\\").append(CQConnectorInterface.m_fmprocid).toString();
 		}
 		else
 		{
-			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaList.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).toString();
+			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaMap.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).toString();
 		}
 		return new java.io.File(pathname);
 	}
@@ -299,7 +299,7 @@ public class CQConnectorUtil : java.lang.Object
 		}
 		java.io.File dir = new java.io.File(pathname);
 		m_sessionConnNameMap.put(cmsSession, Name);
-		m_sessionUserAreaList.put(cmsSession, area);
+		m_sessionUserAreaMap.put(cmsSession, area);
 		if (!dir.exists())
 		{
 			dir.mkdirs();
@@ -392,11 +392,11 @@ public class CQConnectorUtil : java.lang.Object
 		string pathname;
 		if (CQConnectorInterface.isMainServer)
 		{
-			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaList.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("_viewOnly\\").append(CQConnectorInterface.m_fmprocid).toString();
+			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaMap.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("_viewOnly\\").append(CQConnectorInterface.m_fmprocid).toString();
 		}
 		else
 		{
-			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaList.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("_viewOnly").toString();
+			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaMap.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("_viewOnly").toString();
 		}
 		java.io.File dir = new java.io.File(pathname);
 		if (dir.exists())
@@ -440,11 +440,11 @@ public class CQConnectorUtil : java.lang.Object
 		string pathname;
 		if (CQConnectorInterface.isMainServer)
 		{
-			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaList.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("_viewOnly\\").append(CQConnectorInterface.m_fmprocid).toString();
+			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaMap.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("_viewOnly\\").append(CQConnectorInterface.m_fmprocid).toString();
 		}
 		else
 		{
-			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaList.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("_viewOnly").toString();
+			pathname = new java.lang.StringBuilder().append((string)m_sessionUserAreaMap.get(cmsSession)).append("\\").append((string)m_sessionConnNameMap.get(cmsSession)).append("_viewOnly").toString();
 		}
 		return new java.io.File(pathname);
 	}
@@ -846,7 +846,7 @@ public class CQConnectorUtil : java.lang.Object
 		m_enableLogging = true;
 		m_enableExplicitLockUnlockMenus = false;
 		m_sessionConnNameMap = new java.util.HashMap();
-		m_sessionUserAreaList = new java.util.HashMap();
+		m_sessionUserAreaMap = new java.util.HashMap();
 		m_sessionCustomPackageInstalledMap = new java.util.HashMap();
 		m_sessionIgnoreLockTokensMap = new java.util.HashMap();
 		// m_CurrentDate is still null here, so this initial name is replaced on the first log

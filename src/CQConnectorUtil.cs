@@ -619,7 +619,7 @@ public class CQConnectorUtil : java.lang.Object
 	{
 		// The file name is re-derived on each write, so a process that runs past midnight moves to
 		// the next day's log file.
-		SetCurrentDateandDate();
+		SetCurrentDateAndLogFileName();
 		logFile = new java.io.File(fileName);
 		try
 		{
@@ -651,7 +651,7 @@ public class CQConnectorUtil : java.lang.Object
 		}
 	}
 
-	public static void SetCurrentDateandDate()
+	public static void SetCurrentDateAndLogFileName()
 	{
 		java.text.SimpleDateFormat dateFormat = new java.text.SimpleDateFormat("yyyy-MM-dd");
 		string text = dateFormat.format(java.util.Calendar.getInstance().getTime());
@@ -850,7 +850,7 @@ public class CQConnectorUtil : java.lang.Object
 		m_sessionCustomPackageInstalledMap = new java.util.HashMap();
 		m_sessionIgnoreLockTokensMap = new java.util.HashMap();
 		// m_CurrentDate is still null here, so this initial name is replaced on the first log
-		// write by SetCurrentDateandDate.
+		// write by SetCurrentDateAndLogFileName.
 		fileNameNew = new java.lang.StringBuilder().append(java.lang.System.getenv("APPDATA")).append("\\Adobe\\FrameMaker\\CQ\\cqconnectorj_").append(m_CurrentDate).toString();
 		fileNameOld = new java.lang.StringBuilder().append(java.lang.System.getenv("APPDATA")).append("\\Adobe\\FrameMaker\\CQ\\cqconnectorj").toString();
 		filenameToUse = fileNameOld;

@@ -187,15 +187,15 @@ public class CQXmlParser : object
 					string nodeName = java.lang.String.instancehelper_trim(rootNode.getFirstChild().getNodeValue());
 					CQConnectorUtil.WriteStringToLog("XML PARSE: New node", nodeName);
 
-					ArrayList ar = new ArrayList();
-					for (Node temp = rootNode.getFirstChild(); temp != null; temp = temp.getNextSibling())
+					ArrayList dependents = new ArrayList();
+					for (Node child = rootNode.getFirstChild(); child != null; child = child.getNextSibling())
 					{
-						if (temp.getNodeType() == Node.__Fields.ELEMENT_NODE)
+						if (child.getNodeType() == Node.__Fields.ELEMENT_NODE)
 						{
 							// Literal "%" is escaped to "%25" and "+" to "%2b" before decoding so
 							// only the "%20" spaces are decoded and other characters survive;
 							// "a%20b+c%" becomes "a b+c%".
-							string node = java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_trim(temp.getFirstChild().getNodeValue()), "%20", " "), "%", "%25"), "\\+", "%2b");
+							string node = java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_trim(child.getFirstChild().getNodeValue()), "%20", " "), "%", "%25"), "\\+", "%2b");
 							node = URLDecoder.decode(node, "UTF-8");
 							File myNode = new File(node);
 							// Absolute paths are dropped so dependents stay relative to the node.
@@ -208,12 +208,12 @@ public class CQXmlParser : object
 								CQConnectorUtil.WriteStringToLog("XML PARSE: Dependent added", node);
 								// Backslashes become forward slashes so paths match the server's
 								// separator.
-								ar.add(node.Replace('\\', '/'));
+								dependents.add(node.Replace('\\', '/'));
 							}
 						}
 					}
 					// A node with no accepted dependents is still added, with an empty list.
-					nodeDependency.add(new CQFileNode(nodeName, ar));
+					nodeDependency.add(new CQFileNode(nodeName, dependents));
 				}
 
 			}
@@ -234,7 +234,7 @@ public class CQXmlParser : object
 	{
 		// Groups nodes under the nearest preceding target attribute; each entry pairs that target
 		// with its list of nodes.
-		List lst = new ArrayList();
+		List groups = new ArrayList();
 		File xmlF = new File(xmlFile);
 		if (xmlF.exists())
 		{
@@ -247,7 +247,7 @@ public class CQXmlParser : object
 				Document doc = dBuilder.parse(xmlF);
 
 				NodeList root = doc.getElementsByTagName("node");
-				ArrayList key = new ArrayList();
+				ArrayList nodes = new ArrayList();
 				string lastTarget = "";
 				for (int r = 0; r < root.getLength(); r++)
 				{
@@ -258,24 +258,24 @@ public class CQXmlParser : object
 					{
 						// Closes the previous group when a new target begins; a group with no
 						// nodes is dropped.
-						if (!java.lang.String.instancehelper_isEmpty(lastTarget) && key.size() != 0)
+						if (!java.lang.String.instancehelper_isEmpty(lastTarget) && nodes.size() != 0)
 						{
-							AbstractMap.SimpleEntry entry = new AbstractMap.SimpleEntry(lastTarget, key);
-							lst.add(entry);
+							AbstractMap.SimpleEntry entry = new AbstractMap.SimpleEntry(lastTarget, nodes);
+							groups.add(entry);
 						}
 						lastTarget = target;
-						key = new ArrayList();
+						nodes = new ArrayList();
 					}
 					string nodeName = java.lang.String.instancehelper_trim(rootNode.getFirstChild().getNodeValue());
 					CQConnectorUtil.WriteStringToLog("XML PARSE: New node", nodeName);
 
-					ArrayList ar = new ArrayList();
-					for (Node temp = rootNode.getFirstChild(); temp != null; temp = temp.getNextSibling())
+					ArrayList dependents = new ArrayList();
+					for (Node child = rootNode.getFirstChild(); child != null; child = child.getNextSibling())
 					{
-						if (temp.getNodeType() == Node.__Fields.ELEMENT_NODE)
+						if (child.getNodeType() == Node.__Fields.ELEMENT_NODE)
 						{
 							// As in parseXML, only the "%20" spaces are decoded.
-							string node = java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_trim(temp.getFirstChild().getNodeValue()), "%20", " "), "%", "%25"), "\\+", "%2b");
+							string node = java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_trim(child.getFirstChild().getNodeValue()), "%20", " "), "%", "%25"), "\\+", "%2b");
 							node = URLDecoder.decode(node, "UTF-8");
 							File myNode = new File(node);
 							if (myNode.isAbsolute())
@@ -285,20 +285,20 @@ public class CQXmlParser : object
 							else
 							{
 								CQConnectorUtil.WriteStringToLog("XML PARSE: Dependent added", node);
-								ar.add(node.Replace('\\', '/'));
+								dependents.add(node.Replace('\\', '/'));
 							}
 						}
 					}
 					// Nodes appearing before any target collect in the first list and are
 					// discarded when the first target starts.
-					key.add(new CQFileNode(nodeName, ar));
+					nodes.add(new CQFileNode(nodeName, dependents));
 				}
 
 				// Flushes the last group, which no following target would close.
-				if (!java.lang.String.instancehelper_isEmpty(lastTarget) && key.size() != 0)
+				if (!java.lang.String.instancehelper_isEmpty(lastTarget) && nodes.size() != 0)
 				{
-					AbstractMap.SimpleEntry entry = new AbstractMap.SimpleEntry(lastTarget, key);
-					lst.add(entry);
+					AbstractMap.SimpleEntry entry = new AbstractMap.SimpleEntry(lastTarget, nodes);
+					groups.add(entry);
 				}
 			}
 			catch (Exception x)
@@ -306,7 +306,7 @@ public class CQXmlParser : object
 				CQConnectorUtil.WriteStackToLog(x, xmlFile);
 			}
 		}
-		return lst;
+		return groups;
 	}
 
 	/// <summary>
@@ -325,8 +325,8 @@ public class CQXmlParser : object
 			domFactory.setFeature("http://xml.org/sax/features/external-general-entities", false);
 			domFactory.setFeature("http://xml.org/sax/features/external-parameter-entities", false);
 			DocumentBuilder builder = domFactory.newDocumentBuilder();
-			InputSource VersionXMLInputSource = (new InputSource(new StringReader(packmgr)));
-			Document document = builder.parse(VersionXMLInputSource);
+			InputSource inputSource = new InputSource(new StringReader(packmgr));
+			Document document = builder.parse(inputSource);
 
 			XPath xpath = XPathFactory.newInstance().newXPath();
 			// Takes the version of the first package whose group matches; other packages are

@@ -23,7 +23,7 @@ public sealed class URIParserUtil : java.lang.Object {
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static bool isExcluded(char ch) {
         int code = ch;
-        return (code <= 32 || code >= 127 || EXCLUDED_CHARS.IndexOf(ch) != -1) ? true : false;
+        return code <= 32 || code >= 127 || EXCLUDED_CHARS.IndexOf(ch) != -1;
     }
 
     /// <summary>
@@ -43,7 +43,7 @@ public sealed class URIParserUtil : java.lang.Object {
     })]
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string relativize(URI baseURI, URI toBeRelativizedURI) {
-        if (((object)baseURI == null) || ((object)toBeRelativizedURI == null)) {
+        if (baseURI == null || toBeRelativizedURI == null) {
             return null;
         }
         if (baseURI.isAbsolute() ^ toBeRelativizedURI.isAbsolute()) {
@@ -167,8 +167,8 @@ public sealed class URIParserUtil : java.lang.Object {
                 byte[] bytes = java.lang.String.instancehelper_getBytes(char.IsSurrogatePair(s, i) ? s.Substring(i++, 2) : Character.toString(c), StandardCharsets.UTF_8);
                 for (int j = 0; j < bytes.Length; j++) {
                     stringBuilder.append('%');
-                    stringBuilder.append("0123456789abcdef"[bytes[j] >> 4]);
-                    stringBuilder.append("0123456789abcdef"[bytes[j] & 0xF]);
+                    stringBuilder.append(HEX_DIGITS[bytes[j] >> 4]);
+                    stringBuilder.append(HEX_DIGITS[bytes[j] & 0xF]);
                 }
             } else {
                 stringBuilder.append(c);

@@ -92,11 +92,11 @@ public sealed class URIUtils : java.lang.Object {
         159, 100, 98, 104, 157, 130, 135
     })]
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static string DecodeBase64EncodedString(string baseURIencoded) {
+    public static string DecodeBase64EncodedString(string encoded) {
         // Failures raised as Java exceptions are logged and return an empty string; other
         // exceptions propagate.
         try {
-            return org.apache.jackrabbit.util.Base64.decode(baseURIencoded);
+            return org.apache.jackrabbit.util.Base64.decode(encoded);
         } catch (System.Exception ex) {
             java.lang.Exception e = ByteCodeHelper.MapException<java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
             if ((object)e == null) {

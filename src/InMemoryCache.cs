@@ -86,13 +86,12 @@ public class InMemoryCache
    /// </summary>
    public virtual void UpdateQueueObjectWithResponse( string nodepath ,  string Uri,  bool val1, List values)
          {
-            int val = (val1 == true ? 1 : 0);
             int hashOfIncommingMsg = getHash(nodepath,Uri);
             
             if(hashSet.contains(Integer.valueOf(hashOfIncommingMsg))){
                CustomPair currentqueuenodeobject =  (CustomPair)doublyQueue.get(Integer.valueOf(hashOfIncommingMsg));
                if (!string.Equals(currentqueuenodeobject.keyS, nodepath) || !string.Equals(currentqueuenodeobject.valueS, Uri)) return;
-               currentqueuenodeobject.key = val != 0;
+               currentqueuenodeobject.key = val1;
                currentqueuenodeobject.value = values;
                doublyQueue.put(Integer.valueOf(hashOfIncommingMsg),currentqueuenodeobject);
             }
@@ -115,8 +114,7 @@ public class InMemoryCache
 
          public virtual int getHash( string nodepath, string Uri)
          {
-            string ss =  nodepath + "_" + Uri;
-            return java.lang.String.instancehelper_hashCode(ss);
+            return java.lang.String.instancehelper_hashCode(nodepath + "_" + Uri);
          }
 
        private  CustomPair FindLasstEntryWithArrayMethod()
@@ -124,7 +122,7 @@ public class InMemoryCache
             if (!doublyQueue.isEmpty() && doublyQueue.size() > 0) {
                // Copies all entries to an array and takes the eldest one: the map keeps insertion
                // order, so the least recently added entry comes first.
-               return  (CustomPair)((Map.Entry)((object[]) doublyQueue.entrySet().toArray())[0]).getValue();
+               return  (CustomPair)((Map.Entry)doublyQueue.entrySet().toArray()[0]).getValue();
             }
             return null;
          }

@@ -22,7 +22,7 @@ public class InMemoryCache
                 // Evicts one entry only when the map size equals the capacity exactly.
                 if (!doublyQueue.isEmpty() && doublyQueue.size() > 0 && doublyQueue.size() == CACHE_SIZE) {
                   // remove the eldest
-                  CustomPair LruInCacheObject  =  FindLasstEntryWithArrayMethod();
+                  CustomPair LruInCacheObject  =  FindEldestEntryWithArrayMethod();
                   if(LruInCacheObject != null){
                      CQConnectorUtil.WriteStringToLog("REMOVING FROM CACHE SINCE FULL" + LruInCacheObject.keyS + " = " + LruInCacheObject.valueS + " ," + LruInCacheObject.ecpochTime);
                      doublyQueue.remove(Integer.valueOf(LruInCacheObject.valueI));
@@ -117,7 +117,7 @@ public class InMemoryCache
             return java.lang.String.instancehelper_hashCode(nodepath + "_" + Uri);
          }
 
-       private  CustomPair FindLasstEntryWithArrayMethod()
+       private  CustomPair FindEldestEntryWithArrayMethod()
          {
             if (!doublyQueue.isEmpty() && doublyQueue.size() > 0) {
                // Copies all entries to an array and takes the eldest one: the map keeps insertion

@@ -14,8 +14,8 @@ namespace com.adobe.eacp.connectors.cqconnector
     public class CQNode : java.lang.Object
     {
         private javax.jcr.Node node;
-        private bool cd;
-        private bool ce;
+        private bool checkedOut;
+        private bool checkedOutByCurrentUser;
         private bool init;
         private bool lockable;
         private bool versionable;
@@ -51,7 +51,7 @@ namespace com.adobe.eacp.connectors.cqconnector
             this.nodePath = nodePath;
             this.userId = userId;
 
-            this.cd = this.ce = false;
+            this.checkedOut = this.checkedOutByCurrentUser = false;
             this.lockOwner = null;
             this.usedApiForDependats = false;
 
@@ -85,7 +85,7 @@ namespace com.adobe.eacp.connectors.cqconnector
             this.nodePath = nodePath;
             this.userId = userId;
 
-            this.cd = this.ce = false;
+            this.checkedOut = this.checkedOutByCurrentUser = false;
             this.lockOwner = null;
             this.usedApiForDependats = false;
 
@@ -127,7 +127,7 @@ namespace com.adobe.eacp.connectors.cqconnector
         public virtual bool isCheckedOutByCurrentUser()
         {
             ensureInit();
-            return this.ce;
+            return this.checkedOutByCurrentUser;
         }
 
         public virtual String getPath()
@@ -138,7 +138,7 @@ namespace com.adobe.eacp.connectors.cqconnector
         public virtual bool isCheckedOut()
         {
             ensureInit();
-            return this.cd;
+            return this.checkedOut;
         }
 
         public virtual String getName()
@@ -163,12 +163,11 @@ namespace com.adobe.eacp.connectors.cqconnector
             ensureInit();
             if (this.updateDependants)
             {
-                CustomPair Status1AndFmDependents = CQConnectorInterface.CheckandGetFMDependants(this.cmsSession, this.nodePath);
+                CustomPair statusAndFmDependents = CQConnectorInterface.CheckandGetFMDependants(this.cmsSession, this.nodePath);
                 // The pair's key is the API success flag and its value is the dependents list.
-                int status1 = (Status1AndFmDependents.key ? 1 : 0);
-                java.util.List fmDependants = (java.util.List)Status1AndFmDependents.value;
+                java.util.List fmDependants = statusAndFmDependents.value;
 
-                if (status1 == 1)
+                if (statusAndFmDependents.key)
                 {
                     this.usedApiForDependats = true;
                     this.fmDependents.clear();
@@ -272,12 +271,12 @@ namespace com.adobe.eacp.connectors.cqconnector
 
         public virtual void setCheckOut(bool value)
         {
-            this.cd = value;
+            this.checkedOut = value;
         }
 
         public virtual void setCheckedOutByCurrentUser(bool value)
         {
-            this.ce = value;
+            this.checkedOutByCurrentUser = value;
         }
 
         public virtual bool isLockable()
@@ -406,7 +405,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 
             // Checked out only when jcr:isCheckedOut reads "true" in any letter case. A missing
             // property means not checked out.
-            this.cd = isCheckedOut != null && isCheckedOut.Equals("true", StringComparison.OrdinalIgnoreCase);
+            this.checkedOut = isCheckedOut != null && isCheckedOut.Equals("true", StringComparison.OrdinalIgnoreCase);
 
             this.nodeType = this.getStringProperty(jsonObject, CQConnectorInterface.JCR_PRIMARY_TYPE);
             this.setCreated(this.getStringProperty(jsonObject, CQConnectorInterface.JCR_CREATED));
@@ -476,11 +475,10 @@ namespace com.adobe.eacp.connectors.cqconnector
                 // is added as one entry.
                 if (this.updateDependants)
                 {
-                    CustomPair Status1AndFmDependents = CQConnectorInterface.CheckandGetFMDependants(this.cmsSession, parentNodePath);
-                    int status1 = (Status1AndFmDependents.key ? 1 : 0);
-                    java.util.List fmDependants = (java.util.List)Status1AndFmDependents.value;
+                    CustomPair statusAndFmDependents = CQConnectorInterface.CheckandGetFMDependants(this.cmsSession, parentNodePath);
+                    java.util.List fmDependants = statusAndFmDependents.value;
 
-                    if (status1 == 1)
+                    if (statusAndFmDependents.key)
                     {
                         this.usedApiForDependats = true;
                         for (int index = 0; index < fmDependants.size(); index++)
@@ -520,7 +518,7 @@ namespace com.adobe.eacp.connectors.cqconnector
             String fileStatus = CQConnectorUtil.EMPTYSTRING;
             // The owner and status from the server replace the JSON lock state only when the reply
             // splits into exactly two parts. Neither part may be the null marker, and the owner
-            // may not be empty. Only the locked status sets cd and lockOwner; any other status
+            // may not be empty. Only the locked status sets checkedOut and lockOwner; any other status
             // leaves the JSON values as they are.
             if (CQConnectorInterface.CQIsCustomPackageInstalled(this.cmsSession))
             {
@@ -535,7 +533,7 @@ namespace com.adobe.eacp.connectors.cqconnector
                     fileStatus = ownerStatusArr[1];
                     if (fileStatus.Equals(CQConnectorUtil.FILELOCKEDSTRING))
                     {
-                        this.cd = true;
+                        this.checkedOut = true;
                         this.lockOwner = ownerName;
                     }
                 }
@@ -552,14 +550,14 @@ namespace com.adobe.eacp.connectors.cqconnector
                 {
                     if (this.lockOwner.Equals(this.userId))
                     {
-                        this.ce = true;
+                        this.checkedOutByCurrentUser = true;
                     }
-                    this.cd = true;
+                    this.checkedOut = true;
                 }
                 else
                 {
                     // Path is not checked out
-                    this.cd = false;
+                    this.checkedOut = false;
                 }
             }
             else
@@ -567,9 +565,9 @@ namespace com.adobe.eacp.connectors.cqconnector
                 // We are checked out by someone, IF we were checked out when we came in here
                 // and the person who checked us out is me, THEN I am checked out by me
 
-                if (this.cd == true && this.lockOwner != null && this.lockOwner.Equals(this.userId))
+                if (this.checkedOut && this.lockOwner != null && this.lockOwner.Equals(this.userId))
                 {
-                    this.ce = true;
+                    this.checkedOutByCurrentUser = true;
                 }
             }
 
@@ -664,7 +662,7 @@ namespace com.adobe.eacp.connectors.cqconnector
             this.children.clear();
             this.fmPreference.clear();
             this.fmDependents.clear();
-            this.ce = this.lockable = this.versionable = false;
+            this.checkedOutByCurrentUser = this.lockable = this.versionable = false;
             this.getNodeInfo();
         }
 

@@ -158,11 +158,11 @@ public partial class MyHttpClient
             string versionJson = GetMetaDataInfoAsString(cmsSession, new StringBuilder().append(nodePath).append(".version.json").toString());
             CQConnectorUtil.WriteStringToLog(new StringBuilder().append("VersionJson:").append(versionJson).toString());
             JSONParser jsonParser = new JSONParser();
-            global::System.Object val1 = jsonParser.parse(versionJson);
+            global::System.Object parsed = jsonParser.parse(versionJson);
 
             // A reply whose top level is not a JSON object fails this cast. The exception is
             // logged, and the method returns null.
-            JSONObject jsonobj = (JSONObject)val1;
+            JSONObject jsonobj = (JSONObject)parsed;
 
             global::System.Object obj = ((HashMap)jsonobj).get((object)"versions");
             if (obj is JSONArray)
@@ -173,10 +173,10 @@ public partial class MyHttpClient
                 {
                     if (((ArrayList)jsonArray).get(index) is JSONObject)
                     {
-                        global::System.Object val2 = ((ArrayList)jsonArray).get(index);
-                        if (((HashMap)(JSONObject)val2).containsKey((object)"renditionsPath"))
+                        global::System.Object version = jsonArray.get(index);
+                        if (((JSONObject)version).containsKey("renditionsPath"))
                         {
-                            result = Object.instancehelper_toString((object)((HashMap)(JSONObject)val2).get((object)"renditionsPath"));
+                            result = Object.instancehelper_toString(((JSONObject)version).get("renditionsPath"));
                             CQConnectorUtil.WriteStringToLog(new StringBuilder().append("versionRenditionPath:").append(result).toString());
                             break;
                         }
@@ -202,21 +202,21 @@ public partial class MyHttpClient
     public static List GetAnyVersionCommentsNodePath(string cmsSession, string nodePath)
     {
         string versionComment = (string)null;
-        ArrayList arrayList = (ArrayList)null;
+        ArrayList comments = null;
         try
         {
             string versionJson = GetMetaDataInfoAsString(cmsSession, new StringBuilder().append(nodePath).append(".version.json").toString());
             CQConnectorUtil.WriteStringToLog(new StringBuilder().append("VersionJson:").append(versionJson).toString());
             JSONParser jsonParser = new JSONParser();
-            global::System.Object val1 = jsonParser.parse(versionJson);
+            global::System.Object parsed = jsonParser.parse(versionJson);
 
-            JSONObject jsonobj = (JSONObject)val1;
+            JSONObject jsonobj = (JSONObject)parsed;
 
             global::System.Object obj = ((HashMap)jsonobj).get((object)"versions");
             // The list is created only after parsing succeeds. A parse failure or a non-object
             // reply therefore returns null, while a reply without a "versions" array returns an
             // empty list.
-            arrayList = new ArrayList();
+            comments = new ArrayList();
             if (obj is JSONArray)
             {
                 JSONArray jsonArray = (JSONArray)obj;
@@ -225,13 +225,13 @@ public partial class MyHttpClient
                 {
                     if (((ArrayList)jsonArray).get(index) is JSONObject)
                     {
-                        global::System.Object val2 = ((ArrayList)jsonArray).get(index);
-                        if (((HashMap)(JSONObject)val2).containsKey((object)"comment"))
+                        global::System.Object version = jsonArray.get(index);
+                        if (((JSONObject)version).containsKey("comment"))
                         {
-                            versionComment = Object.instancehelper_toString((object)((HashMap)(JSONObject)val2).get((object)"comment"));
-                            string versionId = Object.instancehelper_toString((object)((HashMap)(JSONObject)val2).get((object)"id"));
+                            versionComment = Object.instancehelper_toString(((JSONObject)version).get("comment"));
+                            string versionId = Object.instancehelper_toString(((JSONObject)version).get("id"));
                             CQConnectorUtil.WriteStringToLog(new StringBuilder().append("comment:").append(versionComment).append("id ").append(versionId).toString());
-                            ((List)arrayList).add((object)new BasicNameValuePair(versionComment, versionId));
+                            comments.add(new BasicNameValuePair(versionComment, versionId));
                         }
                     }
                 }
@@ -244,7 +244,7 @@ public partial class MyHttpClient
                 throw;
             CQConnectorUtil.WriteStackToLog(e);
         }
-        return (List)arrayList;
+        return comments;
     }
 
     /// <summary>
@@ -258,20 +258,20 @@ public partial class MyHttpClient
         CQStopWatch stopWatch = CQConnectorUtil.StartTime();
         CloseableHttpClient client = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getClient();
         HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getTargetHost();
-        ArrayList arrayList1 = new ArrayList();
+        ArrayList dependents = new ArrayList();
         string url;
         string uri = url = "";
         try
         {
-            string uri1 = encodeQuery(new StringBuilder().append((object)targetHost.toURI()).append("/bin/publishlistener").toString());
-            ArrayList arrayList2 = new ArrayList();
-            arrayList2.add((object)new BasicNameValuePair("operation", "visit"));
-            arrayList2.add((object)new BasicNameValuePair("traverse", "DIRECTNONKEYEDREFS"));
-            arrayList2.add((object)new BasicNameValuePair("root", path));
-            arrayList2.add((object)new BasicNameValuePair("visitor", "path"));
+            string serviceUri = encodeQuery(new StringBuilder().append(targetHost.toURI()).append("/bin/publishlistener").toString());
+            ArrayList parameters = new ArrayList();
+            parameters.add(new BasicNameValuePair("operation", "visit"));
+            parameters.add(new BasicNameValuePair("traverse", "DIRECTNONKEYEDREFS"));
+            parameters.add(new BasicNameValuePair("root", path));
+            parameters.add(new BasicNameValuePair("visitor", "path"));
             // The full query string is the cache key. The same root path always yields the same
             // key, because the parameters are added in a fixed order.
-            url = uri = new StringBuilder().append(uri1).append("?").append(URLEncodedUtils.format(arrayList2, "utf-8")).toString();
+            url = uri = new StringBuilder().append(serviceUri).append("?").append(URLEncodedUtils.format(parameters, "utf-8")).toString();
             // A cached answer, when present, is returned before any request is sent. The stopwatch
             // is not ended on this path.
             CustomPair pair = CQConnectorInterface.addToCache(path, uri);
@@ -305,14 +305,14 @@ public partial class MyHttpClient
                 HttpEntity entity = response.getEntity();
                 if (entity != null)
                 {
-                    string str = EntityUtils.toString(entity, "UTF-8");
-                    CQConnectorUtil.WriteStringToLog(new StringBuilder().append("HTTP GetAllDependantsByBFS Response = ").append(str).toString());
-                    // The body has already been read into str, so this consume only releases the
+                    string body = EntityUtils.toString(entity, "UTF-8");
+                    CQConnectorUtil.WriteStringToLog(new StringBuilder().append("HTTP GetAllDependantsByBFS Response = ").append(body).toString());
+                    // The body has already been read into a string, so this consume only releases the
                     // connection.
                     EntityUtils.consume(entity);
                     JSONParser jsonParser = new JSONParser();
-                    global::System.Object val1 = jsonParser.parse(str);
-                    JSONObject jsonobj = (JSONObject)val1;
+                    global::System.Object parsed = jsonParser.parse(body);
+                    JSONObject jsonobj = (JSONObject)parsed;
                     global::System.Object obj = ((HashMap)jsonobj).get((object)"paths");
                     if (obj is JSONArray)
                     {
@@ -322,7 +322,7 @@ public partial class MyHttpClient
                         {
                             if (((ArrayList)jsonArray).get(index) is string)
                             {
-                                arrayList1.add((object)Object.instancehelper_toString((object)((ArrayList)jsonArray).get(index)));
+                                dependents.add(Object.instancehelper_toString(jsonArray.get(index)));
                             }
                         }
                     }
@@ -335,15 +335,15 @@ public partial class MyHttpClient
                         {
                             if (((ArrayList)jsonArray).get(index) is string)
                             {
-                                arrayList1.add((object)Object.instancehelper_toString((object)((ArrayList)jsonArray).get(index)));
+                                dependents.add(Object.instancehelper_toString(jsonArray.get(index)));
                             }
                         }
                     }
                     // The caller's method name for timing comes from the top frame of a new
                     // exception's stack trace, which is this method.
                     CQConnectorUtil.EndTime(stopWatch, Throwable.instancehelper_getStackTrace((Exception)new Exception())[0].getMethodName());
-                    CQConnectorInterface.updateWithResponse(path, url, false, arrayList1);
-                    return arrayList1;
+                    CQConnectorInterface.updateWithResponse(path, url, false, dependents);
+                    return dependents;
                 }
             }
             else
@@ -363,6 +363,6 @@ public partial class MyHttpClient
         // The fallback path leaves the entry under the same URL without a result, so a failed
         // lookup is asked again instead of being answered from the cache.
         CQConnectorInterface.updateWithResponse(path, url, false, null);
-        return arrayList1;
+        return dependents;
     }
 }

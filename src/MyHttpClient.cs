@@ -166,7 +166,7 @@ return null;
 }
 public static bool PathExists(string session, string path)
 {
-return (GetMetaDataInfoAsString(session, path + ".1.json") != null ? true : false);
+return GetMetaDataInfoAsString(session, path + ".1.json") != null;
 }
 public static string GetMetaDataInfoAsString(string cmsSession, string nodeuri)
 {
@@ -176,18 +176,18 @@ public static string GetOwnerAndFileStatus(string cmsSession, string path)
 {
 CloseableHttpClient closeableHttpClient = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
 HttpHost httpHost = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-string dashno = CQConnectorUtil.NULLSTRING + CQConnectorUtil.OWNERSTATUSSEPARATOR + CQConnectorUtil.NULLSTRING;
-string userNamepath = "";
+string ownerAndStatus = CQConnectorUtil.NULLSTRING + CQConnectorUtil.OWNERSTATUSSEPARATOR + CQConnectorUtil.NULLSTRING;
+string cacheUri = "";
 try {
-string url11 = encodeQuery(httpHost.toURI() + "/bin/fmdita/versioncontrol");
-userNamepath = url11;
-CustomPair pathToStatusPair = CQConnectorInterface.addToCache(path,url11);
+string url = encodeQuery(httpHost.toURI() + "/bin/fmdita/versioncontrol");
+cacheUri = url;
+CustomPair pathToStatusPair = CQConnectorInterface.addToCache(path,url);
 if(pathToStatusPair != null && pathToStatusPair.value != null && !pathToStatusPair.value.isEmpty()){
 return (string)pathToStatusPair.value.get(pathToStatusPair.value.size() - 1);
 }
-HttpPost httpPost = new HttpPost(url11);
+HttpPost httpPost = new HttpPost(url);
 AddOauthHeader(httpPost, java.lang.Boolean.valueOf(false));
-CQConnectorUtil.WriteStringToLog("GetOwnerAndFileStatus : HttpPost uri " + url11);
+CQConnectorUtil.WriteStringToLog("GetOwnerAndFileStatus : HttpPost uri " + url);
 java.util.List nameValuePairs = new java.util.ArrayList();
 nameValuePairs.add(new BasicNameValuePair("_charset_", "utf-8"));
 nameValuePairs.add(new BasicNameValuePair("operation", "lockstatus"));
@@ -211,7 +211,7 @@ CQConnectorUtil.WriteStringToLog("GetOwnerAndFileStatus response=" + httpRespons
 int statusCode = httpResponse.getStatusLine().getStatusCode();
 HttpEntity responseEntity = null;
 if (statusCode >= 200 && statusCode < 400) {
-CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is GOOD = " + statusCode, url11);
+CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is GOOD = " + statusCode, url);
 CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is GOOD for path= ", path);
 responseEntity = httpResponse.getEntity();
 string response = EntityUtils.toString(httpResponse.getEntity(), "UTF-8");
@@ -228,16 +228,16 @@ fileLockOwner = (string)fileInfo.get("currentuser");
 isOwner = (string)fileInfo.get("isOwner");
 owner = (string)fileInfo.get("owner");
 if (!owner.Equals(CQConnectorUtil.EMPTYSTRING)) {
-dashno = owner + CQConnectorUtil.OWNERSTATUSSEPARATOR + fileStatus;
+ownerAndStatus = owner + CQConnectorUtil.OWNERSTATUSSEPARATOR + fileStatus;
 }
  else  {
 if ((fileStatus.Equals(CQConnectorUtil.FILEUNLOCKEDSTRING) && owner.Equals(CQConnectorUtil.EMPTYSTRING))) {
-dashno = fileLockOwner + CQConnectorUtil.OWNERSTATUSSEPARATOR + fileStatus;
+ownerAndStatus = fileLockOwner + CQConnectorUtil.OWNERSTATUSSEPARATOR + fileStatus;
 }
  
 }
 CQConnectorUtil.WriteStringToLog("fileInfo current user is  ", fileLockOwner);
-CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is = " + response, url11);
+CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is = " + response, url);
 if (responseEntity != null) {
 EntityUtils.consume(responseEntity);
 }
@@ -252,7 +252,7 @@ CQConnectorUtil.WriteStringToLog("response has status error");
  
 }
  else {
-CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is BAD = " + statusCode, url11);
+CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is BAD = " + statusCode, url);
 CQConnectorUtil.WriteStringToLog("HTTP getFileLockStatusAndOwner response is BAD for path= ", path);
 }
  
@@ -261,10 +261,10 @@ EntityUtils.consume(httpResponse.getEntity());
 catch (System.Exception e) {
 CQConnectorUtil.WriteStackToLog(e);
 }
-java.util.ArrayList lockTokenList = new java.util.ArrayList(java.util.Arrays.asList(new object[] { dashno }));
-// A failed lookup leaves dashno at null:null and is not cached, so the next call asks again.
-CQConnectorInterface.updateWithResponse(path, userNamepath, false, dashno.Equals(CQConnectorUtil.NULLSTRING + CQConnectorUtil.OWNERSTATUSSEPARATOR + CQConnectorUtil.NULLSTRING) ? null : lockTokenList);
-return dashno;
+java.util.ArrayList ownerStatusList = new java.util.ArrayList(java.util.Arrays.asList(new object[] { ownerAndStatus }));
+// A failed lookup leaves ownerAndStatus at null:null and is not cached, so the next call asks again.
+CQConnectorInterface.updateWithResponse(path, cacheUri, false, ownerAndStatus.Equals(CQConnectorUtil.NULLSTRING + CQConnectorUtil.OWNERSTATUSSEPARATOR + CQConnectorUtil.NULLSTRING) ? null : ownerStatusList);
+return ownerAndStatus;
 }
 public static void LogoutHttpClient(string cmsSession)
 {

@@ -38,24 +38,24 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		CloseableHttpClient httpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost targetHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-		ArrayList arrayList = new ArrayList();
-		string text = "";
+		ArrayList dependents = new ArrayList();
+		string url = "";
 		try
 		{
 			// The full query URL is built before the cache check because that URL is the cache key
 			// passed to addToCache.
-			string text2 = encodeQuery(targetHost.toURI() + "/bin/publishlistener");
+			string uri = encodeQuery(targetHost.toURI() + "/bin/publishlistener");
 			ArrayList parameters = new ArrayList();
-			((List)parameters).add(new BasicNameValuePair("operation", "visit"));
-			((List)parameters).add(new BasicNameValuePair("traverse", "bfs"));
-			((List)parameters).add(new BasicNameValuePair("root", path));
-			((List)parameters).add(new BasicNameValuePair("visitor", "path"));
-			text2 = text2 + "?" + URLEncodedUtils.format((List)parameters, "utf-8");
-			text = text2;
-			HttpGet httpGet = new HttpGet(text2);
+			parameters.add(new BasicNameValuePair("operation", "visit"));
+			parameters.add(new BasicNameValuePair("traverse", "bfs"));
+			parameters.add(new BasicNameValuePair("root", path));
+			parameters.add(new BasicNameValuePair("visitor", "path"));
+			uri = uri + "?" + URLEncodedUtils.format(parameters, "utf-8");
+			url = uri;
+			HttpGet httpGet = new HttpGet(uri);
 			// A pair holding a list means this path and URL already have a cached result, so it is
 			// returned without any network call.
-			CustomPair customPair = CQConnectorInterface.addToCache(path, text2);
+			CustomPair customPair = CQConnectorInterface.addToCache(path, uri);
 			if (customPair != null && customPair.value != null)
 			{
 				return customPair.value;
@@ -91,18 +91,18 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 			// drained.
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS response is GOOD = " + statusCode, text);
+				CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS response is GOOD = " + statusCode, url);
 				HttpEntity entity = response.getEntity();
 				if (entity != null)
 				{
-					string text3 = EntityUtils.toString(entity, "UTF-8");
-					CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS response =" + text3);
-					CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS Response = " + text3);
-					// The body is already held in text3, so the entity is consumed before parsing
+					string body = EntityUtils.toString(entity, "UTF-8");
+					CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS response =" + body);
+					CQConnectorUtil.WriteStringToLog("HTTP GetAllDependantsByBFS Response = " + body);
+					// The body is already held in a string, so the entity is consumed before parsing
 					// to release the connection.
 					EntityUtils.consume(entity);
 					JSONParser jSONParser = new JSONParser();
-					object obj = jSONParser.parse(text3);
+					object obj = jSONParser.parse(body);
 					JSONObject jSONObject = (JSONObject)obj;
 					// Only string elements are kept; a missing key or a non-array value adds
 					// nothing to the list.
@@ -110,11 +110,11 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 					if (obj is JSONArray)
 					{
 						JSONArray jSONArray = (JSONArray)obj;
-						for (int num = 0; num < ((java.util.ArrayList)jSONArray).size(); num++)
+						for (int index = 0; index < jSONArray.size(); index++)
 						{
-							if (((java.util.ArrayList)jSONArray).get(num) is string)
+							if (jSONArray.get(index) is string)
 							{
-								((List)arrayList).add(((java.util.ArrayList)jSONArray).get(num).ToString());
+								dependents.add(jSONArray.get(index).ToString());
 							}
 						}
 					}
@@ -123,25 +123,25 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 					obj = ((java.util.HashMap)jSONObject).get("missing");
 					if (obj is JSONArray)
 					{
-						JSONArray jSONArray3 = (JSONArray)obj;
-						for (int num2 = 0; num2 < ((java.util.ArrayList)jSONArray3).size(); num2++)
+						JSONArray jSONArray = (JSONArray)obj;
+						for (int index = 0; index < jSONArray.size(); index++)
 						{
-							if (((java.util.ArrayList)jSONArray3).get(num2) is string)
+							if (jSONArray.get(index) is string)
 							{
-								((List)arrayList).add(((java.util.ArrayList)jSONArray3).get(num2).ToString());
+								dependents.add(jSONArray.get(index).ToString());
 							}
 						}
 					}
 					CQConnectorUtil.EndTime(cqStopWatch, Throwable.instancehelper_getStackTrace(new Exception())[0].getMethodName());
 					// The result is stored under the same path and URL key that was checked at the
 					// start of the method.
-					CQConnectorInterface.updateWithResponse(path, text, false, arrayList);
-					return arrayList;
+					CQConnectorInterface.updateWithResponse(path, url, false, dependents);
+					return dependents;
 				}
 			}
 			else
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is BAD = " + statusCode, text);
+				CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is BAD = " + statusCode, url);
 				EntityUtils.consume(response.getEntity());
 			}
 		}
@@ -157,8 +157,8 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 		// Reached on a bad status, a success with no entity, or an exception. The empty or partial
 		// list is returned but not cached, so the next call asks the server again.
 		CQConnectorUtil.EndTime(cqStopWatch, Throwable.instancehelper_getStackTrace(new Exception())[0].getMethodName());
-		CQConnectorInterface.updateWithResponse(path, text, false, null);
-		return arrayList;
+		CQConnectorInterface.updateWithResponse(path, url, false, null);
+		return dependents;
 }
 
 /// <summary>
@@ -217,12 +217,12 @@ public static string GetMetaDataInfo(string cmsSession, string nodeuri, string f
 			{
 				// An existing file with the same name in TEMP is the target of WriteToFile, so
 				// repeated calls with one fileName share that file.
-				string empty = java.lang.System.getenv("TEMP") + "\\" + fileName;
-				WriteToFile(entity.getContent(), empty);
+				string filePath = java.lang.System.getenv("TEMP") + "\\" + fileName;
+				WriteToFile(entity.getContent(), filePath);
 				EntityUtils.consume(entity);
 				CQConnectorUtil.WriteStringToLog("Response is OK", nodeuri);
 				CQConnectorUtil.EndTime(cqStopWatch, Throwable.instancehelper_getStackTrace(new Exception())[0].getMethodName());
-				return empty;
+				return filePath;
 			}
 		}
 		// Drains the body on a bad status, or does nothing when the entity is null, so the pooled
@@ -253,8 +253,7 @@ public static string GetMetaDataInfo(string cmsSession, string nodeuri, string f
 })]
 public static bool CreateFolder(string session, string parent, string folder, bool isDAM)
 {
-	int num = (isDAM ? 1 : 0);
-	return MyHttpClient.CreateFolder(session, parent, folder, num != 0, true);
+	return MyHttpClient.CreateFolder(session, parent, folder, isDAM, true);
 }
 
 /// <summary>
@@ -271,13 +270,13 @@ public static bool PutNodeContent(string cmsSession, string uri, string fileName
 {
 	// The session's package answer (probed at login) is reused by both branches: the request
 	// cache would hand parallel check-in tasks an entry still waiting for its answer (false).
-	bool num = CQConnectorInterface.CQIsCustomPackageInstalled(cmsSession);
-	if (num && String.instancehelper_equals(type, "checkin"))
+	bool customPackageInstalled = CQConnectorInterface.CQIsCustomPackageInstalled(cmsSession);
+	if (customPackageInstalled && String.instancehelper_equals(type, "checkin"))
 	{
 		CQConnectorUtil.WriteStringToLog("PutNodeContent is custom package and type equals checkin");
 		return MyHttpClient.PutNodeContentAEM(cmsSession, uri, fileName, true, comment);
 	}
-	if (num && String.instancehelper_equals(type, "upload"))
+	if (customPackageInstalled && String.instancehelper_equals(type, "upload"))
 	{
 		CQConnectorUtil.WriteStringToLog("PutNodeContent is custom package and type equals upload");
 		CQConnectorUtil.WriteStringToLog("!!! AEM Upload pt node content normal");
@@ -296,8 +295,7 @@ public static bool UnlockNode(string cmsSession, string nodeName, string lockTok
 {
 	// When lock tokens are honoured, the unlock goes over WebDAV and needs lockToken. Otherwise
 	// the HTTP route unlocks by node name alone.
-	int num = (ignoreLockTokens ? 1 : 0);
-	if (num == 0)
+	if (!ignoreLockTokens)
 	{
 		return MyHttpClient.UnlockNodeWebdav(cmsSession, nodeName, lockToken);
 	}
@@ -328,14 +326,14 @@ public static bool SetNodeVersionLabelHttp(string cmsSession, string nodeName, s
 		HttpPost httpPost = new HttpPost(source);
 		MyHttpClient.AddOauthHeader(httpPost, java.lang.Boolean.valueOf(false));
 		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelHttp} HttpPost uri " + source);
-		ArrayList arrayList = new ArrayList();
-		((List)arrayList).add(new BasicNameValuePair("_charset_", "utf-8"));
-		((List)arrayList).add(new BasicNameValuePair("filePath", nodeName));
-		((List)arrayList).add(new BasicNameValuePair("operation", "setVersionLabel"));
-		((List)arrayList).add(new BasicNameValuePair("label", label));
+		ArrayList parameters = new ArrayList();
+		parameters.add(new BasicNameValuePair("_charset_", "utf-8"));
+		parameters.add(new BasicNameValuePair("filePath", nodeName));
+		parameters.add(new BasicNameValuePair("operation", "setVersionLabel"));
+		parameters.add(new BasicNameValuePair("label", label));
 		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelHttp} HttpPost basic name value pair _charset_ utf-8  filePath operation setVersionLabel label" + nodeName + label);
 		// Form fields are encoded as UTF-8 to match the _charset_ field sent with them.
-		UrlEncodedFormEntity httpEntity = new UrlEncodedFormEntity((List)arrayList, "UTF-8");
+		UrlEncodedFormEntity httpEntity = new UrlEncodedFormEntity(parameters, "UTF-8");
 		((HttpEntityEnclosingRequestBase)httpPost).setEntity(httpEntity);
 		RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 		if (requestConfig != null)
@@ -402,15 +400,15 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 	{
 		CloseableHttpClient httpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost targetHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-		string text = encodeQuery(targetHost.toURI() + getServerRootPath(cmsSession) + nodeName);
-		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost uri " + text);
+		string uri = encodeQuery(targetHost.toURI() + getServerRootPath(cmsSession) + nodeName);
+		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost uri " + uri);
 		// The node path is appended to the WebDAV root, as LOCK and UNLOCK build theirs, and
 		// encoded with encodeQuery.
-		MyHttpClient.LabelMethod labelMethod = new MyHttpClient.LabelMethod(java.net.URI.create(text));
+		MyHttpClient.LabelMethod labelMethod = new MyHttpClient.LabelMethod(java.net.URI.create(uri));
 		// label is escaped for XML and placed inside the D:label-name element of the request body.
-		string text2 = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + System.Security.SecurityElement.Escape(label) + "</D:label-name></D:set></D:label>";
-		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost requestBody" + text2);
-		StringEntity stringEntity = new StringEntity(text2, "UTF-8");
+		string requestBody = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + System.Security.SecurityElement.Escape(label) + "</D:label-name></D:set></D:label>";
+		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost requestBody" + requestBody);
+		StringEntity stringEntity = new StringEntity(requestBody, "UTF-8");
 		((AbstractHttpEntity)stringEntity).setContentType("application/xml");
 		labelMethod.setEntity(stringEntity);
 		RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();

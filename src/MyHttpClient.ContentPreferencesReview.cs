@@ -63,8 +63,8 @@ public partial class MyHttpClient : Object
                 // An existing file that cannot be renamed onto itself is taken as locked or
                 // read-only; the body is then drained and the download reports failure without
                 // writing.
-                int num = ((!(file.exists() && !file.renameTo(file))) ? 0 : 1);
-                if (num != 0)
+                bool cannotWrite = file.exists() && !file.renameTo(file);
+                if (cannotWrite)
                 {
                     EntityUtils.consume(entity);
                     CQConnectorUtil.WriteStringToLog("HTTP DOWNLOAD FILE not written to file PASS due to permissions", nodeuri);
@@ -105,7 +105,7 @@ public partial class MyHttpClient : Object
     /// </summary>
     public static List GetGroupPreferenceNodeInfo(string cmsSession, string nodePath, string userId)
     {
-        ArrayList arrayList = new ArrayList();
+        ArrayList values = new ArrayList();
         try
         {
             string metaDataInfoAsString = GetMetaDataInfoAsString(cmsSession, nodePath);
@@ -123,12 +123,12 @@ public partial class MyHttpClient : Object
                         // Each array element is cast to string, so a non-string element throws and
                         // the list returned holds only the elements added before it.
                         object item = iterator.next();
-                        ((List)arrayList).add((string)item);
+                        values.add((string)item);
                     }
                 }
                 else
                 {
-                    ((List)arrayList).add(Object.instancehelper_toString(obj));
+                    values.add(Object.instancehelper_toString(obj));
                 }
             }
         }
@@ -136,7 +136,7 @@ public partial class MyHttpClient : Object
         {
             CQConnectorUtil.WriteStackToLog(ex);
         }
-        return arrayList;
+        return values;
     }
 
     /// <summary>
@@ -152,8 +152,8 @@ public partial class MyHttpClient : Object
             HttpPost httpPost = new HttpPost(encodeQuery(new StringBuilder().append(targetHost.toURI()).append(nodePath).toString()));
             AddOauthHeader(httpPost, Boolean.valueOf(false));
             CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{SetUserFMPreferneceInfo} HttpPost uri ").append(targetHost.toURI()).append(nodePath).toString());
-            ArrayList arrayList = new ArrayList();
-            ((List)arrayList).add(new BasicNameValuePair("_charset_", "utf-8"));
+            ArrayList parameters = new ArrayList();
+            parameters.add(new BasicNameValuePair("_charset_", "utf-8"));
             if (!lockTokenList.isEmpty())
             {
                 Iterator iterator = lockTokenList.iterator();
@@ -165,14 +165,14 @@ public partial class MyHttpClient : Object
                     {
                         continue;
                     }
-                    ((List)arrayList).add(new BasicNameValuePair("fmPreference", lockToken));
+                    parameters.add(new BasicNameValuePair("fmPreference", lockToken));
                 }
             }
             else
             {
-                ((List)arrayList).add(new BasicNameValuePair("fmPreference", (string)null));
+                parameters.add(new BasicNameValuePair("fmPreference", (string)null));
             }
-            UrlEncodedFormEntity entity = new UrlEncodedFormEntity(arrayList, "UTF-8");
+            UrlEncodedFormEntity entity = new UrlEncodedFormEntity(parameters, "UTF-8");
             ((HttpEntityEnclosingRequestBase)httpPost).setEntity(entity);
             RequestConfig config = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (config != null)
@@ -214,8 +214,8 @@ public partial class MyHttpClient : Object
             HttpPost httpPost = new HttpPost(encodeQuery(new StringBuilder().append(targetHost.toURI()).append(nodePath).toString()));
             AddOauthHeader(httpPost, Boolean.valueOf(false));
             CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{SetUserFMPreferneceInfo} HttpPost uri ").append(targetHost.toURI()).append(nodePath).toString());
-            ArrayList arrayList = new ArrayList();
-            ((List)arrayList).add(new BasicNameValuePair("_charset_", "utf-8"));
+            ArrayList parameters = new ArrayList();
+            parameters.add(new BasicNameValuePair("_charset_", "utf-8"));
             if (!lockTokenList.isEmpty())
             {
                 Iterator iterator = lockTokenList.iterator();
@@ -226,14 +226,14 @@ public partial class MyHttpClient : Object
                     {
                         continue;
                     }
-                    ((List)arrayList).add(new BasicNameValuePair(userName, lockToken));
+                    parameters.add(new BasicNameValuePair(userName, lockToken));
                 }
             }
             else
             {
-                ((List)arrayList).add(new BasicNameValuePair(userName, (string)null));
+                parameters.add(new BasicNameValuePair(userName, (string)null));
             }
-            UrlEncodedFormEntity entity = new UrlEncodedFormEntity(arrayList, "UTF-8");
+            UrlEncodedFormEntity entity = new UrlEncodedFormEntity(parameters, "UTF-8");
             ((HttpEntityEnclosingRequestBase)httpPost).setEntity(entity);
             RequestConfig config = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (config != null)
@@ -269,8 +269,7 @@ public partial class MyHttpClient : Object
     /// </summary>
     public static string LockNode(string cmsSession, string nodeName, string owner, bool ignoreLockTokens)
     {
-        int num = (ignoreLockTokens ? 1 : 0);
-        if (num == 0)
+        if (!ignoreLockTokens)
         {
             return LockNodeWebdav(cmsSession, nodeName, owner);
         }
@@ -295,7 +294,7 @@ public partial class MyHttpClient : Object
         // caller instead of returning an empty string.
         CloseableHttpClient httpclient = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
         HttpHost targetHost = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-        string text = "";
+        string comments = "";
         try
         {
             // The query is appended after encodeQuery, so source and operation are encoded only by
@@ -322,7 +321,7 @@ public partial class MyHttpClient : Object
                 if (entity != null)
                 {
                     InputStream input = entity.getContent();
-                    text = IOUtils.toString(input, "UTF-8");
+                    comments = IOUtils.toString(input, "UTF-8");
                     EntityUtils.consume(entity);
                 }
             }
@@ -336,7 +335,7 @@ public partial class MyHttpClient : Object
         {
             CQConnectorUtil.WriteStackToLog(ex);
         }
-        return text;
+        return comments;
     }
 
     /// <summary>

@@ -21,18 +21,18 @@ public partial class MyHttpClient : java.lang.Object
 		CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost httpHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
 		// The result stays false unless a success status is seen. An exception leaves it false.
-		Boolean obj = Boolean.valueOf(false);
+		Boolean succeeded = Boolean.valueOf(false);
 		try
 		{
-			string text = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
+			string url = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
 			ArrayList arrayList = new ArrayList();
 			arrayList.add(new BasicNameValuePair("source", nodePath));
 			arrayList.add(new BasicNameValuePair("comment", comment));
 			arrayList.add(new BasicNameValuePair(":operation", "ADDCOMMENT"));
 			// The parameters travel in the query string even for POST, so the request has no body.
 			// URLEncodedUtils encodes the values as UTF-8.
-			text = text + "?" + URLEncodedUtils.format(arrayList, "utf-8");
-			HttpPost httpPost = new HttpPost(text);
+			url = url + "?" + URLEncodedUtils.format(arrayList, "utf-8");
+			HttpPost httpPost = new HttpPost(url);
 			MyHttpClient.AddOauthHeader(httpPost, Boolean.valueOf(true));
 			// A session without its own RequestConfig uses the client's defaults.
 			RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
@@ -48,8 +48,8 @@ public partial class MyHttpClient : java.lang.Object
 			// being followed here.
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP AddReviewComment response is GOOD = " + statusCode, text);
-				obj = Boolean.valueOf(true);
+				CQConnectorUtil.WriteStringToLog("HTTP AddReviewComment response is GOOD = " + statusCode, url);
+				succeeded = Boolean.valueOf(true);
 				HttpEntity entity;
 				if ((entity = httpResponse.getEntity()) != null)
 				{
@@ -59,7 +59,7 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			else
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP AddReviewComment response is BAD = " + statusCode, text);
+				CQConnectorUtil.WriteStringToLog("HTTP AddReviewComment response is BAD = " + statusCode, url);
 				// The body is drained on failure too, so the connection is not held.
 				EntityUtils.consume(httpResponse.getEntity());
 			}
@@ -75,24 +75,24 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			CQConnectorUtil.WriteStackToLog(ex);
 		}
-		return obj.booleanValue();
+		return succeeded.booleanValue();
 	}
 
 	public static bool AddReviewReply(string cmsSession, string nodePath, string commentId, string reply)
 	{
 		CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost httpHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-		Boolean obj = Boolean.valueOf(false);
+		Boolean succeeded = Boolean.valueOf(false);
 		try
 		{
-			string text = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
+			string url = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
 			ArrayList arrayList = new ArrayList();
 			arrayList.add(new BasicNameValuePair("source", nodePath));
 			arrayList.add(new BasicNameValuePair("commentId", commentId));
 			arrayList.add(new BasicNameValuePair("reply", reply));
 			arrayList.add(new BasicNameValuePair(":operation", "ADDREPLY"));
-			text = text + "?" + URLEncodedUtils.format(arrayList, "utf-8");
-			HttpPost httpPost = new HttpPost(text);
+			url = url + "?" + URLEncodedUtils.format(arrayList, "utf-8");
+			HttpPost httpPost = new HttpPost(url);
 			MyHttpClient.AddOauthHeader(httpPost, Boolean.valueOf(true));
 			RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
@@ -103,8 +103,8 @@ public partial class MyHttpClient : java.lang.Object
 			int statusCode = httpResponse.getStatusLine().getStatusCode();
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP AddReviewReply response is GOOD = " + statusCode, text);
-				obj = Boolean.valueOf(true);
+				CQConnectorUtil.WriteStringToLog("HTTP AddReviewReply response is GOOD = " + statusCode, url);
+				succeeded = Boolean.valueOf(true);
 				HttpEntity entity;
 				if ((entity = httpResponse.getEntity()) != null)
 				{
@@ -113,7 +113,7 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			else
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP AddReviewReply response is BAD = " + statusCode, text);
+				CQConnectorUtil.WriteStringToLog("HTTP AddReviewReply response is BAD = " + statusCode, url);
 				EntityUtils.consume(httpResponse.getEntity());
 			}
 		}
@@ -126,39 +126,39 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			CQConnectorUtil.WriteStackToLog(ex);
 		}
-		return obj.booleanValue();
+		return succeeded.booleanValue();
 	}
 
 	public static List GetSearchResults(string cmsSession, string path, string query)
 	{
 		CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost httpHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-		string text = "";
+		string body = "";
 		// If the request fails or the status is bad, this empty list is returned.
 		List list = new ArrayList();
 		try
 		{
-			string text2 = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
-			ArrayList arrayList2 = new ArrayList();
-			arrayList2.add(new BasicNameValuePair("path", path));
+			string url = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
+			ArrayList parameters = new ArrayList();
+			parameters.add(new BasicNameValuePair("path", path));
 			// An attribute search is written as name FM_SEP value; only the first two pieces are
 			// sent. For example, titleFM_SEPIntro gives attrname "title" and attrvalue "Intro".
 			if (query.Contains("FM_SEP"))
 			{
 				string[] array = query.Split(new string[] { "FM_SEP" }, System.StringSplitOptions.None);
-				arrayList2.add(new BasicNameValuePair("attrname", array[0]));
-				arrayList2.add(new BasicNameValuePair("attrvalue", array[1]));
+				parameters.add(new BasicNameValuePair("attrname", array[0]));
+				parameters.add(new BasicNameValuePair("attrvalue", array[1]));
 			}
 			else
 			{
 				// Without the separator, the whole query is sent as free text.
-				arrayList2.add(new BasicNameValuePair("text", query));
+				parameters.add(new BasicNameValuePair("text", query));
 			}
 			// GET requests name the action "operation", while the POST calls use ":operation". The
 			// server tells the requests apart by these names.
-			arrayList2.add(new BasicNameValuePair("operation", "SEARCH_EX"));
-			text2 = text2 + "?" + URLEncodedUtils.format(arrayList2, "utf-8");
-			HttpGet httpGet = new HttpGet(text2);
+			parameters.add(new BasicNameValuePair("operation", "SEARCH_EX"));
+			url = url + "?" + URLEncodedUtils.format(parameters, "utf-8");
+			HttpGet httpGet = new HttpGet(url);
 			MyHttpClient.AddOauthHeader(httpGet, Boolean.valueOf(true));
 			RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
@@ -169,14 +169,14 @@ public partial class MyHttpClient : java.lang.Object
 			int statusCode = httpResponse.getStatusLine().getStatusCode();
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP GetSearchResults response is GOOD = " + statusCode, text2);
+				CQConnectorUtil.WriteStringToLog("HTTP GetSearchResults response is GOOD = " + statusCode, url);
 				HttpEntity entity;
 				if ((entity = httpResponse.getEntity()) != null)
 				{
 					Gson gson = new Gson();
-					text = EntityUtils.toString(entity, "UTF-8");
+					body = EntityUtils.toString(entity, "UTF-8");
 					Type type = new StringListTypeToken().getType();
-					list = (List)gson.fromJson(text, type);
+					list = (List)gson.fromJson(body, type);
 					// Gson returns null for an empty body, so callers always get a list, never
 					// null.
 					if (list == null)
@@ -188,7 +188,7 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			else
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP GetSearchResults response is BAD = " + statusCode, text2);
+				CQConnectorUtil.WriteStringToLog("HTTP GetSearchResults response is BAD = " + statusCode, url);
 				EntityUtils.consume(httpResponse.getEntity());
 			}
 		}
@@ -209,18 +209,18 @@ public partial class MyHttpClient : java.lang.Object
 		CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost httpHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
 		// Zero is returned on a bad status, a missing body or any logged exception.
-		int num = 0;
+		int reviewStatus = 0;
 		List list = new ArrayList();
 		try
 		{
-			string text = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
-			ArrayList arrayList2 = new ArrayList();
+			string url = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
+			ArrayList parameters = new ArrayList();
 			// The path is wrapped as a one-element JSON array, for example /content/a becomes
 			// ["/content/a"]. The path is inserted as-is.
-			arrayList2.add(new BasicNameValuePair("topics", "[\"" + nodePath + "\"]"));
-			arrayList2.add(new BasicNameValuePair("operation", "REVIEWSTATUS"));
-			text = text + "?" + URLEncodedUtils.format(arrayList2, "utf-8");
-			HttpGet httpGet = new HttpGet(text);
+			parameters.add(new BasicNameValuePair("topics", "[\"" + nodePath + "\"]"));
+			parameters.add(new BasicNameValuePair("operation", "REVIEWSTATUS"));
+			url = url + "?" + URLEncodedUtils.format(parameters, "utf-8");
+			HttpGet httpGet = new HttpGet(url);
 			MyHttpClient.AddOauthHeader(httpGet, Boolean.valueOf(true));
 			RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
@@ -231,24 +231,24 @@ public partial class MyHttpClient : java.lang.Object
 			int statusCode = httpResponse.getStatusLine().getStatusCode();
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP IsUnderReview response is GOOD = " + statusCode, text);
+				CQConnectorUtil.WriteStringToLog("HTTP IsUnderReview response is GOOD = " + statusCode, url);
 				HttpEntity entity;
 				if ((entity = httpResponse.getEntity()) != null)
 				{
 					Gson gson = new Gson();
-					string text2 = EntityUtils.toString(entity, "UTF-8");
+					string body = EntityUtils.toString(entity, "UTF-8");
 					Type type = new LongListTypeToken().getType();
-					list = (List)gson.fromJson(text2, type);
+					list = (List)gson.fromJson(body, type);
 					// The reply must be a JSON array whose first element is a Long. An empty array
 					// or another element type throws a Java exception, which is logged, and 0 is
 					// returned.
-					num = ((Long)list.get(0)).intValue();
+					reviewStatus = ((Long)list.get(0)).intValue();
 					EntityUtils.consume(entity);
 				}
 			}
 			else
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP IsUnderReview response is BAD = " + statusCode, text);
+				CQConnectorUtil.WriteStringToLog("HTTP IsUnderReview response is BAD = " + statusCode, url);
 				EntityUtils.consume(httpResponse.getEntity());
 			}
 		}
@@ -261,24 +261,24 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			CQConnectorUtil.WriteStackToLog(ex);
 		}
-		return num;
+		return reviewStatus;
 	}
 
 	public static bool CommentStatusChange(string cmsSession, string nodePath, string commentId, string status)
 	{
 		CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost httpHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-		Boolean obj = Boolean.valueOf(false);
+		Boolean succeeded = Boolean.valueOf(false);
 		try
 		{
-			string text = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
+			string url = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
 			ArrayList arrayList = new ArrayList();
 			arrayList.add(new BasicNameValuePair("source", nodePath));
 			arrayList.add(new BasicNameValuePair("commentId", commentId));
 			arrayList.add(new BasicNameValuePair("status", status));
 			arrayList.add(new BasicNameValuePair(":operation", "COMMENTSTATUSCHANGE"));
-			text = text + "?" + URLEncodedUtils.format(arrayList, "utf-8");
-			HttpPost httpPost = new HttpPost(text);
+			url = url + "?" + URLEncodedUtils.format(arrayList, "utf-8");
+			HttpPost httpPost = new HttpPost(url);
 			MyHttpClient.AddOauthHeader(httpPost, Boolean.valueOf(true));
 			RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
@@ -289,8 +289,8 @@ public partial class MyHttpClient : java.lang.Object
 			int statusCode = httpResponse.getStatusLine().getStatusCode();
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is GOOD = " + statusCode, text);
-				obj = Boolean.valueOf(true);
+				CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is GOOD = " + statusCode, url);
+				succeeded = Boolean.valueOf(true);
 				HttpEntity entity;
 				if ((entity = httpResponse.getEntity()) != null)
 				{
@@ -299,7 +299,7 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			else
 			{
-				CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is BAD = " + statusCode, text);
+				CQConnectorUtil.WriteStringToLog("HTTP CommentStatusChange response is BAD = " + statusCode, url);
 				EntityUtils.consume(httpResponse.getEntity());
 			}
 		}
@@ -312,7 +312,7 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			CQConnectorUtil.WriteStackToLog(ex);
 		}
-		return obj.booleanValue();
+		return succeeded.booleanValue();
 	}
 
 	public static string GetServerURL(string cmsSession)
@@ -325,24 +325,24 @@ public partial class MyHttpClient : java.lang.Object
 	{
 		CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 		HttpHost httpHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-		string text = "";
-		// Nonzero means installed; any answer from 200 to 399 at the listener address counts.
-		int num = 0;
+		string cacheUrl = "";
+		// Any answer from 200 to 399 at the listener address counts as installed.
+		bool installed = false;
 		try
 		{
-			string text2 = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
+			string url = MyHttpClient.encodeQuery(httpHost.toURI() + "/bin/publishlistener");
 			// A cache hit returns the stored answer at once, with no request and no call to
 			// updateWithResponse.
-			CustomPair customPair = CQConnectorInterface.addToCache(cmsSession, text2);
+			CustomPair customPair = CQConnectorInterface.addToCache(cmsSession, url);
 			if (customPair != null)
 			{
 				return customPair.key;
 			}
-			// text is set only after a cache miss, so the stored entry uses the same encoded
+			// cacheUrl is set only after a cache miss, so the stored entry uses the same encoded
 			// address that was looked up.
-			text = text2;
-			HttpGet httpGet = new HttpGet(text2);
-			CQConnectorUtil.WriteStringToLog("IsCustomPackageInstalled :: uri " + text2);
+			cacheUrl = url;
+			HttpGet httpGet = new HttpGet(url);
+			CQConnectorUtil.WriteStringToLog("IsCustomPackageInstalled :: uri " + url);
 			RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
 			{
@@ -370,8 +370,8 @@ public partial class MyHttpClient : java.lang.Object
 			int statusCode = httpResponse.getStatusLine().getStatusCode();
 			if (statusCode >= 200 && statusCode < 400)
 			{
-				CQConnectorUtil.AlwaysWriteStringToLog("HTTP IsCustomPackageInstalled response is GOOD = " + statusCode, text2);
-				num = 1;
+				CQConnectorUtil.AlwaysWriteStringToLog("HTTP IsCustomPackageInstalled response is GOOD = " + statusCode, url);
+				installed = true;
 				HttpEntity entity;
 				if ((entity = httpResponse.getEntity()) != null)
 				{
@@ -380,7 +380,7 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			else
 			{
-				CQConnectorUtil.AlwaysWriteStringToLog("HTTP IsCustomPackageInstalled response is BAD = " + statusCode, text2);
+				CQConnectorUtil.AlwaysWriteStringToLog("HTTP IsCustomPackageInstalled response is BAD = " + statusCode, url);
 				EntityUtils.consume(httpResponse.getEntity());
 			}
 		}
@@ -394,8 +394,8 @@ public partial class MyHttpClient : java.lang.Object
 			CQConnectorUtil.WriteStackToLog(ex);
 		}
 		// This runs on a bad status and after a logged exception too, so a false result is stored
-		// just like a true one. If encodeQuery threw, text is still "".
-		CQConnectorInterface.updateWithResponse(cmsSession, text, num != 0, null);
-		return num != 0;
+		// just like a true one. If encodeQuery threw, cacheUrl is still "".
+		CQConnectorInterface.updateWithResponse(cmsSession, cacheUrl, installed, null);
+		return installed;
 	}
 }

@@ -36,13 +36,13 @@ public partial class MyHttpClient : java.lang.Object
             ((java.util.List)arrayList).add((object)new BasicNameValuePair("_charset_", "utf-8"));
             if (dependents != null && dependents.Length > 0)
             {
-                int num = 0;
+                int index = 0;
                 while (true)
                 {
-                    if (num >= dependents.Length)
+                    if (index >= dependents.Length)
                         break;
-                    ((java.util.List)arrayList).add((object)new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, dependents[num]));
-                    num = num + 1;
+                    arrayList.add(new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, dependents[index]));
+                    index = index + 1;
                 }
             }
             else

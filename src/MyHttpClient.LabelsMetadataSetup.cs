@@ -29,10 +29,10 @@ public partial class MyHttpClient : java.lang.Object
             MyHttpClient.HttpRequestInfo httpRequestInfo = (MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession);
             CloseableHttpClient closeableHttpClient = httpRequestInfo.getClient();
             HttpHost targetHost = httpRequestInfo.getTargetHost();
-            string replacement = MyHttpClient.encodeQuery(targetHost.toURI() + uri);
+            string url = MyHttpClient.encodeQuery(targetHost.toURI() + uri);
             // replaceAll takes a regex, so the plus must be escaped; every literal '+' left after
             // encodeQuery is sent as "%2b" so the server does not read it as a space.
-            HttpPost httpPost = new HttpPost(java.lang.String.instancehelper_replaceAll(replacement, "\\+", "%2b"));
+            HttpPost httpPost = new HttpPost(java.lang.String.instancehelper_replaceAll(url, "\\+", "%2b"));
             CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabels} HttpPost uri " + uri);
             CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabels} HttpPost sEntity " + versionLabels);
             StringEntity entity = new StringEntity(versionLabels, "UTF-8");
@@ -120,9 +120,9 @@ public partial class MyHttpClient : java.lang.Object
             MyHttpClient.HttpRequestInfo httpRequestInfo = (MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session);
             CloseableHttpClient closeableHttpClient = httpRequestInfo.getClient();
             HttpHost targetHost = httpRequestInfo.getTargetHost();
-            string text = MyHttpClient.encodeQuery(targetHost.toURI() + path);
-            HttpPost httpPost = new HttpPost(text);
-            CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabels} HttpPost uri " + text);
+            string url = MyHttpClient.encodeQuery(targetHost.toURI() + path);
+            HttpPost httpPost = new HttpPost(url);
+            CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabels} HttpPost uri " + url);
             CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabels} HttpPost BasicNameValuePair " + versionLabel + " " + baseVersion);
             java.util.ArrayList arrayList = new java.util.ArrayList();
             // The label is the field name and the base version is its value, for example
@@ -210,16 +210,16 @@ public partial class MyHttpClient : java.lang.Object
         {
             CloseableHttpClient closeableHttpClient = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
             HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-            string replacement = MyHttpClient.encodeQuery(targetHost.toURI() + nodeName);
+            string url = MyHttpClient.encodeQuery(targetHost.toURI() + nodeName);
             // As in SetNodeVersionLabels, each '+' remaining after encodeQuery is rewritten to
             // "%2b" so a plus in the node name reaches the server unchanged.
-            httpPut = new HttpPut(java.lang.String.instancehelper_replaceAll(replacement, "\\+", "%2b"));
+            httpPut = new HttpPut(java.lang.String.instancehelper_replaceAll(url, "\\+", "%2b"));
             MyHttpClient.AddOauthHeader(httpPut, java.lang.Boolean.valueOf(false));
             java.io.File file = new java.io.File(jsonFileName);
             // The file is opened only when the request is executed, so a missing file surfaces as
             // an exception from execute and is caught below.
             FileEntity entity = new FileEntity(file);
-            CQConnectorUtil.WriteStringToLog("{PutMetadataInfo} HttpPost uri " + replacement);
+            CQConnectorUtil.WriteStringToLog("{PutMetadataInfo} HttpPost uri " + url);
             httpPut.setEntity(entity);
             CQConnectorUtil.WriteStringToLog("{PutMetadataInfo} HttpPost enity " + file.getPath());
             RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
@@ -294,15 +294,15 @@ public partial class MyHttpClient : java.lang.Object
         // instead of returning null.
         CloseableHttpClient closeableHttpClient = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
         HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-        string replacement;
+        string url;
         HttpGet httpGet;
         RequestConfig requestConfig;
         HttpResponse httpResponse;
         try
         {
-            replacement = MyHttpClient.encodeQuery(targetHost.toURI() + "/crx/packmgr/service.jsp?cmd=ls");
-            httpGet = new HttpGet(replacement);
-            CQConnectorUtil.WriteStringToLog("IsVersionAPIPackageInstalled ::HttpGet uri " + replacement);
+            url = MyHttpClient.encodeQuery(targetHost.toURI() + "/crx/packmgr/service.jsp?cmd=ls");
+            httpGet = new HttpGet(url);
+            CQConnectorUtil.WriteStringToLog("IsVersionAPIPackageInstalled ::HttpGet uri " + url);
             requestConfig = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig != null)
             {
@@ -340,20 +340,20 @@ public partial class MyHttpClient : java.lang.Object
             int statusCode = httpResponse.getStatusLine().getStatusCode();
             if (statusCode >= 200 && statusCode < 400)
             {
-                CQConnectorUtil.WriteStringToLog("HTTP GetCustomPackageInstalledVersion response is GOOD = " + statusCode, replacement);
+                CQConnectorUtil.WriteStringToLog("HTTP GetCustomPackageInstalledVersion response is GOOD = " + statusCode, url);
                 HttpEntity entity = httpResponse.getEntity();
                 if (entity != null)
                 {
-                    string text2 = EntityUtils.toString(entity, "UTF-8");
+                    string packageList = EntityUtils.toString(entity, "UTF-8");
                     EntityUtils.consume(entity);
                     // The body is read into a string before the entity is consumed, because
                     // consuming first would leave nothing to parse.
-                    return CQXmlParser.GetVersionFromCQPackageList(text2);
+                    return CQXmlParser.GetVersionFromCQPackageList(packageList);
                 }
             }
             else
             {
-                CQConnectorUtil.WriteStringToLog("HTTP GetCustomPackageInstalledVersion response is BAD = " + statusCode, replacement);
+                CQConnectorUtil.WriteStringToLog("HTTP GetCustomPackageInstalledVersion response is BAD = " + statusCode, url);
                 EntityUtils.consume(httpResponse.getEntity());
             }
         }

@@ -182,8 +182,8 @@ public partial class MyHttpClient : java.lang.Object
 			}
 			// A bare word also parses, to a String, so that result is rejected here. The text is
 			// parsed twice, once above and once here.
-			java.lang.Class mclass = java.lang.Object.instancehelper_getClass(gson.fromJson(Json, ClassLiteral<java.lang.Object>.Value));
-			if (mclass.equals(ClassLiteral<java.lang.String>.Value))
+			java.lang.Class parsedClass = java.lang.Object.instancehelper_getClass(gson.fromJson(Json, ClassLiteral<java.lang.Object>.Value));
+			if (parsedClass.equals(ClassLiteral<java.lang.String>.Value))
 			{
 				return false;
 			}
@@ -235,19 +235,19 @@ public partial class MyHttpClient : java.lang.Object
 				return null;
 			}
 			CustomPair customPair = new CustomPair();
-			string[] array = java.lang.String.instancehelper_split(password, ";");
-			string text = "";
-			for (int i = 0; i < array.Length; i++)
+			string[] pairs = java.lang.String.instancehelper_split(password, ";");
+			string pair = "";
+			for (int i = 0; i < pairs.Length; i++)
 			{
-				text = array[i];
-				string[] array2 = java.lang.String.instancehelper_split(text, "=");
+				pair = pairs[i];
+				string[] keyAndValue = java.lang.String.instancehelper_split(pair, "=");
 				// Pairs with an empty value, or with no '=' or more than one, are skipped.
-				if (array2.Length > 0 && array2.Length == 2 && !java.lang.String.instancehelper_isEmpty(array2[1]))
+				if (keyAndValue.Length > 0 && keyAndValue.Length == 2 && !java.lang.String.instancehelper_isEmpty(keyAndValue[1]))
 				{
-					CQConnectorUtil.WriteStringToLog("key in oauth map  " + array2[0]);
-					if (java.lang.String.instancehelper_equalsIgnoreCase(array2[0], CQConnectorUtil.LOGIN_TOKEN))
+					CQConnectorUtil.WriteStringToLog("key in oauth map  " + keyAndValue[0]);
+					if (java.lang.String.instancehelper_equalsIgnoreCase(keyAndValue[0], CQConnectorUtil.LOGIN_TOKEN))
 					{
-						customPair.token = array2[1];
+						customPair.token = keyAndValue[1];
 						break;
 					}
 				}

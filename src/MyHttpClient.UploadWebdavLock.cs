@@ -24,11 +24,11 @@ public partial class MyHttpClient
             CloseableHttpClient client = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
             HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
 
-            string URL = encodeQuery(targetHost.toURI() + "/bin/referencelistener");
+            string url = encodeQuery(targetHost.toURI() + "/bin/referencelistener");
 
             // The encoded URL can still hold a literal '+', which a server may read as a space, so
             // it is escaped as %2b by hand.
-            HttpPost AEMPost = new HttpPost(URL.Replace("+", "%2b"));
+            HttpPost AEMPost = new HttpPost(url.Replace("+", "%2b"));
             AddOauthHeader(AEMPost, java.lang.Boolean.valueOf(false));
             CQConnectorUtil.WriteStringToLog("{PutNodeContentAEM} HttpPost uri " + uri);
             File file = new File(fileName);
@@ -46,7 +46,7 @@ public partial class MyHttpClient
                     comment = "FrameMaker";
                 }
 
-                CQConnectorUtil.WriteStringToLog("[AEM] uri: " + URL);
+                CQConnectorUtil.WriteStringToLog("[AEM] uri: " + url);
                 FileBody fileBody = new FileBody(file);
                 MultipartEntity multipartEntity = new MultipartEntity();
                 multipartEntity.addPart("comment", new StringBody(comment, java.nio.charset.Charset.forName("UTF-8")));
@@ -137,9 +137,9 @@ public partial class MyHttpClient
             HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
 
             // uri is appended as-is to the host, so it must start with a slash.
-            string URL = encodeQuery(targetHost.toURI() + uri);
+            string url = encodeQuery(targetHost.toURI() + uri);
 
-            HttpPut filePut = new HttpPut(URL.Replace("+", "%2b"));
+            HttpPut filePut = new HttpPut(url.Replace("+", "%2b"));
             CQConnectorUtil.WriteStringToLog("{PutNodeContent} HttpPost uri " + uri);
             File file = new File(fileName);
             if (!file.exists())

@@ -517,7 +517,7 @@ public partial class CQConnectorInterface
             if (cqNode.exists() && cqNode.isDamAsset())
             {
                 CQConnectorUtil.WriteStringToLog("{ShowMetadata} Get Metadata Info", nodePath);
-                var info = MyHttpClient.GetMetaDataInfo(cmsSession, nodePath + CONTENT_METADATA_JSON, MyHttpClient._METADATA_);
+                var info = MyHttpClient.GetMetaDataInfo(cmsSession, nodePath + CONTENT_METADATA_JSON, MyHttpClient.METADATA_FILE_NAME);
                 CQConnectorUtil.WriteStringToLog("{ShowMetadata} Get Metadata Info", nodePath, true);
                 CQConnectorUtil.EndTime(stopWatch, System.Reflection.MethodBase.GetCurrentMethod().Name);
                 return info;

@@ -378,7 +378,7 @@ public partial class MyHttpClient : java.lang.Object
     static MyHttpClient()
     {
         MAX_PROPS = 100;
-        _METADATA_ = "metadata.json";
+        METADATA_FILE_NAME = "metadata.json";
         m_SessionHttpClientMap = new java.util.concurrent.ConcurrentHashMap();
         m_proxyType = "";
         m_proxyServer = "";

@@ -15,7 +15,7 @@ namespace com.adobe.eacp.connectors.cqconnector;
 public partial class  MyHttpClient  {
 private static int MAX_PROPS;
 private const string  LOCK_TOKEN_HEADER = "Lock-Token";
-public static string  _METADATA_;
+public static string  METADATA_FILE_NAME;
 static java.util.concurrent.ConcurrentHashMap m_SessionHttpClientMap;
 static string m_proxyType;
 static string m_proxyServer;

@@ -22,7 +22,7 @@ public partial class MyHttpClient : java.lang.Object
 		bool installed = false;
 		try 
 		{
-			string url = encodeQuery(((object)host.toURI()).ToString() + "/bin/fmdita/versioncontrol");
+			string url = encodeQuery(host.toURI() + "/bin/fmdita/versioncontrol");
 			CQConnectorUtil.WriteStringToLog("IsVersionAPIPackageInstalled :: uri " + url);
 			ArrayList pairs = new ArrayList();
 			pairs.add(new BasicNameValuePair("operation", "lockstatus"));
@@ -92,7 +92,7 @@ public partial class MyHttpClient : java.lang.Object
 		{
 			CloseableHttpClient httpClient = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getClient();
 			HttpHost host = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-			string url = encodeQuery(((object)host.toURI()).ToString() + nodeuri);
+			string url = encodeQuery(host.toURI() + nodeuri);
 			// Literal '+' signs are sent as "%2b" so the server does not read them as spaces.
 			HttpDelete http = new HttpDelete(url.Replace("+", "%2b"));
 			CQConnectorUtil.WriteStringToLog("{Delete} HttpDelete uri " + url);
@@ -186,9 +186,8 @@ public partial class MyHttpClient : java.lang.Object
 			// The URI constructor quotes what is illegal in each part, so the query is handed to it
 			// as it is and reaches the server encoded once. It also quotes the '%' of an octet a
 			// caller escaped in a value ("%26" for '&'); such octets are put back in the query.
-			string newquery = query;
-			URI uri = new URI(url.getProtocol(), url.getUserInfo(), url.getHost(), url.getPort(), url.getPath(), newquery, url.getRef());
-			string encoded = newquery == null ? ((object)uri.toURL()).ToString() : ((object)uri.toURL()).ToString().Replace("?" + uri.getRawQuery(), "?" + java.lang.String.instancehelper_replaceAll(uri.getRawQuery(), "%25([0-9a-fA-F]{2})", "%$1"));
+			URI uri = new URI(url.getProtocol(), url.getUserInfo(), url.getHost(), url.getPort(), url.getPath(), query, url.getRef());
+			string encoded = query == null ? uri.toURL().ToString() : uri.toURL().ToString().Replace("?" + uri.getRawQuery(), "?" + java.lang.String.instancehelper_replaceAll(uri.getRawQuery(), "%25([0-9a-fA-F]{2})", "%$1"));
 			CQConnectorUtil.WriteStringToLog("Encoded URL:" + encoded);
 			return encoded;
 		}
@@ -261,7 +260,7 @@ public partial class MyHttpClient : java.lang.Object
 			CQConnectorUtil.WriteStringToLog("{GetMetaDataInfoAsString}");
 			CloseableHttpClient httpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
 			HttpHost host = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
-			string url = encodeQuery(((object)host.toURI()).ToString() + nodeuri);
+			string url = encodeQuery(host.toURI() + nodeuri);
 			// Literal '+' signs are sent as "%2b" so the server does not read them as spaces.
 			HttpGet http = new HttpGet(url.Replace("+", "%2b"));
 			CQConnectorUtil.WriteStringToLog("GetMetaDataInfoAsString HttpGet uri " + url);

@@ -23,7 +23,7 @@ public partial class MyHttpClient : java.lang.Object
         try
         {
             CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getClient();
-            HttpHost targetHost = (HttpHost)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
+            HttpHost targetHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
             string url = MyHttpClient.encodeQuery(targetHost.toURI() + path);
 
             org.apache.http.client.methods.HttpPost httpPost = new HttpPost(url);
@@ -33,7 +33,7 @@ public partial class MyHttpClient : java.lang.Object
             CQConnectorUtil.WriteStringToLog("{SetFMDependencyProperty} HttpPost uri " + url);
 
             ArrayList arrayList = new ArrayList();
-            ((java.util.List)arrayList).add((object)new BasicNameValuePair("_charset_", "utf-8"));
+            arrayList.add(new BasicNameValuePair("_charset_", "utf-8"));
             if (dependents != null && dependents.Length > 0)
             {
                 int index = 0;
@@ -46,11 +46,11 @@ public partial class MyHttpClient : java.lang.Object
                 }
             }
             else
-                ((java.util.List)arrayList).add((object)new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, (string)null));
+                arrayList.add(new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, (string)null));
 
             CQConnectorUtil.WriteStringToLog("{SetFMDependencyProperty} BasicNameValuePair " + (dependents != null ? string.Join(", ", dependents) : "null"));
 
-            UrlEncodedFormEntity urlEncodedFormEntity = new UrlEncodedFormEntity((java.util.List)arrayList, "UTF-8");
+            UrlEncodedFormEntity urlEncodedFormEntity = new UrlEncodedFormEntity(arrayList, "UTF-8");
             ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)urlEncodedFormEntity);
             RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getRequestConfig();
             if (requestConfig != null)
@@ -105,16 +105,16 @@ public partial class MyHttpClient : java.lang.Object
         try
         {
             CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getClient();
-            HttpHost targetHost = (HttpHost)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
+            HttpHost targetHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
             string url = MyHttpClient.encodeQuery(targetHost.toURI() + path);
             org.apache.http.client.methods.HttpPost httpPost = new HttpPost(url);
             MyHttpClient.AddOauthHeader(httpPost, java.lang.Boolean.valueOf(false));
 
             ArrayList arrayList = new ArrayList();
-            ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:mixinTypes", "mix:lockable"));
-            ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:mixinTypes", "mix:versionable"));
+            arrayList.add(new BasicNameValuePair("./jcr:mixinTypes", "mix:lockable"));
+            arrayList.add(new BasicNameValuePair("./jcr:mixinTypes", "mix:versionable"));
 
-            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)new UrlEncodedFormEntity((java.util.List)arrayList));
+            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)new UrlEncodedFormEntity(arrayList));
 
             CQConnectorUtil.WriteStringToLog("{UpdateMixinProperties} HttpPost uri " + url);
 
@@ -173,23 +173,23 @@ public partial class MyHttpClient : java.lang.Object
         try
         {
             CloseableHttpClient closeableHttpClient = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getClient();
-            HttpHost targetHost = (HttpHost)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
+            HttpHost targetHost = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getTargetHost();
             string url = MyHttpClient.encodeQuery(targetHost.toURI() + parent + "/" + folder);
             org.apache.http.client.methods.HttpPost httpPost = new HttpPost(url);
 
             MyHttpClient.AddOauthHeader(httpPost, java.lang.Boolean.valueOf(false));
 
             ArrayList arrayList = new ArrayList();
-            ((java.util.List)arrayList).add((object)new BasicNameValuePair("_charset_", "utf-8"));
+            arrayList.add(new BasicNameValuePair("_charset_", "utf-8"));
             if (isDAM)
             {
-                ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.SLING_ORDERED_FOLDER));
-                ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:content/jcr:primaryType", CQConnectorInterface.NT_UNSTRUCTURED));
+                arrayList.add(new BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.SLING_ORDERED_FOLDER));
+                arrayList.add(new BasicNameValuePair("./jcr:content/jcr:primaryType", CQConnectorInterface.NT_UNSTRUCTURED));
             }
             else
-                ((java.util.List)arrayList).add((object)new BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.NT_FOLDER));
+                arrayList.add(new BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.NT_FOLDER));
 
-            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)new UrlEncodedFormEntity((java.util.List)arrayList));
+            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)new UrlEncodedFormEntity(arrayList));
 
             CQConnectorUtil.WriteStringToLog("{CreateFolder} HttpPost uri " + url);
 

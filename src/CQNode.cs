@@ -543,7 +543,7 @@ namespace com.adobe.eacp.connectors.cqconnector
             // lockOwner. For asset and folder types, the lock owner alone decides the checked-out
             // state and overrides jcr:isCheckedOut: any owner means checked out, and no owner
             // means not checked out.
-            if (this.isStringDamType(primaryType) == true)
+            if (this.isStringDamType(primaryType))
             {
                 // If path is in a DAM folder it should be checked out
                 if (this.lockOwner != null)

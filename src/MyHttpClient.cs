@@ -135,8 +135,6 @@ object jsonObject = jsonArray.get(i);
 // The filter also matches authorizables whose names only contain the user's, so the entry must be
 // the user's own; without a user name (single sign-on) the first entry is taken.
 if(((JSONObject)jsonObject).containsKey("principal") && ((JSONObject)jsonObject).containsKey("type") && ((JSONObject)jsonObject).containsKey("home") && (string.IsNullOrEmpty(username) || username.Equals(((JSONObject)jsonObject).get("principal")?.ToString(), StringComparison.OrdinalIgnoreCase))) {
-object principal = ((JSONObject)jsonObject).get("principal");
-object type = ((JSONObject)jsonObject).get("type");
 object home = ((JSONObject)jsonObject).get("home");
 userNodePath = home.ToString();
 return userNodePath;

@@ -234,8 +234,6 @@ public partial class CQConnectorInterface
     // Represents a task that uploads all the nodes within a directory to CQCMS.
     internal partial class FileUploadWrapperTask : CQTask
     {
-        private string be => value1; private string bf => value2; private string bg => value3; private ConcurrentHashSet bh => processedSet;
-        private string bi => value4; private CQNode bj => node; private string bk => value5;
         // Represents a task that uploads all the nodes within a directory to CQCMS.
         [LineNumberTable(new byte[] {
             156, 205, 66, 135, 107, 136, 120, 127, 17, 127,
@@ -256,8 +254,8 @@ public partial class CQConnectorInterface
                 CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:RunInternal");
 
                 // a CQ node representing our custom CQ path for the CQ file that'll be uploaded.
-                string curParentNodePath = be;
-                bool isMainNode = string.Equals(bf, fileNode.getFile(), StringComparison.OrdinalIgnoreCase);
+                string curParentNodePath = parentNodePath;
+                bool isMainNode = string.Equals(mainFilePath, fileNode.getFile(), StringComparison.OrdinalIgnoreCase);
 
                 CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:curParentNodePath " +
                     curParentNodePath + " isMainNode " + (isMainNode ? "true" : "false"));
@@ -275,12 +273,12 @@ public partial class CQConnectorInterface
                 if (!isMainNode)
                 {
                     string parentPath = "../"; // parent
-                    string fileRelPath = CQConnectorUtil.getRelativePath(fileNode.getFile(), bf, "\\");
+                    string fileRelPath = CQConnectorUtil.getRelativePath(fileNode.getFile(), mainFilePath, "\\");
                     CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:relNodePath " + fileRelPath);
 
                     if ((fileRelPath == null) || fileRelPath.Length == 0)
                     {
-                        AddToMissingFileWrapper(fileNode.getFile(), bg);
+                        AddToMissingFileWrapper(fileNode.getFile(), baseFilePath);
                         return;
                     }
                     fileRelPath = fileRelPath.Replace('\\', '/');
@@ -312,16 +310,16 @@ public partial class CQConnectorInterface
                         curParentNodePath = curParentDir.Substring(0, curParentDir.LastIndexOf('/'));
                         CQConnectorUtil.WriteStringToLog("CHECKING: " + curParentNodePath);
 
-                        // Once a folder path has been added to bh, EnsureExist is not called for
+                        // Once a folder path has been added to processedSet, EnsureExist is not called for
                         // it again. A null result from EnsureExist is never added, and the null is
                         // then rejected by the check below.
-                        if (!(bh.contains(curParentNodePath)))
+                        if (!(processedSet.contains(curParentNodePath)))
                         {
-                            curParentNodePath = CQConnectorInterface.EnsureExist(bi, bj.isDamAsset(), curParentNodePath);
+                            curParentNodePath = CQConnectorInterface.EnsureExist(session, parentNode.isDamAsset(), curParentNodePath);
                             if (curParentNodePath != null)
                             {
                                 CQConnectorUtil.WriteStringToLog("ADDING: " + curParentNodePath);
-                                bh.add(curParentNodePath);
+                                processedSet.add(curParentNodePath);
                             }
                         }
                     }
@@ -332,19 +330,19 @@ public partial class CQConnectorInterface
                 // the file is recorded as missing and nothing is uploaded.
                 if ((curParentNodePath == null) || curParentNodePath.Length == 0)
                 {
-                    AddToMissingFileWrapper(fileNode.getFile(), bg);
+                    AddToMissingFileWrapper(fileNode.getFile(), baseFilePath);
                     return;
                 }
 
                 CQNode curParentNode;
                 // Get the current NODE PATH.
-                if (!curParentNodePath.Equals(be))
+                if (!curParentNodePath.Equals(parentNodePath))
                 {
-                    curParentNode = new CQNode(bi, null, curParentNodePath, bk);
+                    curParentNode = new CQNode(session, null, curParentNodePath, userId);
                 }
                 else
                 {
-                    curParentNode = bj;
+                    curParentNode = parentNode;
                 }
 
                 // Substring the nodename from the full localpath and add to the parentPath (that'll be the parent)
@@ -367,7 +365,7 @@ public partial class CQConnectorInterface
                 CQConnectorUtil.WriteStringToLog("currentNodePathInCQ: " + currentNodePathInCQ);
 
                 // a node in CQ
-                CQNode currentNodeInCQ = new CQNode(bi, null, currentNodePathInCQ, curParentNode.getUserID());
+                CQNode currentNodeInCQ = new CQNode(session, null, currentNodePathInCQ, curParentNode.getUserID());
 
                 // BEGIN Check if the file already exist and is in checkout state and if the checkout was done by the current user
                 if (currentNodeInCQ.exists())
@@ -376,7 +374,7 @@ public partial class CQConnectorInterface
                     {
                         // The lock message is appended to the node path, so the missing-file entry
                         // names the node and the reason together.
-                        AddToMissingFileWrapper(currentNodePathInCQ + CQConnectorUtil.GetNodeIsLockedMessage(), bg);
+                        AddToMissingFileWrapper(currentNodePathInCQ + CQConnectorUtil.GetNodeIsLockedMessage(), baseFilePath);
                         CQConnectorUtil.EndTime(startTime, new java.lang.Exception().getStackTrace()[0].getMethodName());
                         return;
                     }
@@ -384,8 +382,8 @@ public partial class CQConnectorInterface
                 // END Check if the file already exist and is in checkout state and if the checkout was done by the current user
 
                 CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath);
-                int sucess = CQConnectorInterface.uploadSingleNode(bi, curParentNode, localFilePath,
-                    nodeName, dependents, bk, isMainNode, bg) ? 1 : 0;
+                int sucess = CQConnectorInterface.uploadSingleNode(session, curParentNode, localFilePath,
+                    nodeName, dependents, userId, isMainNode, baseFilePath) ? 1 : 0;
                 CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath, true);
 
                 // The main node path is recorded only when the uploaded file is the main node and

@@ -95,16 +95,16 @@ public partial class CQConnectorInterface : java.lang.Object
         private string dependent;
         internal string session;
         internal CQNode node;
-        internal bool flag;
+        internal bool includeDependents;
         internal java.util.concurrent.atomic.AtomicBoolean result;
         internal CQConnectorInterface owner;
 
-        internal CQDeleteDependentTask(CQConnectorInterface owner, string dependent, string session, CQNode node, bool flag, java.util.concurrent.atomic.AtomicBoolean result) : base("CQDeleteDependentTask")
+        internal CQDeleteDependentTask(CQConnectorInterface owner, string dependent, string session, CQNode node, bool includeDependents, java.util.concurrent.atomic.AtomicBoolean result) : base("CQDeleteDependentTask")
         {
             this.owner = owner;
             this.session = session;
             this.node = node;
-            this.flag = flag;
+            this.includeDependents = includeDependents;
             this.result = result;
             this.dependent = dependent;
         }
@@ -116,7 +116,7 @@ public partial class CQConnectorInterface : java.lang.Object
             // ID. It is then removed through the same removal routine, with the shared flag and
             // result.
             CQNode dependentNode = new CQNode(session, (javax.jcr.Node)null, dependent, node.getUserID());
-            owner.removeFilesFromCQ(session, dependentNode, flag, result);
+            owner.removeFilesFromCQ(session, dependentNode, includeDependents, result);
         }
     }
 
@@ -321,25 +321,25 @@ public partial class CQConnectorInterface : java.lang.Object
     internal partial class FileUploadWrapperTask : CQTask
     {
         private CQFileNode fileNode;
-        internal string value1;
-        internal string value2;
-        internal string value3;
+        internal string parentNodePath;
+        internal string mainFilePath;
+        internal string baseFilePath;
         internal ConcurrentHashSet processedSet;
-        internal string value4;
-        internal CQNode node;
-        internal string value5;
+        internal string session;
+        internal CQNode parentNode;
+        internal string userId;
         internal CQConnectorInterface owner;
 
-        internal FileUploadWrapperTask(CQConnectorInterface owner, CQFileNode fileNode, string value1, string value2, string value3, ConcurrentHashSet processedSet, string value4, CQNode node, string value5) : base("FileUploadWrapperTask")
+        internal FileUploadWrapperTask(CQConnectorInterface owner, CQFileNode fileNode, string parentNodePath, string mainFilePath, string baseFilePath, ConcurrentHashSet processedSet, string session, CQNode parentNode, string userId) : base("FileUploadWrapperTask")
         {
             this.owner = owner;
-            this.value1 = value1;
-            this.value2 = value2;
-            this.value3 = value3;
+            this.parentNodePath = parentNodePath;
+            this.mainFilePath = mainFilePath;
+            this.baseFilePath = baseFilePath;
             this.processedSet = processedSet;
-            this.value4 = value4;
-            this.node = node;
-            this.value5 = value5;
+            this.session = session;
+            this.parentNode = parentNode;
+            this.userId = userId;
             this.fileNode = fileNode;
         }
 

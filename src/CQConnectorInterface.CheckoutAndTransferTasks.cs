@@ -52,26 +52,22 @@ public partial class CQConnectorInterface
         public CancelCheckoutInit(CQConnectorInterface cqci, string cmsSession, string nodePath, bool revertAllFile, bool revertUnchangedFile, string userId, List tokens, bool ignoreLockTokens)
 	:base("Cancel Checkout Initiator")
         {
-            int num = (revertAllFile ? 1 : 0);
-            int num2 = (revertUnchangedFile ? 1 : 0);
-            int num3 = (ignoreLockTokens ? 1 : 0);
             this.cQInstance = cqci;
-            CancelCheckoutInit _this = this;
 
             // Labels and values are appended with no separators between them, so the values run
             // together in the log.
             CQConnectorUtil.WriteStringToLog(
                 new StringBuilder().append("{CancelCheckoutInit} cmsSession nodePath userId revertAllFile revertUnchangedFile ignoreLockTokens").
-                    append(cmsSession).append(nodePath).append(userId).append(num != 0).append(num2 != 0).append(num3 != 0).
+                    append(cmsSession).append(nodePath).append(userId).append(revertAllFile).append(revertUnchangedFile).append(ignoreLockTokens).
                     toString());
 
             this.cmsSession = cmsSession;
-            this.revertAllFile = num != 0;
-            this.revertUnchangedFile = num2 != 0;
+            this.revertAllFile = revertAllFile;
+            this.revertUnchangedFile = revertUnchangedFile;
             this.nodePath = nodePath;
             this.userId = userId;
             this.tokens = tokens;
-            this.ignoreLockTokens = num3 != 0;
+            this.ignoreLockTokens = ignoreLockTokens;
         }
 
         // Overridden from CQTask:
@@ -139,25 +135,21 @@ public partial class CQConnectorInterface
         public CheckoutInitTask(CQConnectorInterface cqci, string cmsSession, string nodePath, string userId, bool curDirIsViewOnly, bool checkoutWithDependents, bool ignoreLockTokens)
 	:base("Checkout Initiator")
         {
-            int num = (curDirIsViewOnly ? 1 : 0);
-            int num2 = (checkoutWithDependents ? 1 : 0);
-            int num3 = (ignoreLockTokens ? 1 : 0);
             this.cQInstance = cqci;
-            CheckoutInitTask _this = this;
 
             // Labels and values are appended with no separators between them, so the values run
             // together in the log.
             CQConnectorUtil.WriteStringToLog(
 				new StringBuilder().append("{CheckoutInitTask} cmsSession nodePath userId curDirIsViewOnly checkoutWithDependents ignoreLockTokens").
-					append(cmsSession).append(nodePath).append(userId).append(num != 0).append(num2 != 0).append(num3 != 0).
+					append(cmsSession).append(nodePath).append(userId).append(curDirIsViewOnly).append(checkoutWithDependents).append(ignoreLockTokens).
 					toString());
 
             this.userId = userId;
             this.cmsSession = cmsSession;
-            this.curDirIsViewOnly = num != 0;
-            this.checkoutWithDependents = num2 != 0;
+            this.curDirIsViewOnly = curDirIsViewOnly;
+            this.checkoutWithDependents = checkoutWithDependents;
             this.nodePath = nodePath;
-            this.ignoreLockTokens = num3 != 0;
+            this.ignoreLockTokens = ignoreLockTokens;
         }
 
         // Overridden from CQTask:
@@ -382,13 +374,13 @@ public partial class CQConnectorInterface
                 // END Check if the file already exist and is in checkout state and if the checkout was done by the current user
 
                 CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath);
-                int sucess = CQConnectorInterface.uploadSingleNode(session, curParentNode, localFilePath,
-                    nodeName, dependents, userId, isMainNode, baseFilePath) ? 1 : 0;
+                bool success = CQConnectorInterface.uploadSingleNode(session, curParentNode, localFilePath,
+                    nodeName, dependents, userId, isMainNode, baseFilePath);
                 CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath, true);
 
                 // The main node path is recorded only when the uploaded file is the main node and
                 // the upload succeeded.
-                if ((sucess == 1) && isMainNode)
+                if (success && isMainNode)
                 {
                     CQConnectorInterface.SetMainNodePath(currentNodeInCQ.getPath());
                 }
@@ -425,13 +417,10 @@ public partial class CQConnectorInterface
         internal CQDownloadTask(string cmsSession, string nodePath, string filePath, bool readOnly)
 	:base("Download")
         {
-            int num = (readOnly ? 1 : 0);
-            CQDownloadTask _this = this;
-
             this.nodePath = nodePath;
             this.filePath = filePath;
             this.cmsSession = cmsSession;
-            this.readOnly = num != 0;
+            this.readOnly = readOnly;
         }
 
         // Represents the real download file logic.
@@ -441,16 +430,15 @@ public partial class CQConnectorInterface
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void RunInternal()
         {
-            bool flag = true;
             CQStopWatch startTime = CQConnectorUtil.StartTime();
 
             // The file is made read-only only after a successful download and only when readOnly
             // was requested.
-            if (MyHttpClient.GetNodeContent(cmsSession, nodePath, filePath) == flag)
+            if (MyHttpClient.GetNodeContent(cmsSession, nodePath, filePath))
             {
                 java.io.File file = new java.io.File(filePath);
 
-                if (readOnly == flag)
+                if (readOnly)
                 {
                     file.setReadOnly();
                 }
@@ -493,20 +481,15 @@ public partial class CQConnectorInterface
             bool checkoutWithDependents, bool ignoreLockTokens)
             : base("Checkout")
         {
-            int num = (isNodeDamAsset ? 1 : 0);
-            int num2 = (curDirIsViewOnly ? 1 : 0);
-            int num3 = (checkoutWithDependents ? 1 : 0);
-            int num4 = (ignoreLockTokens ? 1 : 0);
             this.cQInstance = cqci;
-            CQCheckoutTask _this = this;
 
             this.cmsSession = cmsSession;
             this.node = node;
-            this.isNodeDamAsset = (num != 0);
+            this.isNodeDamAsset = isNodeDamAsset;
             this.filePath = filePath;
-            this.curDirIsViewOnly = (num2 != 0);
-            this.checkoutWithDependents = (num3 != 0);
-            this.ignoreLockTokens = (num4 != 0);
+            this.curDirIsViewOnly = curDirIsViewOnly;
+            this.checkoutWithDependents = checkoutWithDependents;
+            this.ignoreLockTokens = ignoreLockTokens;
         }
 
         // Overridden from CQTask:

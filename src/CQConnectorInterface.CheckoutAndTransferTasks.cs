@@ -264,7 +264,7 @@ public partial class CQConnectorInterface
                 // If it's not the main node, the initial CQ path needs to be changed.
                 if (!isMainNode)
                 {
-                    string parentPath = "../"; // parent
+                    string upOneLevel = "../"; // parent
                     string fileRelPath = CQConnectorUtil.getRelativePath(fileNode.getFile(), mainFilePath, "\\");
                     CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:relNodePath " + fileRelPath);
 
@@ -279,7 +279,7 @@ public partial class CQConnectorInterface
                     // node path. For example, "/content/dam/a/b" with "../../c/x.doc" becomes
                     // "/content/dam" with "c/x.doc". If there is no '/' left to strip, the parent
                     // becomes null and the file is recorded as missing further down.
-                    while (fileRelPath.Contains(parentPath))
+                    while (fileRelPath.Contains(upOneLevel))
                     {
                         if (!curParentNodePath.Contains("/"))
                         {
@@ -289,7 +289,7 @@ public partial class CQConnectorInterface
                         curParentNodePath = curParentNodePath.Substring(0, curParentNodePath.LastIndexOf('/'));
                         // Only the text up to and including the first "../" is cut off, so the
                         // loop ends once no "../" is left in the relative path.
-                        fileRelPath = fileRelPath.Substring(fileRelPath.IndexOf(parentPath) + parentPath.Length);
+                        fileRelPath = fileRelPath.Substring(fileRelPath.IndexOf(upOneLevel) + upOneLevel.Length);
                     }
 
                     // Let's get the path from the parent (PARENT PATH)
@@ -550,14 +550,14 @@ public partial class CQConnectorInterface
 
                     while (dependentIterator.hasNext())
                     {
-                        string temp = node.isusedApiForDependats() ? (string)dependentIterator.next() : path + dependentIterator.next();
-                        CQNode cqdep = new CQNode(cmsSession, null, temp, userId);
+                        string dependentPath = node.isusedApiForDependats() ? (string)dependentIterator.next() : path + dependentIterator.next();
+                        CQNode cqdep = new CQNode(cmsSession, null, dependentPath, userId);
 
-                        CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", temp);
+                        CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", dependentPath);
                         // For a missing dependent the built path is kept, so the missing-file
                         // entry shows what was looked for.
-                        string nodeDepPath = !(cqdep.exists()) ? temp : cqdep.getPath();
-                        CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", temp, true);
+                        string nodeDepPath = !(cqdep.exists()) ? dependentPath : cqdep.getPath();
+                        CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", dependentPath, true);
 
                         if (!(cqdep.exists()))
                         {
@@ -609,7 +609,7 @@ public class CQConnectorTest
                 "crx.default"};
 
             // Only the connector is constructed; the array is never passed to it.
-            CQConnectorInterface ee = new CQConnectorInterface();
+            CQConnectorInterface connector = new CQConnectorInterface();
         }
         catch (System.Exception ex)
         {

@@ -133,7 +133,7 @@ public partial class CQConnectorInterface
 		CQStopWatch timer = CQConnectorUtil.StartTime();
 		CQConnectorUtil.WriteStringToLog("{CRXNodeCancelCheckout} nodePath " + nodePath + "revertAllFile " + revertAllFile + " revertUnchangedFiles" + revertUnchangedFiles);
 		this.ClearOperationState();
-		bool hadError = false;
+		bool cancelled = false;
 		this.m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog("{CRXNodeCancelCheckout} appdir" + this.m_currentDir);
 		try
@@ -144,13 +144,13 @@ public partial class CQConnectorInterface
 
 			// When lock tokens are ignored, an empty token list is handed to the task and the
 			// session tokens are left in place.
-			bool hasLockToken = this.CQShouldIgnoreLockTokens(cmsSession, nodePath);
+			bool ignoreLockTokens = this.CQShouldIgnoreLockTokens(cmsSession, nodePath);
 			CQNode cqRootNode = new CQNode(cmsSession, null, nodePath, userID);
 			if (!cqRootNode.exists())
 			{
 				CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 				// A missing node returns false right away.
-				return hadError;
+				return cancelled;
 			}
 
 			// The node token list is cleared first so that tokens from an earlier operation do not
@@ -160,7 +160,7 @@ public partial class CQConnectorInterface
 			this.initExecutor();
 
 			java.util.List lockTokenInfo;
-			if (hasLockToken)
+			if (ignoreLockTokens)
 			{
 				lockTokenInfo = new java.util.ArrayList();
 			}
@@ -169,12 +169,12 @@ public partial class CQConnectorInterface
 				lockTokenInfo = (java.util.List)getLockTokenInfo(cmsSession, userID);
 			}
 
-			ExecuteTask(new CancelCheckoutInit(this, cmsSession, nodePath, revertAllFile, revertUnchangedFiles, userID, lockTokenInfo, hasLockToken));
+			ExecuteTask(new CancelCheckoutInit(this, cmsSession, nodePath, revertAllFile, revertUnchangedFiles, userID, lockTokenInfo, ignoreLockTokens));
 
 			this.exitExecutor();
 			CQConnectorUtil.WriteStringToLog("{NodeCancelCheckout} Cancel Checkout File", true);
 
-			if (!hasLockToken)
+			if (!ignoreLockTokens)
 			{
 				this.RemoveToken(cmsSession, userID);
 			}
@@ -187,7 +187,7 @@ public partial class CQConnectorInterface
 		}
 		CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		// The result is the executor task status, so it reflects the cancel tasks rather than
-		// hadError. An exception, even one thrown before the tasks run, makes it false.
+		// the cancelled local. An exception, even one thrown before the tasks run, makes it false.
 		return m_executor.GetTaskStatus();
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -293,8 +293,8 @@ public partial class CQConnectorInterface
 			}
 			// When lock tokens are ignored, an empty token list is passed and the tokens are not
 			// removed afterwards.
-			bool flag = this.CQShouldIgnoreLockTokens(cmsSession, path);
-			java.util.List lockToken = flag ? new java.util.ArrayList() : (java.util.List)getLockTokenInfo(cmsSession, userid);
+			bool ignoreLockTokens = this.CQShouldIgnoreLockTokens(cmsSession, path);
+			java.util.List lockToken = ignoreLockTokens ? new java.util.ArrayList() : (java.util.List)getLockTokenInfo(cmsSession, userid);
 
 
 			CQConnectorUtil.WriteStringToLog("{CRXNodeCheckin} getLockTokenInfo " + CQConnectorUtil.ListToString(lockToken));
@@ -318,7 +318,7 @@ public partial class CQConnectorInterface
 				{
 					CQConnectorUtil.WriteStringToLog("CHECKIN: Now processing: " + file.getFile());
 
-					ExecuteTask(new CheckinOrUploadTask(cmsSession, file, versionLabel, userid, curDirPath, isDAM == 1, lockToken, flag));
+					ExecuteTask(new CheckinOrUploadTask(cmsSession, file, versionLabel, userid, curDirPath, isDAM == 1, lockToken, ignoreLockTokens));
 
 
 					// Without check-in of dependents, the loop stops once the file that maps to
@@ -344,7 +344,7 @@ public partial class CQConnectorInterface
 			// is empty.
 			this.updateProperties(cmsSession, path, m_propertyMap);
 
-			if (!flag)
+			if (!ignoreLockTokens)
 			{
 				CQConnectorUtil.WriteStringToLog("CHECKIN: Removing tokens");
 				this.RemoveToken(cmsSession, userid);
@@ -353,7 +353,7 @@ public partial class CQConnectorInterface
 			// Version labels are added here only when the custom package is absent.
 			if (!CQIsCustomPackageInstalled(cmsSession))
 			{
-				this.addVersionLabelOnAllNodes(cmsSession, versionLabel, flag);
+				this.addVersionLabelOnAllNodes(cmsSession, versionLabel, ignoreLockTokens);
 			}
 		}
 		catch (Exception e)
@@ -382,7 +382,7 @@ public partial class CQConnectorInterface
 		// Here true means the delete may go on and is the success result. It is set to false when
 		// locked nodes block the delete or when removeFilesFromCQ reports a failure. The second
 		// pass below runs only while it is still true.
-		java.util.concurrent.atomic.AtomicBoolean hadError = new java.util.concurrent.atomic.AtomicBoolean(true);
+		java.util.concurrent.atomic.AtomicBoolean succeeded = new java.util.concurrent.atomic.AtomicBoolean(true);
 		bool executorStarted = false;
 		this.m_currentDir = CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 		CQConnectorUtil.WriteStringToLog("{CRXNodeDelete} working dir " + this.m_currentDir);
@@ -395,7 +395,7 @@ public partial class CQConnectorInterface
 			if (!cqRootNode.exists())
 			{
 				CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
-				return hadError.get();
+				return succeeded.get();
 			}
 
 			CQConnectorUtil.WriteStringToLog("{NodeDelete} Delete file(s)", cmsNodePath);
@@ -406,14 +406,14 @@ public partial class CQConnectorInterface
 			// removed. That way nothing is left half deleted.
 			if (!includeDependents && folderHasLockedNodes(cmsSession, cqRootNode))
 			{
-				hadError.set(false);
+				succeeded.set(false);
 				SetErrorMessage("Check permissions, and lock status.");
 			}
 			else
 			{
-				removeFilesFromCQ(cmsSession, cqRootNode, includeDependents, hadError);
+				removeFilesFromCQ(cmsSession, cqRootNode, includeDependents, succeeded);
 
-				if (!hadError.get())
+				if (!succeeded.get())
 				{
 					SetErrorMessage("Check file permissions, and lock status.");
 				}
@@ -425,15 +425,15 @@ public partial class CQConnectorInterface
 
 			// Each path collected in m_nodePathMap by the first pass is deleted in its own task.
 			// This runs only if the first pass left the flag true.
-			if (hadError.get())
+			if (succeeded.get())
 			{
 				this.initExecutor();
 
 				java.util.Iterator nodePaths = m_nodePathMap.iterator();
 				while (nodePaths.hasNext())
 				{
-					string _nodePath = (string)nodePaths.next();
-					ExecuteTask(new CQDeleteNodeTask(this, _nodePath, cmsSession, cmsNodePath, hadError));
+					string nodePath = (string)nodePaths.next();
+					ExecuteTask(new CQDeleteNodeTask(this, nodePath, cmsSession, cmsNodePath, succeeded));
 				}
 
 				this.exitExecutor();
@@ -454,7 +454,7 @@ public partial class CQConnectorInterface
 		}
 		CQConnectorUtil.EndTime(timer, new java.lang.Exception().getStackTrace()[0].getMethodName());
 
-		return hadError.get();
+		return succeeded.get();
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private CQNode getVersionHistoryNode(string cmsSession, string versionHistory)

@@ -215,8 +215,8 @@ public partial class CQConnectorInterface
         {
             // The extension is lower-cased before the lookup, so "DWG" and "dwg" give the same
             // result.
-            string persExt = FilenameUtils.getExtension(parentNodePath).ToLower();
-            int extMatch = (CQConnectorUtil.TraverserExtension.contains(persExt)) ? 1 : 0;
+            string extension = FilenameUtils.getExtension(parentNodePath).ToLower();
+            int extMatch = (CQConnectorUtil.TraverserExtension.contains(extension)) ? 1 : 0;
      
             // This setting picks between resolving one level of dependants and the full
             // breadth-first walk. Both branches apply the same size rules.
@@ -333,8 +333,8 @@ public partial class CQConnectorInterface
             java.util.Iterator nodeIterator = nodes.iterator();
             while (nodeIterator.hasNext())
             {
-                org.w3c.dom.Element reason = (org.w3c.dom.Element)nodeIterator.next();
-                rootElement.appendChild(reason);
+                org.w3c.dom.Element nodeElement = (org.w3c.dom.Element)nodeIterator.next();
+                rootElement.appendChild(nodeElement);
             }
             CQConnectorUtil.WriteStringToLog("{ShowDependents} Get Dependency Data", nodePath, true);
 

@@ -54,8 +54,8 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	private static string getTokenInfo(string cmsSession, string nodePath, string userId)
 	{
-		java.util.List localList = readTokenInfo(cmsSession, userId);
-		return getTokenInfoFromList(cmsSession, nodePath, localList);
+		java.util.List tokens = readTokenInfo(cmsSession, userId);
+		return getTokenInfoFromList(cmsSession, nodePath, tokens);
 	}
 
 	/// <summary>
@@ -169,11 +169,11 @@ public partial class CQConnectorInterface : java.lang.Object
 
 		CQNode cqNode = new CQNode(cmsSession, null, nodePath, MyHttpClient.GetUserID(cmsSession));
 
-		foreach (string d_path in cqNode.getFmDependents())
+		foreach (string dependentPath in cqNode.getFmDependents())
 		{
-			if (d_path.Contains(depNodeName))
+			if (dependentPath.Contains(depNodeName))
 			{
-				path = relativizeNodePath(nodePath.Substring(0, nodePath.LastIndexOf("/") + 1), d_path);
+				path = relativizeNodePath(nodePath.Substring(0, nodePath.LastIndexOf("/") + 1), dependentPath);
 				if (!MyHttpClient.PathExists(cmsSession, path))
 				{
 					return path;
@@ -318,29 +318,29 @@ public partial class CQConnectorInterface : java.lang.Object
 	{
 		// An empty repository path means the local file has no counterpart in the repository. The
 		// review calls below then return "", false or 0 without contacting the server.
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.GetReviewComments(cmsSession, FilePath);
+			return MyHttpClient.GetReviewComments(cmsSession, cmsFilePath);
 		}
 		return "";
 	}
 	public bool CQStartReviewComments(string cmsSession, string filePath)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.StartReviewComments(cmsSession, FilePath);
+			return MyHttpClient.StartReviewComments(cmsSession, cmsFilePath);
 		}
 		return false;
 	}
 
 	public bool CQAddReviewComment(string cmsSession, string filePath, string comment)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.AddReviewComment(cmsSession, FilePath, comment);
+			return MyHttpClient.AddReviewComment(cmsSession, cmsFilePath, comment);
 		}
 		return false;
 	}
@@ -348,10 +348,10 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public bool CQAddReviewReply(string cmsSession, string filePath, string commentId, string reply)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.AddReviewReply(cmsSession, FilePath, commentId, reply);
+			return MyHttpClient.AddReviewReply(cmsSession, cmsFilePath, commentId, reply);
 		}
 		return false;
 	}
@@ -363,10 +363,10 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public int CQIsUnderReview(string cmsSession, string filePath)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.IsUnderReview(cmsSession, FilePath);
+			return MyHttpClient.IsUnderReview(cmsSession, cmsFilePath);
 		}
 		return 0;
 	}
@@ -374,10 +374,10 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public bool CQCommentStatusChange(string cmsSession, string filePath, string commentId, string status)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.CommentStatusChange(cmsSession, FilePath, commentId, status);
+			return MyHttpClient.CommentStatusChange(cmsSession, cmsFilePath, commentId, status);
 		}
 		return false;
 	}

@@ -166,7 +166,7 @@ public partial class CQConnectorInterface
 			}
 			else
 			{
-				lockTokenInfo = (java.util.List)getLockTokenInfo(cmsSession, userID);
+				lockTokenInfo = getLockTokenInfo(cmsSession, userID);
 			}
 
 			ExecuteTask(new CancelCheckoutInit(this, cmsSession, nodePath, revertAllFile, revertUnchangedFiles, userID, lockTokenInfo, ignoreLockTokens));
@@ -262,7 +262,7 @@ public partial class CQConnectorInterface
 			executorStarted = true;
 			// Whether the content is a DAM asset is decided from the first file only and then
 			// applied to every file in the batch.
-			int isDAM = 0;
+			bool isDAM = false;
 
 			string path = null;
 
@@ -288,13 +288,13 @@ public partial class CQConnectorInterface
 				{
 					path = path.Replace('\\', '/');
 					CQNode cqCheckinPathNodeResult = new CQNode(cmsSession, null, path, userid);
-					isDAM = cqCheckinPathNodeResult.isDamAsset() ? 1 : 0;
+					isDAM = cqCheckinPathNodeResult.isDamAsset();
 				}
 			}
 			// When lock tokens are ignored, an empty token list is passed and the tokens are not
 			// removed afterwards.
 			bool ignoreLockTokens = this.CQShouldIgnoreLockTokens(cmsSession, path);
-			java.util.List lockToken = ignoreLockTokens ? new java.util.ArrayList() : (java.util.List)getLockTokenInfo(cmsSession, userid);
+			java.util.List lockToken = ignoreLockTokens ? new java.util.ArrayList() : getLockTokenInfo(cmsSession, userid);
 
 
 			CQConnectorUtil.WriteStringToLog("{CRXNodeCheckin} getLockTokenInfo " + CQConnectorUtil.ListToString(lockToken));
@@ -318,7 +318,7 @@ public partial class CQConnectorInterface
 				{
 					CQConnectorUtil.WriteStringToLog("CHECKIN: Now processing: " + file.getFile());
 
-					ExecuteTask(new CheckinOrUploadTask(cmsSession, file, versionLabel, userid, curDirPath, isDAM == 1, lockToken, ignoreLockTokens));
+					ExecuteTask(new CheckinOrUploadTask(cmsSession, file, versionLabel, userid, curDirPath, isDAM, lockToken, ignoreLockTokens));
 
 
 					// Without check-in of dependents, the loop stops once the file that maps to

@@ -324,7 +324,7 @@ public partial class CQConnectorInterface : java.lang.Object
             java.util.List tokens = new java.util.ArrayList();
             // The token list logged here is always empty. The real tokens are fetched inside the
             // loop on its first entry.
-            CQConnectorUtil.WriteStringToLog("{CQCancelCheckoutAllNodes} tokens " + CQConnectorUtil.ListToString((java.util.ArrayList)tokens));
+            CQConnectorUtil.WriteStringToLog("{CQCancelCheckoutAllNodes} tokens " + CQConnectorUtil.ListToString(tokens));
             CQConnectorUtil.WriteStringToLog("{CQCancelCheckoutAllNodes} Cancel Checkout File");
             java.util.Iterator iterator = m_markNodePathMap.entrySet().iterator();
             

@@ -216,7 +216,7 @@ public partial class CQConnectorInterface
             // The extension is lower-cased before the lookup, so "DWG" and "dwg" give the same
             // result.
             string extension = FilenameUtils.getExtension(parentNodePath).ToLower();
-            int extMatch = (CQConnectorUtil.TraverserExtension.contains(extension)) ? 1 : 0;
+            bool extMatch = CQConnectorUtil.TraverserExtension.contains(extension);
      
             // This setting picks between resolving one level of dependants and the full
             // breadth-first walk. Both branches apply the same size rules.
@@ -224,7 +224,7 @@ public partial class CQConnectorInterface
             {
 
 
-                if (extMatch == 1)
+                if (extMatch)
                 {
                     outlist = MyHttpClient.GetAllDependantsByBFSLevel1(cmsSession, parentNodePath);
                     if (outlist.size() <= 0)
@@ -255,7 +255,7 @@ public partial class CQConnectorInterface
             }
             else
             {
-                if (extMatch == 1)
+                if (extMatch)
                 {
                     outlist = MyHttpClient.GetAllDependantsByBFS(cmsSession, parentNodePath);
                     if (outlist.size() <= 0)

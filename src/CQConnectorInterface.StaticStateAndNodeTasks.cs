@@ -115,7 +115,7 @@ public partial class CQConnectorInterface : java.lang.Object
             // The dependent path goes to the node with no JCR node attached and the parent's user
             // ID. It is then removed through the same removal routine, with the shared flag and
             // result.
-            CQNode dependentNode = new CQNode(session, (javax.jcr.Node)null, dependent, node.getUserID());
+            CQNode dependentNode = new CQNode(session, null, dependent, node.getUserID());
             owner.removeFilesFromCQ(session, dependentNode, includeDependents, result);
         }
     }
@@ -146,7 +146,7 @@ public partial class CQConnectorInterface : java.lang.Object
             // Only a failed delete of the main node clears the shared result. Failed deletes of
             // dependents are just recorded as missing, and the overall result stays unchanged.
             if (!MyHttpClient.Delete(session, nodePath)) {
-                if (java.lang.String.instancehelper_equals(nodePath, (object) mainNodePath)) {
+                if (java.lang.String.instancehelper_equals(nodePath, mainNodePath)) {
                     result.@set(false);
                 }
 
@@ -190,7 +190,7 @@ public partial class CQConnectorInterface : java.lang.Object
                 CQConnectorInterface.executeUploadTask(session, parentNode, new java.lang.StringBuilder().append(parentNode.getPath()).append("/").append(nodeName).toString(), nodeName, localFilePath, dependency, isMainNode, baseFilePath);
             } catch (System.Exception ex) {
                 java.lang.Exception mapped = ByteCodeHelper.MapException<java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if (object.ReferenceEquals(mapped, (object) null))
+                if (mapped == null)
                     throw;
                 CQConnectorUtil.WriteStackToLog(CQConnectorInterface.getStackTrace(mapped));
             }
@@ -237,7 +237,7 @@ public partial class CQConnectorInterface : java.lang.Object
                 // A child that was already processed adds no element and starts no recursion, so
                 // each path shows up at most once in the report for this walk.
                 if (!owner.fileAlreadyProcessed(childPath)) {
-                    CQNode childNode = new CQNode(session, (javax.jcr.Node)null, childPath, parentNode.getUserID());
+                    CQNode childNode = new CQNode(session, null, childPath, parentNode.getUserID());
                     org.w3c.dom.Element element = document.createElement("node");
                     // For a path with no "/", the raw dependent string is used as the name.
                     if (childPath.Contains("/"))
@@ -287,18 +287,18 @@ public partial class CQConnectorInterface : java.lang.Object
                     // a specific version.
                     element.setAttribute("isLatestVersion", "True");
                     CQConnectorUtil.WriteStringToLog("  {getDependencyData} Add Elems", childPath);
-                    elements.add((object) element);
+                    elements.add(element);
                     CQConnectorUtil.WriteStringToLog("  {getDependencyData} Add Elems", childPath, true);
                     // A child path already in the shared map is only counted again, not walked.
                     // This count is what stops a cycle of dependents from recursing without end. A
                     // path not yet in the map is walked only when recursive is true.
-                    if (CQConnectorInterface.m_nodePathMapCheckCylicDependancyDep.containsKey((object) childPath))
+                    if (CQConnectorInterface.m_nodePathMapCheckCylicDependancyDep.containsKey(childPath))
                     {
                         CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{downloadNodeAndDependents}keyy is already present in the map").append(childPath).toString());
                         // The get, increment and put happen as three separate calls, so two tasks
                         // that reach the same child at the same time can both read the same count.
-                        CQConnectorInterface.m_nodePathMapCheckCylicDependancyDep.put((object) childPath, (object) java.lang.Integer.valueOf(((java.lang.Integer) CQConnectorInterface.m_nodePathMapCheckCylicDependancyDep.get((object) childPath)).intValue() + 1));
-                        CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{downloadNodeAndDependents}").append((object) CQConnectorInterface.m_nodePathMapCheckCylicDependancyDep.get((object) childPath)).toString());
+                        CQConnectorInterface.m_nodePathMapCheckCylicDependancyDep.put(childPath, java.lang.Integer.valueOf(((java.lang.Integer) CQConnectorInterface.m_nodePathMapCheckCylicDependancyDep.get(childPath)).intValue() + 1));
+                        CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{downloadNodeAndDependents}").append(CQConnectorInterface.m_nodePathMapCheckCylicDependancyDep.get(childPath)).toString());
                     }
                     else
                     {
@@ -310,7 +310,7 @@ public partial class CQConnectorInterface : java.lang.Object
                 }
             } catch (System.Exception ex) {
                 java.lang.Exception mapped = ByteCodeHelper.MapException<java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if (object.ReferenceEquals(mapped, (object) null))
+                if (mapped == null)
                     throw;
                 CQConnectorUtil.WriteStackToLog(mapped, dependent);
                 CQConnectorInterface.SetErrorMessage(mapped.getMessage());
@@ -346,7 +346,7 @@ public partial class CQConnectorInterface : java.lang.Object
         internal virtual void AddToMissingFileWrapper(string localPath, string basePath)
         {
             // A null or empty base path falls back to the overload that takes only the local path.
-            if (!object.ReferenceEquals((object) basePath, (object) null) && !java.lang.String.instancehelper_isEmpty(basePath))
+            if (basePath != null && !java.lang.String.instancehelper_isEmpty(basePath))
             {
                 CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("{uploadAllNodes}:AddToMissingFile ").append(localPath).append(" ").append(basePath).toString());
                 CQConnectorInterface.AddToMissingFile(localPath, basePath);

@@ -64,13 +64,13 @@ public partial class CQConnectorInterface : java.lang.Object
 	/// </summary>
 	public void SetShowDamFilesOnly(bool value, string folders)
 	{
-		m_ShowDamFilesOnly = value ? true : false;
+		m_ShowDamFilesOnly = value;
 		m_DamFolders = string.IsNullOrEmpty(folders) ? null : folders.Split(',');
 	}
 	
 	public void SetSortChildren(bool value)
 	{
-		m_SortChildren = value ? true : false;
+		m_SortChildren = value;
 	}
 	
 	public void SetAllowedChar(int iAllowedChar, string allowedChars)
@@ -84,12 +84,12 @@ public partial class CQConnectorInterface : java.lang.Object
 	/// </summary>
 	public bool GetNodeInternalErrorStatus()
 	{
-		return m_executor.GetInternalError() == 0 ? true : false;
+		return m_executor.GetInternalError() == 0;
 	}
 
 	public bool GetNodeInternalErrorStatus(string localFilePath)
 	{
-		return m_executor.GetInternalError(localFilePath) == 0 ? true : false;
+		return m_executor.GetInternalError(localFilePath) == 0;
 	}
 
 	public void SetNodeIsLockedMsg(string msg)
@@ -99,7 +99,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public void SetLogging(bool value)
 	{
-		CQConnectorUtil.m_enableLogging = value ? true : false;
+		CQConnectorUtil.m_enableLogging = value;
 	}
 
 	/// <summary>
@@ -215,7 +215,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public void SetExplicitLockUnlockMenus(bool value)
 	{
-		CQConnectorUtil.m_enableExplicitLockUnlockMenus = value ? true : false;
+		CQConnectorUtil.m_enableExplicitLockUnlockMenus = value;
 	}
 
 	public bool LockNode(string cmsSession, string nodePath)
@@ -413,7 +413,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		}
 		else
 		{
-			return Convert.ToInt32(Math.Sign(vals1.Length - vals2.Length));
+			return Math.Sign(vals1.Length - vals2.Length);
 		}
 	}
 

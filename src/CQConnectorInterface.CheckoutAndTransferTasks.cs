@@ -41,7 +41,7 @@ public partial class CQConnectorInterface
 
         // The outer class.
         [Modifiers(Modifiers.Final | Modifiers.Synthetic)]
-        internal CQConnectorInterface cQInstance;
+        internal CQConnectorInterface owner;
 
         // Constructs a new CancelCheckoutInit thread (task) with the given values.
         [LineNumberTable(new byte[] {
@@ -49,10 +49,10 @@ public partial class CQConnectorInterface
 			104, 104, 105, 105, 104})]
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Signature("(Ljava/lang/String;Ljava/lang/String;ZZLjava/lang/String;Ljava/util/List<Ljava/lang/String;>;Z)V")]
-        public CancelCheckoutInit(CQConnectorInterface cqci, string cmsSession, string nodePath, bool revertAllFile, bool revertUnchangedFile, string userId, List tokens, bool ignoreLockTokens)
+        public CancelCheckoutInit(CQConnectorInterface owner, string cmsSession, string nodePath, bool revertAllFile, bool revertUnchangedFile, string userId, List tokens, bool ignoreLockTokens)
 	:base("Cancel Checkout Initiator")
         {
-            this.cQInstance = cqci;
+            this.owner = owner;
 
             // Labels and values are appended with no separators between them, so the values run
             // together in the log.
@@ -87,7 +87,7 @@ public partial class CQConnectorInterface
 
             // The status is set only when cancelling succeeds. A failure leaves the status
             // untouched.
-            if (cQInstance.allNodeCancelCheckout(cmsSession, cqnode, nodePath, userId,
+            if (owner.allNodeCancelCheckout(cmsSession, cqnode, nodePath, userId,
 				revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens))
             {
                 CQConnectorInterface.wrapper().SetTaskStatus(true);
@@ -125,17 +125,17 @@ public partial class CQConnectorInterface
 
         // The outer class.
         [Modifiers(Modifiers.Final | Modifiers.Synthetic)]
-        internal CQConnectorInterface cQInstance;
+        internal CQConnectorInterface owner;
 
         // Represents the first (initial) moment of the checkout (download) process.
         [LineNumberTable(new byte[] {
 			157, 36, 161, 74, 104, 110, 127, 32, 105, 104, 
 			104, 104, 104, 104})]
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public CheckoutInitTask(CQConnectorInterface cqci, string cmsSession, string nodePath, string userId, bool curDirIsViewOnly, bool checkoutWithDependents, bool ignoreLockTokens)
+        public CheckoutInitTask(CQConnectorInterface owner, string cmsSession, string nodePath, string userId, bool curDirIsViewOnly, bool checkoutWithDependents, bool ignoreLockTokens)
 	:base("Checkout Initiator")
         {
-            this.cQInstance = cqci;
+            this.owner = owner;
 
             // Labels and values are appended with no separators between them, so the values run
             // together in the log.
@@ -196,7 +196,7 @@ public partial class CQConnectorInterface
                 {
                     CQConnectorUtil.WriteStringToLog("{NodeCheckout} Download file(s)", nodePath);
 
-                    string returnnode = cQInstance.checkoutFiles(cmsSession, cqnode, nodePath,
+                    string returnnode = owner.checkoutFiles(cmsSession, cqnode, nodePath,
                         curDirIsViewOnly, userId, checkoutWithDependents, ignoreLockTokens, true);
 
                     CQConnectorUtil.WriteStringToLog(new StringBuilder()
@@ -471,17 +471,17 @@ public partial class CQConnectorInterface
         [Modifiers(Modifiers.Private | Modifiers.Final)]
         private bool checkoutWithDependents;
         [Modifiers(Modifiers.Final | Modifiers.Synthetic)]
-        internal CQConnectorInterface cQInstance;
+        internal CQConnectorInterface owner;
 
         [LineNumberTable(new byte[] { 153, 252, 161, 77, 104, 111, 104, 104, 104, 105,
             104, 104, 104 })]
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal CQCheckoutTask(CQConnectorInterface cqci, string cmsSession, CQNode node,
+        internal CQCheckoutTask(CQConnectorInterface owner, string cmsSession, CQNode node,
             bool isNodeDamAsset, string filePath, bool curDirIsViewOnly, bool downloadSuccess,
             bool checkoutWithDependents, bool ignoreLockTokens)
             : base("Checkout")
         {
-            this.cQInstance = cqci;
+            this.owner = owner;
 
             this.cmsSession = cmsSession;
             this.node = node;
@@ -520,7 +520,7 @@ public partial class CQConnectorInterface
 
                     // A failed download stops here, so the dependents of a file that did not
                     // arrive are never fetched.
-                    if (!cQInstance.NodeTryCheckout(cmsSession,
+                    if (!owner.NodeTryCheckout(cmsSession,
                         node, nodePath, isNodeDamAsset, node.getUserID(), filePath, ignoreLockTokens))
                     {
                         return;
@@ -569,7 +569,7 @@ public partial class CQConnectorInterface
 
                             // Dependents go through checkoutFiles again with the same flags, so
                             // their own dependents are followed too.
-                            cQInstance.checkoutFiles(cmsSession, cqdepNode, nodeDepPath,
+                            owner.checkoutFiles(cmsSession, cqdepNode, nodeDepPath,
                                 curDirIsViewOnly, userId, checkoutWithDependents, ignoreLockTokens, true);
                         }
                     }

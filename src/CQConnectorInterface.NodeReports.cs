@@ -208,7 +208,7 @@ public partial class CQConnectorInterface
     {
         CQStopWatch stopWatch = CQConnectorUtil.StartTime();
         java.util.List outlist = new java.util.ArrayList();
-        int dependentsExist = 0;
+        bool dependentsExist = false;
 
 
         if (CQIsCustomPackageInstalled(cmsSession))
@@ -230,7 +230,7 @@ public partial class CQConnectorInterface
                     if (outlist.size() <= 0)
                     {
 
-                        dependentsExist = 0;
+                        dependentsExist = false;
                     }
                     else
                     {
@@ -240,17 +240,17 @@ public partial class CQConnectorInterface
                         // case.
                         if (outlist.size() == 1)
                         {
-                            dependentsExist = 0;
+                            dependentsExist = false;
                         }
                         else
                         {
-                            dependentsExist = 1;
+                            dependentsExist = true;
                         }
                     }
                 }
                 else
                 {
-                    dependentsExist = 0;
+                    dependentsExist = false;
                 }
             }
             else
@@ -261,24 +261,24 @@ public partial class CQConnectorInterface
                     if (outlist.size() <= 0)
                     {
 
-                        dependentsExist = 0;
+                        dependentsExist = false;
                     }
                     else
                     {
 
                         if (outlist.size() == 1)
                         {
-                            dependentsExist = 0;
+                            dependentsExist = false;
                         }
                         else
                         {
-                            dependentsExist = 1;
+                            dependentsExist = true;
                         }
                     }
                 }
                 else
                 {
-                    dependentsExist = 0;
+                    dependentsExist = false;
                 }
             }
         }
@@ -286,7 +286,7 @@ public partial class CQConnectorInterface
 
         CustomPair pair = new CustomPair();
         pair.value = outlist;
-        pair.key = dependentsExist == 1;
+        pair.key = dependentsExist;
         CQConnectorUtil.EndTime(stopWatch, System.Reflection.MethodBase.GetCurrentMethod().Name);
         return pair;
     }

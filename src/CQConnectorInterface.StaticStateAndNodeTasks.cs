@@ -241,7 +241,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     org.w3c.dom.Element element = document.createElement("node");
                     // For a path with no "/", the raw dependent string is used as the name.
                     if (childPath.Contains("/"))
-                        element.setAttribute("name", java.lang.String.instancehelper_substring(childPath, java.lang.String.instancehelper_lastIndexOf(childPath, 47) + 1));
+                        element.setAttribute("name", java.lang.String.instancehelper_substring(childPath, java.lang.String.instancehelper_lastIndexOf(childPath, '/') + 1));
                     else
                         element.setAttribute("name", dependent);
                     if (childNode.exists())

@@ -173,15 +173,15 @@ public partial class CQConnectorInterface : java.lang.Object
             }
             return true;
         }
-        catch (System.Exception ex2)
+        catch (System.Exception ex)
         {
-            java.lang.Exception e2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex2, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
-            if (e2 == null)
+            java.lang.Exception e = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+            if (e == null)
             {
                 throw;
             }
-            CQConnectorUtil.WriteStackToLog(e2);
-            SetErrorMessage(e2.getMessage());
+            CQConnectorUtil.WriteStackToLog(e);
+            SetErrorMessage(e.getMessage());
         }
         return false;
     }
@@ -430,15 +430,15 @@ public partial class CQConnectorInterface : java.lang.Object
                 CQConnectorUtil.WriteStackToLog(e);
             }
         }
-        catch (System.Exception ex2)
+        catch (System.Exception ex)
         {
-            java.lang.Exception e2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex2, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
-            if (e2 == null)
+            java.lang.Exception e = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
+            if (e == null)
             {
                 throw;
             }
-            CQConnectorUtil.WriteStackToLog(e2);
-            SetErrorMessage(e2.getMessage());
+            CQConnectorUtil.WriteStackToLog(e);
+            SetErrorMessage(e.getMessage());
             m_executor.SetTaskStatus(false);
         }
         CQConnectorUtil.WriteStringToLog("{CQDownloadAllNodes} m_executor.GetTaskStatus() " + java.lang.Boolean.toString(m_executor.GetTaskStatus()));

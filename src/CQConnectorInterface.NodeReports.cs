@@ -559,9 +559,9 @@ public partial class CQConnectorInterface
         {
             CQConnectorUtil.WriteStackToLog(e, cmsObjectPath);
         }
-        catch (System.Exception e2)
+        catch (System.Exception e)
         {
-            CQConnectorUtil.WriteStackToLog(e2, cmsObjectPath);
+            CQConnectorUtil.WriteStackToLog(e, cmsObjectPath);
         }
 
         CQConnectorUtil.EndTime(stopWatch, System.Reflection.MethodBase.GetCurrentMethod().Name);

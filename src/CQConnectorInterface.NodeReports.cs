@@ -208,15 +208,15 @@ public partial class CQConnectorInterface
     {
         CQStopWatch stopWatch = CQConnectorUtil.StartTime();
         java.util.List outlist = new java.util.ArrayList();
-        int dependentsExist = 0;
+        bool dependentsExist = false;
 
 
         if (CQIsCustomPackageInstalled(cmsSession))
         {
             // The extension is lower-cased before the lookup, so "DWG" and "dwg" give the same
             // result.
-            string persExt = FilenameUtils.getExtension(parentNodePath).ToLower();
-            int extMatch = (CQConnectorUtil.TraverserExtension.contains(persExt)) ? 1 : 0;
+            string extension = FilenameUtils.getExtension(parentNodePath).ToLower();
+            bool extMatch = CQConnectorUtil.TraverserExtension.contains(extension);
      
             // This setting picks between resolving one level of dependants and the full
             // breadth-first walk. Both branches apply the same size rules.
@@ -224,13 +224,13 @@ public partial class CQConnectorInterface
             {
 
 
-                if (extMatch == 1)
+                if (extMatch)
                 {
                     outlist = MyHttpClient.GetAllDependantsByBFSLevel1(cmsSession, parentNodePath);
                     if (outlist.size() <= 0)
                     {
 
-                        dependentsExist = 0;
+                        dependentsExist = false;
                     }
                     else
                     {
@@ -240,45 +240,45 @@ public partial class CQConnectorInterface
                         // case.
                         if (outlist.size() == 1)
                         {
-                            dependentsExist = 0;
+                            dependentsExist = false;
                         }
                         else
                         {
-                            dependentsExist = 1;
+                            dependentsExist = true;
                         }
                     }
                 }
                 else
                 {
-                    dependentsExist = 0;
+                    dependentsExist = false;
                 }
             }
             else
             {
-                if (extMatch == 1)
+                if (extMatch)
                 {
                     outlist = MyHttpClient.GetAllDependantsByBFS(cmsSession, parentNodePath);
                     if (outlist.size() <= 0)
                     {
 
-                        dependentsExist = 0;
+                        dependentsExist = false;
                     }
                     else
                     {
 
                         if (outlist.size() == 1)
                         {
-                            dependentsExist = 0;
+                            dependentsExist = false;
                         }
                         else
                         {
-                            dependentsExist = 1;
+                            dependentsExist = true;
                         }
                     }
                 }
                 else
                 {
-                    dependentsExist = 0;
+                    dependentsExist = false;
                 }
             }
         }
@@ -286,7 +286,7 @@ public partial class CQConnectorInterface
 
         CustomPair pair = new CustomPair();
         pair.value = outlist;
-        pair.key = dependentsExist == 1;
+        pair.key = dependentsExist;
         CQConnectorUtil.EndTime(stopWatch, System.Reflection.MethodBase.GetCurrentMethod().Name);
         return pair;
     }
@@ -333,8 +333,8 @@ public partial class CQConnectorInterface
             java.util.Iterator nodeIterator = nodes.iterator();
             while (nodeIterator.hasNext())
             {
-                org.w3c.dom.Element reason = (org.w3c.dom.Element)nodeIterator.next();
-                rootElement.appendChild(reason);
+                org.w3c.dom.Element nodeElement = (org.w3c.dom.Element)nodeIterator.next();
+                rootElement.appendChild(nodeElement);
             }
             CQConnectorUtil.WriteStringToLog("{ShowDependents} Get Dependency Data", nodePath, true);
 
@@ -559,9 +559,9 @@ public partial class CQConnectorInterface
         {
             CQConnectorUtil.WriteStackToLog(e, cmsObjectPath);
         }
-        catch (System.Exception e2)
+        catch (System.Exception e)
         {
-            CQConnectorUtil.WriteStackToLog(e2, cmsObjectPath);
+            CQConnectorUtil.WriteStackToLog(e, cmsObjectPath);
         }
 
         CQConnectorUtil.EndTime(stopWatch, System.Reflection.MethodBase.GetCurrentMethod().Name);

@@ -54,8 +54,8 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	private static string getTokenInfo(string cmsSession, string nodePath, string userId)
 	{
-		java.util.List localList = readTokenInfo(cmsSession, userId);
-		return getTokenInfoFromList(cmsSession, nodePath, localList);
+		java.util.List tokens = readTokenInfo(cmsSession, userId);
+		return getTokenInfoFromList(cmsSession, nodePath, tokens);
 	}
 
 	/// <summary>
@@ -64,13 +64,13 @@ public partial class CQConnectorInterface : java.lang.Object
 	/// </summary>
 	public void SetShowDamFilesOnly(bool value, string folders)
 	{
-		m_ShowDamFilesOnly = value ? true : false;
+		m_ShowDamFilesOnly = value;
 		m_DamFolders = string.IsNullOrEmpty(folders) ? null : folders.Split(',');
 	}
 	
 	public void SetSortChildren(bool value)
 	{
-		m_SortChildren = value ? true : false;
+		m_SortChildren = value;
 	}
 	
 	public void SetAllowedChar(int iAllowedChar, string allowedChars)
@@ -84,12 +84,12 @@ public partial class CQConnectorInterface : java.lang.Object
 	/// </summary>
 	public bool GetNodeInternalErrorStatus()
 	{
-		return m_executor.GetInternalError() == 0 ? true : false;
+		return m_executor.GetInternalError() == 0;
 	}
 
 	public bool GetNodeInternalErrorStatus(string localFilePath)
 	{
-		return m_executor.GetInternalError(localFilePath) == 0 ? true : false;
+		return m_executor.GetInternalError(localFilePath) == 0;
 	}
 
 	public void SetNodeIsLockedMsg(string msg)
@@ -99,7 +99,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public void SetLogging(bool value)
 	{
-		CQConnectorUtil.m_enableLogging = value ? true : false;
+		CQConnectorUtil.m_enableLogging = value;
 	}
 
 	/// <summary>
@@ -169,11 +169,11 @@ public partial class CQConnectorInterface : java.lang.Object
 
 		CQNode cqNode = new CQNode(cmsSession, null, nodePath, MyHttpClient.GetUserID(cmsSession));
 
-		foreach (string d_path in cqNode.getFmDependents())
+		foreach (string dependentPath in cqNode.getFmDependents())
 		{
-			if (d_path.Contains(depNodeName))
+			if (dependentPath.Contains(depNodeName))
 			{
-				path = relativizeNodePath(nodePath.Substring(0, nodePath.LastIndexOf("/") + 1), d_path);
+				path = relativizeNodePath(nodePath.Substring(0, nodePath.LastIndexOf("/") + 1), dependentPath);
 				if (!MyHttpClient.PathExists(cmsSession, path))
 				{
 					return path;
@@ -215,7 +215,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public void SetExplicitLockUnlockMenus(bool value)
 	{
-		CQConnectorUtil.m_enableExplicitLockUnlockMenus = value ? true : false;
+		CQConnectorUtil.m_enableExplicitLockUnlockMenus = value;
 	}
 
 	public bool LockNode(string cmsSession, string nodePath)
@@ -318,29 +318,29 @@ public partial class CQConnectorInterface : java.lang.Object
 	{
 		// An empty repository path means the local file has no counterpart in the repository. The
 		// review calls below then return "", false or 0 without contacting the server.
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.GetReviewComments(cmsSession, FilePath);
+			return MyHttpClient.GetReviewComments(cmsSession, cmsFilePath);
 		}
 		return "";
 	}
 	public bool CQStartReviewComments(string cmsSession, string filePath)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.StartReviewComments(cmsSession, FilePath);
+			return MyHttpClient.StartReviewComments(cmsSession, cmsFilePath);
 		}
 		return false;
 	}
 
 	public bool CQAddReviewComment(string cmsSession, string filePath, string comment)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.AddReviewComment(cmsSession, FilePath, comment);
+			return MyHttpClient.AddReviewComment(cmsSession, cmsFilePath, comment);
 		}
 		return false;
 	}
@@ -348,10 +348,10 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public bool CQAddReviewReply(string cmsSession, string filePath, string commentId, string reply)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.AddReviewReply(cmsSession, FilePath, commentId, reply);
+			return MyHttpClient.AddReviewReply(cmsSession, cmsFilePath, commentId, reply);
 		}
 		return false;
 	}
@@ -363,10 +363,10 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public int CQIsUnderReview(string cmsSession, string filePath)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.IsUnderReview(cmsSession, FilePath);
+			return MyHttpClient.IsUnderReview(cmsSession, cmsFilePath);
 		}
 		return 0;
 	}
@@ -374,10 +374,10 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	public bool CQCommentStatusChange(string cmsSession, string filePath, string commentId, string status)
 	{
-		string FilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
-		if (FilePath.Length != 0)
+		string cmsFilePath = getCmsFilePathFromFilePath(cmsSession, filePath);
+		if (cmsFilePath.Length != 0)
 		{
-			return MyHttpClient.CommentStatusChange(cmsSession, FilePath, commentId, status);
+			return MyHttpClient.CommentStatusChange(cmsSession, cmsFilePath, commentId, status);
 		}
 		return false;
 	}
@@ -413,7 +413,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		}
 		else
 		{
-			return Convert.ToInt32(Math.Sign(vals1.Length - vals2.Length));
+			return Math.Sign(vals1.Length - vals2.Length);
 		}
 	}
 

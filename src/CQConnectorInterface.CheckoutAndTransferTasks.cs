@@ -41,7 +41,7 @@ public partial class CQConnectorInterface
 
         // The outer class.
         [Modifiers(Modifiers.Final | Modifiers.Synthetic)]
-        internal CQConnectorInterface cQInstance;
+        internal CQConnectorInterface owner;
 
         // Constructs a new CancelCheckoutInit thread (task) with the given values.
         [LineNumberTable(new byte[] {
@@ -49,29 +49,25 @@ public partial class CQConnectorInterface
 			104, 104, 105, 105, 104})]
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Signature("(Ljava/lang/String;Ljava/lang/String;ZZLjava/lang/String;Ljava/util/List<Ljava/lang/String;>;Z)V")]
-        public CancelCheckoutInit(CQConnectorInterface cqci, string cmsSession, string nodePath, bool revertAllFile, bool revertUnchangedFile, string userId, List tokens, bool ignoreLockTokens)
+        public CancelCheckoutInit(CQConnectorInterface owner, string cmsSession, string nodePath, bool revertAllFile, bool revertUnchangedFile, string userId, List tokens, bool ignoreLockTokens)
 	:base("Cancel Checkout Initiator")
         {
-            int num = (revertAllFile ? 1 : 0);
-            int num2 = (revertUnchangedFile ? 1 : 0);
-            int num3 = (ignoreLockTokens ? 1 : 0);
-            this.cQInstance = cqci;
-            CancelCheckoutInit _this = this;
+            this.owner = owner;
 
             // Labels and values are appended with no separators between them, so the values run
             // together in the log.
             CQConnectorUtil.WriteStringToLog(
                 new StringBuilder().append("{CancelCheckoutInit} cmsSession nodePath userId revertAllFile revertUnchangedFile ignoreLockTokens").
-                    append(cmsSession).append(nodePath).append(userId).append(num != 0).append(num2 != 0).append(num3 != 0).
+                    append(cmsSession).append(nodePath).append(userId).append(revertAllFile).append(revertUnchangedFile).append(ignoreLockTokens).
                     toString());
 
             this.cmsSession = cmsSession;
-            this.revertAllFile = num != 0;
-            this.revertUnchangedFile = num2 != 0;
+            this.revertAllFile = revertAllFile;
+            this.revertUnchangedFile = revertUnchangedFile;
             this.nodePath = nodePath;
             this.userId = userId;
             this.tokens = tokens;
-            this.ignoreLockTokens = num3 != 0;
+            this.ignoreLockTokens = ignoreLockTokens;
         }
 
         // Overridden from CQTask:
@@ -91,7 +87,7 @@ public partial class CQConnectorInterface
 
             // The status is set only when cancelling succeeds. A failure leaves the status
             // untouched.
-            if (cQInstance.allNodeCancelCheckout(cmsSession, cqnode, nodePath, userId,
+            if (owner.allNodeCancelCheckout(cmsSession, cqnode, nodePath, userId,
 				revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens))
             {
                 CQConnectorInterface.wrapper().SetTaskStatus(true);
@@ -129,35 +125,31 @@ public partial class CQConnectorInterface
 
         // The outer class.
         [Modifiers(Modifiers.Final | Modifiers.Synthetic)]
-        internal CQConnectorInterface cQInstance;
+        internal CQConnectorInterface owner;
 
         // Represents the first (initial) moment of the checkout (download) process.
         [LineNumberTable(new byte[] {
 			157, 36, 161, 74, 104, 110, 127, 32, 105, 104, 
 			104, 104, 104, 104})]
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public CheckoutInitTask(CQConnectorInterface cqci, string cmsSession, string nodePath, string userId, bool curDirIsViewOnly, bool checkoutWithDependents, bool ignoreLockTokens)
+        public CheckoutInitTask(CQConnectorInterface owner, string cmsSession, string nodePath, string userId, bool curDirIsViewOnly, bool checkoutWithDependents, bool ignoreLockTokens)
 	:base("Checkout Initiator")
         {
-            int num = (curDirIsViewOnly ? 1 : 0);
-            int num2 = (checkoutWithDependents ? 1 : 0);
-            int num3 = (ignoreLockTokens ? 1 : 0);
-            this.cQInstance = cqci;
-            CheckoutInitTask _this = this;
+            this.owner = owner;
 
             // Labels and values are appended with no separators between them, so the values run
             // together in the log.
             CQConnectorUtil.WriteStringToLog(
 				new StringBuilder().append("{CheckoutInitTask} cmsSession nodePath userId curDirIsViewOnly checkoutWithDependents ignoreLockTokens").
-					append(cmsSession).append(nodePath).append(userId).append(num != 0).append(num2 != 0).append(num3 != 0).
+					append(cmsSession).append(nodePath).append(userId).append(curDirIsViewOnly).append(checkoutWithDependents).append(ignoreLockTokens).
 					toString());
 
             this.userId = userId;
             this.cmsSession = cmsSession;
-            this.curDirIsViewOnly = num != 0;
-            this.checkoutWithDependents = num2 != 0;
+            this.curDirIsViewOnly = curDirIsViewOnly;
+            this.checkoutWithDependents = checkoutWithDependents;
             this.nodePath = nodePath;
-            this.ignoreLockTokens = num3 != 0;
+            this.ignoreLockTokens = ignoreLockTokens;
         }
 
         // Overridden from CQTask:
@@ -204,7 +196,7 @@ public partial class CQConnectorInterface
                 {
                     CQConnectorUtil.WriteStringToLog("{NodeCheckout} Download file(s)", nodePath);
 
-                    string returnnode = cQInstance.checkoutFiles(cmsSession, cqnode, nodePath,
+                    string returnnode = owner.checkoutFiles(cmsSession, cqnode, nodePath,
                         curDirIsViewOnly, userId, checkoutWithDependents, ignoreLockTokens, true);
 
                     CQConnectorUtil.WriteStringToLog(new StringBuilder()
@@ -234,8 +226,6 @@ public partial class CQConnectorInterface
     // Represents a task that uploads all the nodes within a directory to CQCMS.
     internal partial class FileUploadWrapperTask : CQTask
     {
-        private string be => value1; private string bf => value2; private string bg => value3; private ConcurrentHashSet bh => processedSet;
-        private string bi => value4; private CQNode bj => node; private string bk => value5;
         // Represents a task that uploads all the nodes within a directory to CQCMS.
         [LineNumberTable(new byte[] {
             156, 205, 66, 135, 107, 136, 120, 127, 17, 127,
@@ -256,8 +246,8 @@ public partial class CQConnectorInterface
                 CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:RunInternal");
 
                 // a CQ node representing our custom CQ path for the CQ file that'll be uploaded.
-                string curParentNodePath = be;
-                bool isMainNode = string.Equals(bf, fileNode.getFile(), StringComparison.OrdinalIgnoreCase);
+                string curParentNodePath = parentNodePath;
+                bool isMainNode = string.Equals(mainFilePath, fileNode.getFile(), StringComparison.OrdinalIgnoreCase);
 
                 CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:curParentNodePath " +
                     curParentNodePath + " isMainNode " + (isMainNode ? "true" : "false"));
@@ -274,13 +264,13 @@ public partial class CQConnectorInterface
                 // If it's not the main node, the initial CQ path needs to be changed.
                 if (!isMainNode)
                 {
-                    string parentPath = "../"; // parent
-                    string fileRelPath = CQConnectorUtil.getRelativePath(fileNode.getFile(), bf, "\\");
+                    string upOneLevel = "../"; // parent
+                    string fileRelPath = CQConnectorUtil.getRelativePath(fileNode.getFile(), mainFilePath, "\\");
                     CQConnectorUtil.WriteStringToLog("{uploadAllNodes}:relNodePath " + fileRelPath);
 
                     if ((fileRelPath == null) || fileRelPath.Length == 0)
                     {
-                        AddToMissingFileWrapper(fileNode.getFile(), bg);
+                        AddToMissingFileWrapper(fileNode.getFile(), baseFilePath);
                         return;
                     }
                     fileRelPath = fileRelPath.Replace('\\', '/');
@@ -289,7 +279,7 @@ public partial class CQConnectorInterface
                     // node path. For example, "/content/dam/a/b" with "../../c/x.doc" becomes
                     // "/content/dam" with "c/x.doc". If there is no '/' left to strip, the parent
                     // becomes null and the file is recorded as missing further down.
-                    while (fileRelPath.Contains(parentPath))
+                    while (fileRelPath.Contains(upOneLevel))
                     {
                         if (!curParentNodePath.Contains("/"))
                         {
@@ -299,7 +289,7 @@ public partial class CQConnectorInterface
                         curParentNodePath = curParentNodePath.Substring(0, curParentNodePath.LastIndexOf('/'));
                         // Only the text up to and including the first "../" is cut off, so the
                         // loop ends once no "../" is left in the relative path.
-                        fileRelPath = fileRelPath.Substring(fileRelPath.IndexOf(parentPath) + parentPath.Length);
+                        fileRelPath = fileRelPath.Substring(fileRelPath.IndexOf(upOneLevel) + upOneLevel.Length);
                     }
 
                     // Let's get the path from the parent (PARENT PATH)
@@ -312,16 +302,16 @@ public partial class CQConnectorInterface
                         curParentNodePath = curParentDir.Substring(0, curParentDir.LastIndexOf('/'));
                         CQConnectorUtil.WriteStringToLog("CHECKING: " + curParentNodePath);
 
-                        // Once a folder path has been added to bh, EnsureExist is not called for
+                        // Once a folder path has been added to processedSet, EnsureExist is not called for
                         // it again. A null result from EnsureExist is never added, and the null is
                         // then rejected by the check below.
-                        if (!(bh.contains(curParentNodePath)))
+                        if (!(processedSet.contains(curParentNodePath)))
                         {
-                            curParentNodePath = CQConnectorInterface.EnsureExist(bi, bj.isDamAsset(), curParentNodePath);
+                            curParentNodePath = CQConnectorInterface.EnsureExist(session, parentNode.isDamAsset(), curParentNodePath);
                             if (curParentNodePath != null)
                             {
                                 CQConnectorUtil.WriteStringToLog("ADDING: " + curParentNodePath);
-                                bh.add(curParentNodePath);
+                                processedSet.add(curParentNodePath);
                             }
                         }
                     }
@@ -332,19 +322,19 @@ public partial class CQConnectorInterface
                 // the file is recorded as missing and nothing is uploaded.
                 if ((curParentNodePath == null) || curParentNodePath.Length == 0)
                 {
-                    AddToMissingFileWrapper(fileNode.getFile(), bg);
+                    AddToMissingFileWrapper(fileNode.getFile(), baseFilePath);
                     return;
                 }
 
                 CQNode curParentNode;
                 // Get the current NODE PATH.
-                if (!curParentNodePath.Equals(be))
+                if (!curParentNodePath.Equals(parentNodePath))
                 {
-                    curParentNode = new CQNode(bi, null, curParentNodePath, bk);
+                    curParentNode = new CQNode(session, null, curParentNodePath, userId);
                 }
                 else
                 {
-                    curParentNode = bj;
+                    curParentNode = parentNode;
                 }
 
                 // Substring the nodename from the full localpath and add to the parentPath (that'll be the parent)
@@ -367,7 +357,7 @@ public partial class CQConnectorInterface
                 CQConnectorUtil.WriteStringToLog("currentNodePathInCQ: " + currentNodePathInCQ);
 
                 // a node in CQ
-                CQNode currentNodeInCQ = new CQNode(bi, null, currentNodePathInCQ, curParentNode.getUserID());
+                CQNode currentNodeInCQ = new CQNode(session, null, currentNodePathInCQ, curParentNode.getUserID());
 
                 // BEGIN Check if the file already exist and is in checkout state and if the checkout was done by the current user
                 if (currentNodeInCQ.exists())
@@ -376,7 +366,7 @@ public partial class CQConnectorInterface
                     {
                         // The lock message is appended to the node path, so the missing-file entry
                         // names the node and the reason together.
-                        AddToMissingFileWrapper(currentNodePathInCQ + CQConnectorUtil.GetNodeIsLockedMessage(), bg);
+                        AddToMissingFileWrapper(currentNodePathInCQ + CQConnectorUtil.GetNodeIsLockedMessage(), baseFilePath);
                         CQConnectorUtil.EndTime(startTime, new java.lang.Exception().getStackTrace()[0].getMethodName());
                         return;
                     }
@@ -384,13 +374,13 @@ public partial class CQConnectorInterface
                 // END Check if the file already exist and is in checkout state and if the checkout was done by the current user
 
                 CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath);
-                int sucess = CQConnectorInterface.uploadSingleNode(bi, curParentNode, localFilePath,
-                    nodeName, dependents, bk, isMainNode, bg) ? 1 : 0;
+                bool success = CQConnectorInterface.uploadSingleNode(session, curParentNode, localFilePath,
+                    nodeName, dependents, userId, isMainNode, baseFilePath);
                 CQConnectorUtil.WriteStringToLog("  {UploadAllNodes} Upload file", localFilePath, true);
 
                 // The main node path is recorded only when the uploaded file is the main node and
                 // the upload succeeded.
-                if ((sucess == 1) && isMainNode)
+                if (success && isMainNode)
                 {
                     CQConnectorInterface.SetMainNodePath(currentNodeInCQ.getPath());
                 }
@@ -427,13 +417,10 @@ public partial class CQConnectorInterface
         internal CQDownloadTask(string cmsSession, string nodePath, string filePath, bool readOnly)
 	:base("Download")
         {
-            int num = (readOnly ? 1 : 0);
-            CQDownloadTask _this = this;
-
             this.nodePath = nodePath;
             this.filePath = filePath;
             this.cmsSession = cmsSession;
-            this.readOnly = num != 0;
+            this.readOnly = readOnly;
         }
 
         // Represents the real download file logic.
@@ -443,16 +430,15 @@ public partial class CQConnectorInterface
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void RunInternal()
         {
-            bool flag = true;
             CQStopWatch startTime = CQConnectorUtil.StartTime();
 
             // The file is made read-only only after a successful download and only when readOnly
             // was requested.
-            if (MyHttpClient.GetNodeContent(cmsSession, nodePath, filePath) == flag)
+            if (MyHttpClient.GetNodeContent(cmsSession, nodePath, filePath))
             {
                 java.io.File file = new java.io.File(filePath);
 
-                if (readOnly == flag)
+                if (readOnly)
                 {
                     file.setReadOnly();
                 }
@@ -485,30 +471,25 @@ public partial class CQConnectorInterface
         [Modifiers(Modifiers.Private | Modifiers.Final)]
         private bool checkoutWithDependents;
         [Modifiers(Modifiers.Final | Modifiers.Synthetic)]
-        internal CQConnectorInterface cQInstance;
+        internal CQConnectorInterface owner;
 
         [LineNumberTable(new byte[] { 153, 252, 161, 77, 104, 111, 104, 104, 104, 105,
             104, 104, 104 })]
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal CQCheckoutTask(CQConnectorInterface cqci, string cmsSession, CQNode node,
+        internal CQCheckoutTask(CQConnectorInterface owner, string cmsSession, CQNode node,
             bool isNodeDamAsset, string filePath, bool curDirIsViewOnly, bool downloadSuccess,
             bool checkoutWithDependents, bool ignoreLockTokens)
             : base("Checkout")
         {
-            int num = (isNodeDamAsset ? 1 : 0);
-            int num2 = (curDirIsViewOnly ? 1 : 0);
-            int num3 = (checkoutWithDependents ? 1 : 0);
-            int num4 = (ignoreLockTokens ? 1 : 0);
-            this.cQInstance = cqci;
-            CQCheckoutTask _this = this;
+            this.owner = owner;
 
             this.cmsSession = cmsSession;
             this.node = node;
-            this.isNodeDamAsset = (num != 0);
+            this.isNodeDamAsset = isNodeDamAsset;
             this.filePath = filePath;
-            this.curDirIsViewOnly = (num2 != 0);
-            this.checkoutWithDependents = (num3 != 0);
-            this.ignoreLockTokens = (num4 != 0);
+            this.curDirIsViewOnly = curDirIsViewOnly;
+            this.checkoutWithDependents = checkoutWithDependents;
+            this.ignoreLockTokens = ignoreLockTokens;
         }
 
         // Overridden from CQTask:
@@ -539,7 +520,7 @@ public partial class CQConnectorInterface
 
                     // A failed download stops here, so the dependents of a file that did not
                     // arrive are never fetched.
-                    if (!cQInstance.NodeTryCheckout(cmsSession,
+                    if (!owner.NodeTryCheckout(cmsSession,
                         node, nodePath, isNodeDamAsset, node.getUserID(), filePath, ignoreLockTokens))
                     {
                         return;
@@ -569,14 +550,14 @@ public partial class CQConnectorInterface
 
                     while (dependentIterator.hasNext())
                     {
-                        string temp = node.isusedApiForDependats() ? (string)dependentIterator.next() : path + dependentIterator.next();
-                        CQNode cqdep = new CQNode(cmsSession, null, temp, userId);
+                        string dependentPath = node.isusedApiForDependats() ? (string)dependentIterator.next() : path + dependentIterator.next();
+                        CQNode cqdep = new CQNode(cmsSession, null, dependentPath, userId);
 
-                        CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", temp);
+                        CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", dependentPath);
                         // For a missing dependent the built path is kept, so the missing-file
                         // entry shows what was looked for.
-                        string nodeDepPath = !(cqdep.exists()) ? temp : cqdep.getPath();
-                        CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", temp, true);
+                        string nodeDepPath = !(cqdep.exists()) ? dependentPath : cqdep.getPath();
+                        CQConnectorUtil.WriteStringToLog("  {downloadNodeAndDependents} Get Path", dependentPath, true);
 
                         if (!(cqdep.exists()))
                         {
@@ -588,7 +569,7 @@ public partial class CQConnectorInterface
 
                             // Dependents go through checkoutFiles again with the same flags, so
                             // their own dependents are followed too.
-                            cQInstance.checkoutFiles(cmsSession, cqdepNode, nodeDepPath,
+                            owner.checkoutFiles(cmsSession, cqdepNode, nodeDepPath,
                                 curDirIsViewOnly, userId, checkoutWithDependents, ignoreLockTokens, true);
                         }
                     }
@@ -628,7 +609,7 @@ public class CQConnectorTest
                 "crx.default"};
 
             // Only the connector is constructed; the array is never passed to it.
-            CQConnectorInterface ee = new CQConnectorInterface();
+            CQConnectorInterface connector = new CQConnectorInterface();
         }
         catch (System.Exception ex)
         {

@@ -16,7 +16,6 @@ namespace com.adobe.eacp.connectors.cqconnector
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public virtual string CRXAddFolder(string cmsSession, string nodePath, string folderName, bool alreadyExistAsError)
 		{
-			int b = (alreadyExistAsError)?1:0;
 			com.adobe.eacp.connectors.cqconnector.CQStopWatch cQStopWatch = com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.StartTime();
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{CRXAddFolder}: Add Folder");
 			ClearOperationState();
@@ -63,7 +62,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 						// Otherwise its path is returned as if it had just been created.
 						if (cQNode2.exists())
 						{
-							if (b != 0)
+							if (alreadyExistAsError)
 							{
 								com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{CRXAddFolder}: folder already exists");
 								SetErrorMessage("Folder already exists");
@@ -81,7 +80,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 						{
 							// If addFolderName returns null, control falls through to the shared
 							// null return at the end of the method.
-							string string2 = addFolderName(cmsSession, cQNode, folderName, b != 0);
+							string string2 = addFolderName(cmsSession, cQNode, folderName, alreadyExistAsError);
 							com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXAddFolder}: folderNodePath").append(string2).toString());
 							if (string2 != null)
 							{
@@ -319,13 +318,12 @@ namespace com.adobe.eacp.connectors.cqconnector
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public virtual string CRXNodeOpenReadOnly(string cmsSession, string nodePath, bool viewOnlyDir)
 		{
-			int b = (viewOnlyDir)?1:0;
 			com.adobe.eacp.connectors.cqconnector.CQStopWatch cQStopWatch = com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.StartTime();
-			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXNodeOpenReadOnly} nodePath ").append(nodePath).append(" viewOnlyDir").append(b != 0).toString());
+			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXNodeOpenReadOnly} nodePath ").append(nodePath).append(" viewOnlyDir").append(viewOnlyDir).toString());
 			ClearOperationState();
 			// The target directory is stored in the field m_currentDir and is picked up by the
 			// download code rather than passed to it.
-			m_currentDir = ((b != 1)?com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getWorkingApplicationDir(cmsSession):com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getViewOnlyApplicationDir(cmsSession));
+			m_currentDir = ((!viewOnlyDir)?com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getWorkingApplicationDir(cmsSession):com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getViewOnlyApplicationDir(cmsSession));
 			string text = null;
 			try
 			{
@@ -345,7 +343,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 				{
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{OpenReadOnly} Download file(s)", nodePath);
 					initExecutor();
-					text = downloadNodeAndDependents(cmsSession, cQNode, nodePath, b != 0);
+					text = downloadNodeAndDependents(cmsSession, cQNode, nodePath, viewOnlyDir);
 					// The cyclic-dependency map is cleared after the download so that the next
 					// call starts fresh. If the download throws, this line and exitExecutor are
 					// skipped.
@@ -383,13 +381,11 @@ namespace com.adobe.eacp.connectors.cqconnector
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public virtual string CRXNodeCheckout(string cmsSession, string nodePath, bool checkoutWithDependents, bool downloadcontent)
 		{
-			int b = (downloadcontent)?1:0;
-			int b2 = (checkoutWithDependents)?1:0;
 			com.adobe.eacp.connectors.cqconnector.CQStopWatch cQStopWatch = com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.StartTime();
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} clearing operation state");
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} clearing operation state");
 			// The flag passed here is the inverse of downloadcontent.
-			ClearOperationState(b == 0);
+			ClearOperationState(!downloadcontent);
 			m_currentDir = com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{NodeCheckout} appdir ").append(m_currentDir).toString());
 			string text = null;
@@ -399,8 +395,8 @@ namespace com.adobe.eacp.connectors.cqconnector
 				string userID = com.adobe.eacp.connectors.cqconnector.MyHttpClient.GetUserID(cmsSession);
 				com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{NodeCheckout} userid ").append(userID).toString());
 				// Whether lock tokens are ignored is decided once, before checkout. The same
-				// decision controls both checkoutFiles and the WriteTokenInfo step on line 351.
-				int b3 = (CQShouldIgnoreLockTokens(cmsSession, nodePath) ? 1 : 0);
+				// decision controls both checkoutFiles and the WriteTokenInfo step below.
+				bool ignoreLockTokens = CQShouldIgnoreLockTokens(cmsSession, nodePath);
 				com.adobe.eacp.connectors.cqconnector.CQNode cQNode = new com.adobe.eacp.connectors.cqconnector.CQNode(cmsSession, (javax.jcr.Node)null, nodePath, userID);
 				com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{NodeCheckout} rootnode ").append(cQNode.getName()).append(" ").append(cQNode.getPath()).toString());
 				if (!cQNode.exists())
@@ -416,13 +412,13 @@ namespace com.adobe.eacp.connectors.cqconnector
 					initExecutor();
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} calling checkout files");
 					// The fourth argument is always false on this path.
-					text = checkoutFiles(cmsSession, cQNode, nodePath, false, userID, b2 != 0, b3 != 0, b != 0);
+					text = checkoutFiles(cmsSession, cQNode, nodePath, false, userID, checkoutWithDependents, ignoreLockTokens, downloadcontent);
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} finidhed checkout files");
 					exitExecutor();
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} exit executror");
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} Download file(s)", nodePath, true);
 					// Token info is written only when lock tokens are not being ignored.
-					if (b3 == 0)
+					if (!ignoreLockTokens)
 					{
 						com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} writing token info");
 						WriteTokenInfo(cmsSession, userID);

@@ -43,8 +43,6 @@ public partial class CQConnectorInterface
     }
 
 	private void removeFilesFromCQ(string cmsSession, CQNode cmsNode, bool includeDependents, AtomicBoolean status) {
-		bool dependent = includeDependents;
-
         // status is shared by every removal queued from the same request. Once any of them sets it
         // false, the rest return without work.
         if (!status.get())
@@ -76,7 +74,7 @@ public partial class CQConnectorInterface
             return;
         }
 
-        if (dependent)
+        if (includeDependents)
         {
             List fmDependents = cmsNode.getFmDependents();
             Iterator iterListFmDependents = fmDependents.iterator();
@@ -98,7 +96,7 @@ public partial class CQConnectorInterface
 
                 // Each dependent is queued with the same status and flag, so removal spreads
                 // through the dependency tree.
-                ExecuteTask(new CQDeleteDependentTask(this, cmsDependentPath, cmsSession, cmsNode, dependent, status));
+                ExecuteTask(new CQDeleteDependentTask(this, cmsDependentPath, cmsSession, cmsNode, includeDependents, status));
             }
         }        
 	}
@@ -170,8 +168,6 @@ public partial class CQConnectorInterface
 	}
 
 	private bool allNodeCancelCheckout(string cmsSession, CQNode cmsNode, string cmsNodePath, string userId, bool revertAllFile, bool revertUnchangedFiles, List tokens, bool ignoreLockTokens) {
-		bool revertFile = revertUnchangedFiles;
-		bool ignoreLockToken = ignoreLockTokens;
 
         // Add the new cms path to a Set (thread-safe "list") if not already added.
         // This is a recursive algorithmus that can walk down a wrong path (e.g. Binary/xyz.com/jpg/xyz.com/jpg/x... etc.)
@@ -203,7 +199,7 @@ public partial class CQConnectorInterface
         
 		bool dependentsCancelled = true;
 		try {
-			executeCancelCheckout(cmsSession, cmsNode, cmsNodePath, revertFile, userId, tokens, ignoreLockToken);
+			executeCancelCheckout(cmsSession, cmsNode, cmsNodePath, revertUnchangedFiles, userId, tokens, ignoreLockTokens);
 			if (revertAllFile) {
                 // cancel all dependent file.
 
@@ -231,7 +227,7 @@ public partial class CQConnectorInterface
 
                             // The call catches its own errors and returns false; a dependent whose
                             // cancel fails makes the whole cancel fail.
-                            dependentsCancelled &= allNodeCancelCheckout(cmsSession, cmsDependentNode, cmsDependentURL, userId, revertAllFile, revertFile, tokens, ignoreLockToken);
+                            dependentsCancelled &= allNodeCancelCheckout(cmsSession, cmsDependentNode, cmsDependentURL, userId, revertAllFile, revertUnchangedFiles, tokens, ignoreLockTokens);
                         }
                     }
                 }
@@ -245,10 +241,6 @@ public partial class CQConnectorInterface
 	}
 
 	private string checkoutFiles(string cmsSession, CQNode node, string objectNodePath, bool curDirIsViewOnly, string userId, bool checkoutWithDependents, bool ignoreLockTokens, bool downloadcontent) {
-		bool queryNext = curDirIsViewOnly;
-		bool dependent = checkoutWithDependents;
-		bool ignoreLockToken = ignoreLockTokens;
-		bool downloadContent = downloadcontent;
 		
 		// A path already handled returns its sandbox path without queuing a second checkout. With
 		// m_currentDir "C:\sandbox", "/content/a.fm" gives "C:\sandbox\content\a.fm".
@@ -274,9 +266,9 @@ public partial class CQConnectorInterface
 
 		// Without a download, the existing local copy is used and its read-only lock is removed so
 		// it can be edited.
-		if (downloadContent) {
+		if (downloadcontent) {
 			// Download Content
-			localFilePath = downloadContent2(cmsSession, node, objectNodePath, false, queryNext);
+			localFilePath = downloadContent2(cmsSession, node, objectNodePath, false, curDirIsViewOnly);
 	        CQConnectorUtil.WriteStringToLog("{checkoutFiles} have to download the content" + localFilePath);
 
 		} else {
@@ -287,12 +279,12 @@ public partial class CQConnectorInterface
 	        CQConnectorUtil.WriteStringToLog("{checkoutFiles} local file path" + localFilePath);
 	        CQConnectorUtil.WriteStringToLog("checkoutFiles: RemoveReadOnlyLock ", objectNodePath);
 			// RemoveReadOnplyLock
-			RemoveReadOnlyLock(cmsSession, node, objectNodePath, false, queryNext);
+			RemoveReadOnlyLock(cmsSession, node, objectNodePath, false, curDirIsViewOnly);
 		}
 
 		// Checkout file.
 		// Execute the rest of the task.
-		CQCheckoutTask task = new CQCheckoutTask(this, cmsSession, node, isDamFile, localFilePath, queryNext, true, dependent, ignoreLockToken);
+		CQCheckoutTask task = new CQCheckoutTask(this, cmsSession, node, isDamFile, localFilePath, curDirIsViewOnly, true, checkoutWithDependents, ignoreLockTokens);
 		ExecuteTask(task);
 
 		return localFilePath;

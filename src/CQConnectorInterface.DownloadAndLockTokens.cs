@@ -6,7 +6,6 @@ public partial class CQConnectorInterface : java.lang.Object {
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private  String downloadNodeAndDependents(String cmsSession, CQNode node, String objectNodePath, bool curDirIsViewOnly) {
-		bool curDirIsViewOnly2 = curDirIsViewOnly;
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		String text = "";
 		CQNode cqnode;
@@ -30,7 +29,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			while (!linkedList.isEmpty()) {
 			
 				CQNode cqnode2 = (CQNode)linkedList.remove();
-				String text2 = downloadNodeAndDependentsImpl(cmsSession, cqnode2, cqnode2.getPath(), curDirIsViewOnly2);
+				String text2 = downloadNodeAndDependentsImpl(cmsSession, cqnode2, cqnode2.getPath(), curDirIsViewOnly);
 				// Only the first node taken from the queue is the root, so only its download path
 				// is returned.
 				if (num2 == 0) {
@@ -234,8 +233,6 @@ public partial class CQConnectorInterface : java.lang.Object {
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private String downloadContent2(String cmsSession, CQNode cmsObjectNode, String nodePath, bool isReadOnly, bool curDirIsViewOnly) {
-		bool curDirIsViewOnly2 = curDirIsViewOnly;
-		bool isReadOnly2 = isReadOnly;
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		// Server paths use '/' but the working folder is a Windows path, so separators are
 		// converted.
@@ -258,7 +255,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 		int num = 0;
 		// num 1 means read-only: always when the folder is view-only, and for read-only requests
 		// unless the current user holds the checkout.
-		if (curDirIsViewOnly2 || (isReadOnly2 && !cmsObjectNode.isCheckedOutByCurrentUser())) {
+		if (curDirIsViewOnly || (isReadOnly && !cmsObjectNode.isCheckedOutByCurrentUser())) {
 			CQConnectorUtil.WriteStringToLog(" downloadContent2 curDirIsViewOnly isReadOnly == true");
 			num = 1;
 		}

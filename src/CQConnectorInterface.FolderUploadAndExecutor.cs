@@ -11,13 +11,12 @@ public partial class CQConnectorInterface : java.lang.Object
 	/// </summary>
 	private bool isDamFolder(string nodePath, string nodeType, bool isFile)
 	{
-		int num = (isFile ? 1 : 0);
 		int num2 = 1;
 		try
 		{
 			// A null nodeType is rejected even for files, because the null test comes before the
 			// isFile check.
-			if ((object)nodeType == null || (!java.lang.String.instancehelper_equals(nodeType, SLING_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, SLING_ORDERED_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, NT_FOLDER) && num == 0))
+			if ((object)nodeType == null || (!java.lang.String.instancehelper_equals(nodeType, SLING_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, SLING_ORDERED_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, NT_FOLDER) && !isFile))
 			{
 				num2 = 0;
 			}
@@ -93,11 +92,10 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	private static bool checkIfNodeNameIsValid(string name, bool updateFileName)
 	{
-		int num = (updateFileName ? 1 : 0);
 		string text;
 		// When updateFileName is set, only the part before the last dot is checked. For "a b.pdf"
 		// the text checked is "a b".
-		if (num == 1 && name.Contains("."))
+		if (updateFileName && name.Contains("."))
 		{
 			text = java.lang.String.instancehelper_substring(name, 0, java.lang.String.instancehelper_lastIndexOf(name, "."));
 		}
@@ -159,7 +157,6 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	private static string addFolderName(string cmsSession, CQNode node, string folderName, bool alreadyExistAsError)
 	{
-		int num = (alreadyExistAsError ? 1 : 0);
 		string text = node.getPath() + "/" + folderName;
 		CQConnectorUtil.WriteStringToLog("{addFolderName}: cmsObjectPath" + text);
 		try
@@ -171,7 +168,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			}
 			// When an existing folder is not treated as an error, an existing node at the target
 			// path is reused and its path returned instead of creating a new one.
-			if (num == 0)
+			if (!alreadyExistAsError)
 			{
 				CQNode cQNode = new CQNode(cmsSession, null, text, MyHttpClient.GetUserID(cmsSession));
 				CQConnectorUtil.WriteStringToLog("  {addFolderName} Folder already exists", folderName);
@@ -218,7 +215,6 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	private void ClearOperationState(bool clearRenterantData)
 	{
-		int num = (clearRenterantData ? 1 : 0);
 		CQConnectorUtil.WriteStringToLog("CLEARED DATA");
 		setInternalError(0);
 		clearCountMap();
@@ -226,7 +222,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		m_propertyMap.clear();
 		// Reentrant data is kept unless it is requested, so a nested operation can clear its own
 		// state without losing the outer call's data.
-		if (num != 0)
+		if (clearRenterantData)
 		{
 			ClearRenterantData();
 		}

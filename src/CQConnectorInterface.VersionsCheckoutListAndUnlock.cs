@@ -491,9 +491,8 @@ namespace com.adobe.eacp.connectors.cqconnector;
 
         private static bool unlockNode(string cmsSession, string nodePath, string lockToken, bool ignoreLockTokens)
         {
-            int ignoreLock = ignoreLockTokens ? 1 : 0;
             CQConnectorUtil.WriteStringToLog("  {unlockNode} nodePath lockToken" + nodePath + lockToken);
-            if (ignoreLock == 0)
+            if (!ignoreLockTokens)
             {
                 // Only a token-based unlock needs a token; a null or empty token fails at once,
                 // before any request is sent, and the result is false.
@@ -508,9 +507,9 @@ namespace com.adobe.eacp.connectors.cqconnector;
                 CQConnectorUtil.WriteStringToLog("Unlocking without using token", nodePath);
             }
 
-            // With ignoreLock set, lockToken is passed through as given, which may be null or
+            // With ignoreLockTokens set, lockToken is passed through as given, which may be null or
             // empty, and the flag tells the client to unlock without it.
-            int success = MyHttpClient.UnlockNode(cmsSession, nodePath, lockToken, ignoreLock != 0) ? 1 : 0;
+            int success = MyHttpClient.UnlockNode(cmsSession, nodePath, lockToken, ignoreLockTokens) ? 1 : 0;
 
             if (success != 0)
             {

@@ -52,15 +52,15 @@ namespace com.adobe.eacp.connectors.cqconnector
 						// turns it into a space) or fail on the stray '%'. Other %XX sequences in
 						// the name are not touched by the escaping, so those are still decoded.
 						folderName = java.lang.String.instancehelper_replaceAll(java.lang.String.instancehelper_replaceAll(folderName, "%", "%25"), "\\+", "%2b");
-						// Decoding runs after the validity check on line 24. The name that is
+						// Decoding runs after the validity check above. The name that is
 						// checked is therefore the encoded form, not the final node name.
 						folderName = java.net.URLDecoder.decode(folderName, "UTF-8");
 						com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXAddFolder}: foldername ").append(folderName).toString());
-						com.adobe.eacp.connectors.cqconnector.CQNode cQNode2 = new com.adobe.eacp.connectors.cqconnector.CQNode(cmsSession, (javax.jcr.Node)null, (new java.lang.StringBuilder()).append(nodePath).append("/").append(folderName).toString(), userID);
-						com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXAddFolder}: folderNode ").append(cQNode2.getPath()).toString());
+						com.adobe.eacp.connectors.cqconnector.CQNode folderNode = new com.adobe.eacp.connectors.cqconnector.CQNode(cmsSession, (javax.jcr.Node)null, (new java.lang.StringBuilder()).append(nodePath).append("/").append(folderName).toString(), userID);
+						com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXAddFolder}: folderNode ").append(folderNode.getPath()).toString());
 						// An existing folder is an error only when alreadyExistAsError is set.
 						// Otherwise its path is returned as if it had just been created.
-						if (cQNode2.exists())
+						if (folderNode.exists())
 						{
 							if (alreadyExistAsError)
 							{
@@ -71,21 +71,21 @@ namespace com.adobe.eacp.connectors.cqconnector
 							}
 							else
 							{
-								com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXAddFolder}: return value").append(cQNode2.getPath()).toString());
+								com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXAddFolder}: return value").append(folderNode.getPath()).toString());
 								com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
-								return cQNode2.getPath();
+								return folderNode.getPath();
 							}
 						}
 						else
 						{
 							// If addFolderName returns null, control falls through to the shared
 							// null return at the end of the method.
-							string string2 = addFolderName(cmsSession, cQNode, folderName, alreadyExistAsError);
-							com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXAddFolder}: folderNodePath").append(string2).toString());
-							if (string2 != null)
+							string folderNodePath = addFolderName(cmsSession, cQNode, folderName, alreadyExistAsError);
+							com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXAddFolder}: folderNodePath").append(folderNodePath).toString());
+							if (folderNodePath != null)
 							{
 								com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
-								return string2;
+								return folderNodePath;
 							}
 						}
 					}
@@ -218,18 +218,18 @@ namespace com.adobe.eacp.connectors.cqconnector
 				{
 					
 					java.util.Map.Entry entry = (java.util.Map.Entry)iterator.next();
-					string text = (string)entry.getKey();
-					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXUploadFolder} current node path ").append(text).toString());
+					string nodePath = (string)entry.getKey();
+					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXUploadFolder} current node path ").append(nodePath).toString());
 					// Only the first entry sets result. Later entries leave it unchanged, because
 					// it is no longer empty.
 					if (java.lang.String.instancehelper_isEmpty(result))
 					{
-						result = text;
+						result = nodePath;
 					}
 					java.util.ArrayList arrayList = (java.util.ArrayList)entry.getValue();
-					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{Upload}", text);
+					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{Upload}", nodePath);
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{Upload} list of files", com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.ArrayListToStringNode(arrayList));
-					com.adobe.eacp.connectors.cqconnector.CQNode cQNode = new com.adobe.eacp.connectors.cqconnector.CQNode(cmsSession, (javax.jcr.Node)null, text, com.adobe.eacp.connectors.cqconnector.MyHttpClient.GetUserID(cmsSession));
+					com.adobe.eacp.connectors.cqconnector.CQNode cQNode = new com.adobe.eacp.connectors.cqconnector.CQNode(cmsSession, (javax.jcr.Node)null, nodePath, com.adobe.eacp.connectors.cqconnector.MyHttpClient.GetUserID(cmsSession));
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXUploadFolder} rootNode ").append(cQNode.getPath()).toString());
 					// Entries whose target node does not exist are skipped silently, and no error
 					// is recorded for them.
@@ -241,7 +241,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 					// makes get(0) throw, which ends the whole operation through the catch below.
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXUploadFolder} start uploading all files").append(((com.adobe.eacp.connectors.cqconnector.CQFileNode)arrayList.@get(0)).getFile()).toString());
 					uploadAllNodes(cmsSession, cQNode, arrayList, ((com.adobe.eacp.connectors.cqconnector.CQFileNode)arrayList.@get(0)).getFile());
-					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{Upload}", text, true);
+					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{Upload}", nodePath, true);
 				}
 				com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{CRXUploadFolder} exit executor");
 				exitExecutor();
@@ -324,7 +324,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 			// The target directory is stored in the field m_currentDir and is picked up by the
 			// download code rather than passed to it.
 			m_currentDir = ((!viewOnlyDir)?com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getWorkingApplicationDir(cmsSession):com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getViewOnlyApplicationDir(cmsSession));
-			string text = null;
+			string localPath = null;
 			try
 			{
 				
@@ -343,7 +343,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 				{
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{OpenReadOnly} Download file(s)", nodePath);
 					initExecutor();
-					text = downloadNodeAndDependents(cmsSession, cQNode, nodePath, viewOnlyDir);
+					localPath = downloadNodeAndDependents(cmsSession, cQNode, nodePath, viewOnlyDir);
 					// The cyclic-dependency map is cleared after the download so that the next
 					// call starts fresh. If the download throws, this line and exitExecutor are
 					// skipped.
@@ -364,10 +364,10 @@ namespace com.adobe.eacp.connectors.cqconnector
 			}
 			// A path is returned only when the file really exists locally. A path returned for a
 			// file that failed to download yields null.
-			if (text != null && new java.io.File(text).exists())
+			if (localPath != null && new java.io.File(localPath).exists())
 			{
 				com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
-				return text;
+				return localPath;
 			}
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
 			return null;
@@ -388,7 +388,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 			ClearOperationState(!downloadcontent);
 			m_currentDir = com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{NodeCheckout} appdir ").append(m_currentDir).toString());
-			string text = null;
+			string localPath = null;
 			try
 			{
 				
@@ -412,7 +412,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 					initExecutor();
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} calling checkout files");
 					// The fourth argument is always false on this path.
-					text = checkoutFiles(cmsSession, cQNode, nodePath, false, userID, checkoutWithDependents, ignoreLockTokens, downloadcontent);
+					localPath = checkoutFiles(cmsSession, cQNode, nodePath, false, userID, checkoutWithDependents, ignoreLockTokens, downloadcontent);
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} finidhed checkout files");
 					exitExecutor();
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{NodeCheckout} exit executror");
@@ -445,7 +445,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 				com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
 				return null;
 			}
-			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{NodeCheckout} return value").append(text).toString());
+			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{NodeCheckout} return value").append(localPath).toString());
 			// The owner and status lookup is only logged. Its failure sets the error message but
 			// does not change the returned path.
 			try
@@ -465,7 +465,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex4));
 			}
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
-			return text;
+			return localPath;
 		}
 		
 		/// <summary>
@@ -480,7 +480,7 @@ namespace com.adobe.eacp.connectors.cqconnector
 			ClearOperationState();
 			m_currentDir = com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.getWorkingApplicationDir(cmsSession);
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXNodeDownloadDependents} current dir ").append(m_currentDir).toString());
-			string text = null;
+			string localPath = null;
 			try
 			{
 				
@@ -501,9 +501,9 @@ namespace com.adobe.eacp.connectors.cqconnector
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{CRXNodeDownloadDependents} downloading dependants");
 					// A false viewOnly flag is passed here, so this call always fetches working
 					// copies.
-					text = downloadNodeAndDependents(cmsSession, cQNode, nodePath, false);
+					localPath = downloadNodeAndDependents(cmsSession, cQNode, nodePath, false);
 					ClearCyclicDependancyMap();
-					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXNodeDownloadDependents} dependants result = ").append(text).toString());
+					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog((new java.lang.StringBuilder()).append("{CRXNodeDownloadDependents} dependants result = ").append(localPath).toString());
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{CRXNodeDownloadDependents} end downloading dependants");
 					exitExecutor();
 					com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{CRXNodeDownloadDependents} end exetor");
@@ -520,11 +520,11 @@ namespace com.adobe.eacp.connectors.cqconnector
 				com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStackToLog(ex2, nodePath);
 				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex2));
 			}
-			if (text != null && new java.io.File(text).exists())
+			if (localPath != null && new java.io.File(localPath).exists())
 			{
 				com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.WriteStringToLog("{CRXNodeDownloadDependents}return node exists and returning file");
 				com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
-				return text;
+				return localPath;
 			}
 			com.adobe.eacp.connectors.cqconnector.CQConnectorUtil.EndTime(cQStopWatch, java.lang.Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
 			return null;

@@ -39,7 +39,7 @@ public partial class CQConnectorInterface
 			// download throws, because the work runs as tasks on it.
 			try
 			{
-				toReturn = this.downloadContent2(cmsSession, cqRootNode, nodePath, true, false);
+				toReturn = this.downloadContent(cmsSession, cqRootNode, nodePath, true, false);
 			}
 			finally
 			{

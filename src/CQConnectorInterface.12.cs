@@ -408,7 +408,7 @@ public partial class CQConnectorInterface : java.lang.Object
                     // repository paths.
                     CQNode node = new CQNode(cmsSession, null, ((string)entry.getKey()).Replace('\\', '/'), userID);
                     CQConnectorUtil.WriteStringToLog("{CQDownloadAllNodes} downloadNodeAndDependents entry.getKey()" + (string)entry.getKey() + " node " + node.getPath());
-                    if (downloadNodeAndDependents(cmsSession, node, ((string)entry.getKey()).Replace('\\', '/'), readOnly) != null) CQConnectorInterface.wrapper().SetTaskStatus(true);
+                    if (downloadNodeAndDependents(cmsSession, node, ((string)entry.getKey()).Replace('\\', '/'), readOnly) != null) CQConnectorInterface.GetExecutor().SetTaskStatus(true);
                     // The cyclic-dependency map is cleared after each root node, so each root's
                     // walk over its dependents starts fresh.
                     ClearCyclicDependancyMap();

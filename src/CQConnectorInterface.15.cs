@@ -94,7 +94,7 @@ public partial class CQConnectorInterface
             if (cQInstance.allNodeCancelCheckout(cmsSession, cqnode, nodePath, userId,
 				revertAllFile, revertUnchangedFile, tokens, ignoreLockTokens))
             {
-                CQConnectorInterface.wrapper().SetTaskStatus(true);
+                CQConnectorInterface.GetExecutor().SetTaskStatus(true);
             }
             // Nothing here catches an exception, so an exception from allNodeCancelCheckout skips
             // this timing line.
@@ -215,7 +215,7 @@ public partial class CQConnectorInterface
                     if (returnnode != null && ! "".Equals(returnnode))
                     {
                         CQConnectorUtil.WriteStringToLog("{RunInternal} returnnode1=null and return node is emoty =false SetTaskStatus=true" + returnnode);
-                        CQConnectorInterface.wrapper().SetTaskStatus(true);                        
+                        CQConnectorInterface.GetExecutor().SetTaskStatus(true);                        
                     }
 
                     CQConnectorUtil.WriteStringToLog("{NodeCheckout} Download file(s)", nodePath, true);

@@ -39,7 +39,7 @@ public partial class CQConnectorInterface
                         CQConnectorUtil.deleteLocalFile(this.m_currentDir.ToString() + cmsNodePath);
                         CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Update local file", cmsNodePath);
                         cmsNode.setCheckedOutByCurrentUser(false);
-                        downloadContent2(cmsSession, cmsNode, cmsNodePath, true, false);
+                        downloadContent(cmsSession, cmsNode, cmsNodePath, true, false);
                     }
                     return;
                 }
@@ -85,7 +85,7 @@ public partial class CQConnectorInterface
                     // The flag is cleared before the download so the new copy is treated as not
                     // checked out.
                     cmsNode.setCheckedOutByCurrentUser(false);
-                    downloadContent2(cmsSession, cmsNode, cmsNodePath, true, false);
+                    downloadContent(cmsSession, cmsNode, cmsNodePath, true, false);
                 }
             }
         }
@@ -268,7 +268,7 @@ public partial class CQConnectorInterface
             CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependentsImpl}downloading file" + objectNodePath);
             // The final argument passes the view-only state down so the downloaded file gets the
             // right read-only flag.
-            string contentStreamFileName = downloadContent2(cmsSession, node, objectNodePath, true, curDirIsViewOnly);
+            string contentStreamFileName = downloadContent(cmsSession, node, objectNodePath, true, curDirIsViewOnly);
             CQConnectorUtil.EndTime(ds, new java.lang.Exception().getStackTrace()[0].getMethodName());
             return contentStreamFileName;
         }

@@ -126,7 +126,7 @@ public partial class CQConnectorInterface
             }
             CQConnectorUtil.WriteStringToLog("  {executeUploadTask} Upload Content", newNodesPath, true);
             // Locking is enabled only once the content exists on the server.
-            enableLocking2(session, newNodesPath);
+            queueLockingMixins(session, newNodesPath);
             
             // Retrieve new Node
             CQNode newNode = new CQNode(session, null, newNodesPath, node.getUserID());
@@ -268,7 +268,7 @@ public partial class CQConnectorInterface
 		// it can be edited.
 		if (downloadcontent) {
 			// Download Content
-			localFilePath = downloadContent2(cmsSession, node, objectNodePath, false, curDirIsViewOnly);
+			localFilePath = downloadContent(cmsSession, node, objectNodePath, false, curDirIsViewOnly);
 	        CQConnectorUtil.WriteStringToLog("{checkoutFiles} have to download the content" + localFilePath);
 
 		} else {

@@ -232,7 +232,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private String downloadContent2(String cmsSession, CQNode cmsObjectNode, String nodePath, bool isReadOnly, bool curDirIsViewOnly) {
+	private String downloadContent(String cmsSession, CQNode cmsObjectNode, String nodePath, bool isReadOnly, bool curDirIsViewOnly) {
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		// Server paths use '/' but the working folder is a Windows path, so separators are
 		// converted.

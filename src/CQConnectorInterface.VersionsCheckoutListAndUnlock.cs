@@ -347,7 +347,7 @@ namespace com.adobe.eacp.connectors.cqconnector;
             m_executor.AddToMissingFileList(file + "\n", nodeLocalPath);
         }
 
-        private static void enableLocking2(string session, string nodePath)
+        private static void queueLockingMixins(string session, string nodePath)
         {
           
            ArrayList tempList = new ArrayList();

@@ -537,7 +537,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
     private static string m_uploadMainNodePath;
 
-    internal static CQExecutorService wrapper() => m_executor;
+    internal static CQExecutorService GetExecutor() => m_executor;
 
     internal static void SetMainNodePath(string path) => m_uploadMainNodePath = path;
 

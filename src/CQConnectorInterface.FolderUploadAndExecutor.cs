@@ -11,44 +11,44 @@ public partial class CQConnectorInterface : java.lang.Object
 	/// </summary>
 	private bool isDamFolder(string nodePath, string nodeType, bool isFile)
 	{
-		int num2 = 1;
+		bool inside = true;
 		try
 		{
 			// A null nodeType is rejected even for files, because the null test comes before the
 			// isFile check.
 			if ((object)nodeType == null || (!java.lang.String.instancehelper_equals(nodeType, SLING_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, SLING_ORDERED_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, NT_FOLDER) && !isFile))
 			{
-				num2 = 0;
+				inside = false;
 			}
-			if (num2 == 1 && m_DamFolders != null && m_DamFolders.Length > 0)
+			if (inside && m_DamFolders != null && m_DamFolders.Length > 0)
 			{
-				int num3 = 0;
+				bool matched = false;
 				int i = 0;
 				while (i < m_DamFolders.Length)
 				{
-					string text = java.lang.String.instancehelper_trim(m_DamFolders[i]);
+					string damFolder = java.lang.String.instancehelper_trim(m_DamFolders[i]);
 
 					// The test is substring containment, not a prefix match, so it works in both
 					// directions. A configured folder longer than the path matches ancestors of
 					// that folder, and a shorter one matches anything beneath it or merely
 					// containing its text.
-					if (java.lang.String.instancehelper_length(text) > java.lang.String.instancehelper_length(nodePath))
+					if (java.lang.String.instancehelper_length(damFolder) > java.lang.String.instancehelper_length(nodePath))
 					{
-						if (text.Contains(nodePath))
+						if (damFolder.Contains(nodePath))
 						{
-							num3 = 1;
+							matched = true;
 						}
 					}
-					else if (nodePath.Contains(text))
+					else if (nodePath.Contains(damFolder))
 					{
-						num3 = 1;
+						matched = true;
 					}
 					i++;
 				}
 				// Only one match is needed, but the loop keeps scanning every configured entry.
-				if (num3 == 0)
+				if (!matched)
 				{
-					num2 = 0;
+					inside = false;
 				}
 			}
 		}
@@ -59,49 +59,49 @@ public partial class CQConnectorInterface : java.lang.Object
 			{
 				throw;
 			}
-			// A mapped Java exception is only logged. The method then returns whatever num2 holds
+			// A mapped Java exception is only logged. The method then returns whatever inside holds
 			// at that point, which may be true.
 			CQConnectorUtil.WriteStackToLog(getStackTrace(ex2));
 		}
-		return num2 != 0;
+		return inside;
 	}
 
 	private string generateUniqueXmlFileName(string directory)
 	{
-		int num = 0;
-		string text = "";
+		bool nameIsFree = false;
+		string fileName = "";
 		// The loop spins until a name is free. The name combines the GMT date with spaces and
 		// colons removed, plus the millisecond clock, so a collision within the same millisecond
 		// just retries until the clock advances.
-		while (num == 0)
+		while (!nameIsFree)
 		{
-			long num2 = java.lang.System.currentTimeMillis();
-			string text2 = new java.util.Date().toGMTString();
-			text2 = text2.Replace(" ", "");
-			text2 = text2.Replace(":", "");
-			text = directory + "\\" + text2 + "_" + num2 + ".xml";
+			long millis = java.lang.System.currentTimeMillis();
+			string date = new java.util.Date().toGMTString();
+			date = date.Replace(" ", "");
+			date = date.Replace(":", "");
+			fileName = directory + "\\" + date + "_" + millis + ".xml";
 
-			CQConnectorUtil.WriteStringToLog(text);
-			if (!new java.io.File(text).exists())
+			CQConnectorUtil.WriteStringToLog(fileName);
+			if (!new java.io.File(fileName).exists())
 			{
-				num = 1;
+				nameIsFree = true;
 			}
 		}
-		return text;
+		return fileName;
 	}
 
 	private static bool checkIfNodeNameIsValid(string name, bool updateFileName)
 	{
-		string text;
+		string checkedName;
 		// When updateFileName is set, only the part before the last dot is checked. For "a b.pdf"
 		// the text checked is "a b".
 		if (updateFileName && name.Contains("."))
 		{
-			text = java.lang.String.instancehelper_substring(name, 0, java.lang.String.instancehelper_lastIndexOf(name, "."));
+			checkedName = java.lang.String.instancehelper_substring(name, 0, java.lang.String.instancehelper_lastIndexOf(name, "."));
 		}
 		else
 		{
-			text = name;
+			checkedName = name;
 		}
 		// Bit 1 of m_iAllowedChar, or any value of 1 or less, allows every name. For example, 3
 		// allows everything, while 2 restricts names to ASCII letters, digits and m_allowedChars.
@@ -112,31 +112,31 @@ public partial class CQConnectorInterface : java.lang.Object
 		// If bit 2 is clear and bit 1 is clear as well, as with the value 4, every name passes.
 		if ((m_iAllowedChar & 2) == 2)
 		{
-			for (int i = 0; i < java.lang.String.instancehelper_length(text); i++)
+			for (int i = 0; i < java.lang.String.instancehelper_length(checkedName); i++)
 			{
-				int num2 = java.lang.String.instancehelper_charAt(text, i);
+				int c = java.lang.String.instancehelper_charAt(checkedName, i);
 
-				if ((num2 >= 97 && num2 <= 122) || (num2 >= 65 && num2 <= 90))
+				if ((c >= 97 && c <= 122) || (c >= 65 && c <= 90))
 				{
 					continue;
 				}
-				if (num2 >= 48 && num2 <= 57)
+				if (c >= 48 && c <= 57)
 				{
 					continue;
 				}
 				// With no extra characters configured, any other character makes the name invalid.
 				if (m_allowedChars != null && !java.lang.String.instancehelper_isEmpty(m_allowedChars))
 				{
-					int num3 = 0;
+					bool allowed = false;
 					for (int j = 0; j < java.lang.String.instancehelper_length(m_allowedChars); j++)
 					{
-						if (num2 == java.lang.String.instancehelper_charAt(m_allowedChars, j))
+						if (c == java.lang.String.instancehelper_charAt(m_allowedChars, j))
 						{
-							num3 = 1;
+							allowed = true;
 							break;
 						}
 					}
-					if (num3 == 0)
+					if (!allowed)
 					{
 						return false;
 					}
@@ -157,8 +157,8 @@ public partial class CQConnectorInterface : java.lang.Object
 
 	private static string addFolderName(string cmsSession, CQNode node, string folderName, bool alreadyExistAsError)
 	{
-		string text = node.getPath() + "/" + folderName;
-		CQConnectorUtil.WriteStringToLog("{addFolderName}: cmsObjectPath" + text);
+		string folderPath = node.getPath() + "/" + folderName;
+		CQConnectorUtil.WriteStringToLog("{addFolderName}: cmsObjectPath" + folderPath);
 		try
 		{
 			if (folderName == null || java.lang.String.instancehelper_isEmpty(java.lang.String.instancehelper_trim(folderName)))
@@ -170,7 +170,7 @@ public partial class CQConnectorInterface : java.lang.Object
 			// path is reused and its path returned instead of creating a new one.
 			if (!alreadyExistAsError)
 			{
-				CQNode cQNode = new CQNode(cmsSession, null, text, MyHttpClient.GetUserID(cmsSession));
+				CQNode cQNode = new CQNode(cmsSession, null, folderPath, MyHttpClient.GetUserID(cmsSession));
 				CQConnectorUtil.WriteStringToLog("  {addFolderName} Folder already exists", folderName);
 				if (cQNode.exists())
 				{
@@ -195,8 +195,8 @@ public partial class CQConnectorInterface : java.lang.Object
 				return null;
 			}
 			CQConnectorUtil.WriteStringToLog("  {addFolder} Folder created", folderName);
-			CQConnectorUtil.WriteStringToLog("{addFolderName}:return value " + text);
-			return text;
+			CQConnectorUtil.WriteStringToLog("{addFolderName}:return value " + folderPath);
+			return folderPath;
 		}
 		catch (System.Exception ex)
 		{
@@ -206,7 +206,7 @@ public partial class CQConnectorInterface : java.lang.Object
 				throw;
 			}
 			java.lang.Exception ex3 = ex2;
-			CQConnectorUtil.WriteStackToLog(ex3, text);
+			CQConnectorUtil.WriteStackToLog(ex3, folderPath);
 			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
 
 			return null;

@@ -70,7 +70,7 @@ public partial class CQConnectorInterface : java.lang.Object
                 {
                     // Node type 1 is the DOM element node; text and comment nodes between elements
                     // are skipped.
-                    if (child.getNodeType() == 1)
+                    if (child.getNodeType() == Node.__Fields.ELEMENT_NODE)
                     {
                         Element childElement = (Element)child;
                         string mimeTypes = childElement.getAttribute("mimetypes");
@@ -115,7 +115,7 @@ public partial class CQConnectorInterface : java.lang.Object
                 
                 for (Node child = sectionNode.getFirstChild(); child != null; child = child.getNextSibling())
                 {
-                    if (child.getNodeType() == 1)
+                    if (child.getNodeType() == Node.__Fields.ELEMENT_NODE)
                     {
                         Element childElement = (Element)child;
                         string label = childElement.getAttribute("label");
@@ -158,7 +158,7 @@ public partial class CQConnectorInterface : java.lang.Object
             {
                 Node sectionNode = sectionNodes.item(i);
                 
-                if (sectionNode.getNodeType() == 1)
+                if (sectionNode.getNodeType() == Node.__Fields.ELEMENT_NODE)
                 {
                     Element sectionElement = (Element)sectionNode;
                     // A missing mimetypes attribute gives an empty string, which splits into one
@@ -214,7 +214,7 @@ public partial class CQConnectorInterface : java.lang.Object
             {
                 Node dateNode = dateNodes.item(i);
                 
-                if (dateNode.getNodeType() == 1)
+                if (dateNode.getNodeType() == Node.__Fields.ELEMENT_NODE)
                 {
                     Element element = (Element)dateNode;
                     string fromDate = element.getAttribute("from");

@@ -19,7 +19,7 @@ public partial class CQConnectorInterface
     {
         try
         {
-            bool needUnlock = false;
+            bool localFileChanged = false;
             bool unLockSuccessful = false;
             String caFilePath = this.m_currentDir.ToString() + cmsNodePath;
             String lockToken = null;
@@ -44,7 +44,7 @@ public partial class CQConnectorInterface
                     return;
                 }
             }
-            // If the local file is newer than the repository version, needUnlock becomes true and
+            // If the local file is newer than the repository version, localFileChanged becomes true and
             // the whole unlock and refresh block below is skipped. A missing file counts as
             // timestamp 0, so it never blocks the revert.
             if (revertUnchangedFiles)
@@ -54,10 +54,10 @@ public partial class CQConnectorInterface
                 long fileTimestamp = !file.exists() ? 0 : file.lastModified();
                 if (versionUpdatedAt < fileTimestamp)
                 {
-                    needUnlock = true;
+                    localFileChanged = true;
                 }
             }
-            if (!needUnlock)
+            if (!localFileChanged)
             {
                 CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Is checked out by current user?", cmsNodePath);
                 if (cmsNode.isCheckedOutByCurrentUser())

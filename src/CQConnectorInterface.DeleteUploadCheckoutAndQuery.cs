@@ -402,7 +402,7 @@ public partial class CQConnectorInterface
             DocumentBuilder documentBuilder = factory.newDocumentBuilder();
             Document doc = documentBuilder.parse(file);
             StringBuilder stringBuilder = new StringBuilder();
-            int num = 0;
+            int groupIndex = 0;
             // Every part ends with "&" except the final p.offset, so parts can be added anywhere
             // before it. p.limit=-1 asks for all hits, starting at offset 0.
             stringBuilder.append("p.hitwriter=full&");
@@ -411,9 +411,9 @@ public partial class CQConnectorInterface
             readNodeAttribute(doc, "FullText", "fulltext", "label", stringBuilder);
             readNodeAttribute(doc, "Path", "path", "path", stringBuilder);
             stringBuilder.append("orderby=path&");
-            // num++ passes 0 to the date section and 1 to the type and tag section.
-            readDateBetweenSection(doc, stringBuilder, num++);
-            readSearchTypeAndTagSection(doc, stringBuilder, num);
+            // groupIndex++ passes 0 to the date section and 1 to the type and tag section.
+            readDateBetweenSection(doc, stringBuilder, groupIndex++);
+            readSearchTypeAndTagSection(doc, stringBuilder, groupIndex);
             stringBuilder.append("p.limit=-1&");
             stringBuilder.append("p.offset=0");
             return stringBuilder;
@@ -430,15 +430,15 @@ public partial class CQConnectorInterface
         {
             // Results always go to the same file under TEMP, so each query overwrites the last
             // one. The method returns that path, or null on failure.
-            string str = System.Environment.GetEnvironmentVariable("TEMP") + "\\searchResult.json";
+            string resultFile = System.Environment.GetEnvironmentVariable("TEMP") + "\\searchResult.json";
             CQConnectorUtil.WriteStringToLog("  {executeQuery} Get Node Content");
-            if (!MyHttpClient.GetNodeContent(cmsSession, "/bin/querybuilder.json?" + queryBuilder.toString(), str))
+            if (!MyHttpClient.GetNodeContent(cmsSession, "/bin/querybuilder.json?" + queryBuilder.toString(), resultFile))
             {
                 CQConnectorUtil.WriteStringToLog("  {executeQuery} Get Node Content", true);
                 return null;
             }
             CQConnectorUtil.WriteStringToLog("  {executeQuery} Get Node Content", true);
-            return str;
+            return resultFile;
         }
         catch (Exception e)
         {

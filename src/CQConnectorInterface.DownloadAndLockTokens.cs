@@ -252,20 +252,20 @@ public partial class CQConnectorInterface : java.lang.Object {
 			return null;
 		}
 
-		int num = 0;
-		// num 1 means read-only: always when the folder is view-only, and for read-only requests
+		bool readOnly = false;
+		// The copy is read-only always when the folder is view-only, and for read-only requests
 		// unless the current user holds the checkout.
 		if (curDirIsViewOnly || (isReadOnly && !cmsObjectNode.isCheckedOutByCurrentUser())) {
 			CQConnectorUtil.WriteStringToLog(" downloadContent2 curDirIsViewOnly isReadOnly == true");
-			num = 1;
+			readOnly = true;
 		}
 
 		if (fileInfo.exists()) {
 			// A local copy of a file checked out by this user may hold unsaved edits, so it is
 			// never overwritten here; only its writable flag is set.
 			if (cmsObjectNode.isCheckedOutByCurrentUser()) {
-				fileInfo.setWritable(num == 0);
-				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((num == 0) ? "true" : "false"));
+				fileInfo.setWritable(!readOnly);
+				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((!readOnly) ? "true" : "false"));
 				return text;
 			}
 
@@ -273,15 +273,15 @@ public partial class CQConnectorInterface : java.lang.Object {
 			// A local copy at least as new as the server's version is kept; only older copies are
 			// downloaded again.
 			if (lastModified.getTime() <= fileInfo.lastModified()) {
-				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((num == 0) ? "true" : "false"));
-				fileInfo.setWritable(num == 0);
+				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((!readOnly) ? "true" : "false"));
+				fileInfo.setWritable(!readOnly);
 				CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 				return text;
 			}
 		}
 
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath);
-		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, text, num != 0));
+		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, text, readOnly));
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath, true);
 		CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		return text;

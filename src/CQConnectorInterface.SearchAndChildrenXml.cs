@@ -31,7 +31,7 @@ public partial class CQConnectorInterface
 {
     private string createSearchResult(string cmsSession, string jsonName)
     {
-        string doc = null;
+        string resultPath = null;
         try
         {
             // create comparitor to see if hashset contains "jcr:path"
@@ -45,7 +45,7 @@ public partial class CQConnectorInterface
             Int64 total = ((java.lang.Long)json.get("total")).longValue();
             if (total <= 0)
             {
-                return doc;
+                return resultPath;
             }
 
             java.io.File xmlResult = null;
@@ -162,7 +162,7 @@ public partial class CQConnectorInterface
             transformer.transform(source, result);
             // File.ToString gives the path the File was built from, which becomes the return
             // value.
-            doc = xmlResult.ToString();
+            resultPath = xmlResult.ToString();
         }
         catch (Exception ex)
         {
@@ -171,7 +171,7 @@ public partial class CQConnectorInterface
             return null;
         }
 
-        return doc;
+        return resultPath;
     }
 
     /// <summary>
@@ -271,10 +271,10 @@ public partial class CQConnectorInterface
                     // Recursion passes nested as true, so grandchildren are never attached to this
                     // root; only the top-level call (nested false) appends children, and only
                     // those that the recursive call accepted.
-                    bool hasChildren = parseJson(cmsSession, childObject, child, document, strNodePath, userId, nodeType, isFile, true);
+                    bool accepted = parseJson(cmsSession, childObject, child, document, strNodePath, userId, nodeType, isFile, true);
 
                     // add child if it is not nested with a parent
-                    if (hasChildren && !nested)
+                    if (accepted && !nested)
                     {
                         // Check the currently chosen option for sorting child folders.
                         org.w3c.dom.Element prevElem = findNodeToInsertBefore(root, strKey);
@@ -493,14 +493,14 @@ public partial class CQConnectorInterface
         return true;
     }
 
-    private void getArray(string cmsSession, string propName, object object2, org.w3c.dom.Element element,
+    private void getArray(string cmsSession, string propName, object value, org.w3c.dom.Element element,
         org.w3c.dom.Document document, string parentNodePath, string userId, string nodeType, bool isFile)
     {
         CQStopWatch watch = CQConnectorUtil.StartTime();
 
         try
         {
-            JSONArray array = (JSONArray)(object2);
+            JSONArray array = (JSONArray)(value);
             for (int i = 0; i < array.size(); i++)
             {
                 if (array.get(i) is JSONObject)
@@ -511,9 +511,9 @@ public partial class CQConnectorInterface
                 }
                 else
                 {
-                    string str = array.get(i).ToString();
+                    string item = array.get(i).ToString();
                     if ((propName.Equals("jcr:mixinTypes")) &&
-                        str.Equals(MIX_VERSIONABLE))
+                        item.Equals(MIX_VERSIONABLE))
                     {
                         // A versionable mixin marks the element; the value "Latest" differs in
                         // case from the "latest" used in search results.
@@ -547,10 +547,10 @@ public partial class CQConnectorInterface
                 {
                     org.w3c.dom.Element elem = (org.w3c.dom.Element)lst.item(i);
 
-                    string val2 = elem.getAttributes().getNamedItem("name").getNodeValue();
+                    string childName = elem.getAttributes().getNamedItem("name").getNodeValue();
                     // The first element whose name sorts after the new name, ignoring case, is the
                     // insertion point; null means append at the end.
-                    if (elem.getParentNode() == root && string.Compare(val2, name, StringComparison.OrdinalIgnoreCase) > 0)
+                    if (elem.getParentNode() == root && string.Compare(childName, name, StringComparison.OrdinalIgnoreCase) > 0)
                     {
                         return elem;
                     }

@@ -104,8 +104,8 @@ namespace com.adobe.eacp.connectors.cqconnector;
             {
                 
                 JSONParser parser = new JSONParser();
-                string sss = readJsonFile(jsonName);
-                JSONObject jobj = (JSONObject)parser.parse(sss);
+                string jsonText = readJsonFile(jsonName);
+                JSONObject jobj = (JSONObject)parser.parse(jsonText);
                 // The cast expects "total" to be a JSON integer. A missing key gives null and
                 // throws, and the catch returns null.
                 long Total = ((Long)jobj.get("total")).longValue();

@@ -7,19 +7,19 @@ public partial class CQConnectorInterface : java.lang.Object {
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private  String downloadNodeAndDependents(String cmsSession, CQNode node, String objectNodePath, bool curDirIsViewOnly) {
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
-		String text = "";
+		String rootLocalPath = "";
 		CQNode cqnode;
 		try {
 			cqnode = null;
 			String userID = MyHttpClient.GetUserID(cmsSession);
-			int num = 0;
-			int num2 = 0;
+			int processedCount = 0;
+			bool rootTaken = false;
 			java.util.LinkedList linkedList = new java.util.LinkedList();
 			// The seen-path set keeps shared or cyclic dependents from being queued twice, so the
 			// walk ends even when files reference each other.
 			if (node != null && !IsnodeIsSeen(node.getPath()) && node.exists()) {
 				linkedList.add(node);
-				num = 0;
+				processedCount = 0;
 				nodeIsSeen(node.getPath());
 				CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}Adding root to queue " + node.getPath());
 			}
@@ -28,16 +28,16 @@ public partial class CQConnectorInterface : java.lang.Object {
 			}
 			while (!linkedList.isEmpty()) {
 			
-				CQNode cqnode2 = (CQNode)linkedList.remove();
-				String text2 = downloadNodeAndDependentsImpl(cmsSession, cqnode2, cqnode2.getPath(), curDirIsViewOnly);
+				CQNode currentNode = (CQNode)linkedList.remove();
+				String localPath = downloadNodeAndDependentsImpl(cmsSession, currentNode, currentNode.getPath(), curDirIsViewOnly);
 				// Only the first node taken from the queue is the root, so only its download path
 				// is returned.
-				if (num2 == 0) {
-					num2 = 1;
-					text = text2;
+				if (!rootTaken) {
+					rootTaken = true;
+					rootLocalPath = localPath;
 				}
 
-				java.util.List fmDependents = cqnode2.getFmDependents();
+				java.util.List fmDependents = currentNode.getFmDependents();
 				try {
 					CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}All DEPS-- ");
 					for (int i = 0; i < fmDependents.size(); i++) {
@@ -48,50 +48,49 @@ public partial class CQConnectorInterface : java.lang.Object {
 				}
 
 				if (fmDependents != null && fmDependents.size() > 0) {
-					CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}processing current node dependants " + cqnode2.getPath());
+					CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}processing current node dependants " + currentNode.getPath());
 					java.util.Iterator iterator = fmDependents.iterator();
 					while (iterator.hasNext()) {
 						// Dependent names are relative to the parent's folder; for /a/b/doc.fm
 						// with dependent img.png this prefix gives /a/b/img.png.
-						String str = cqnode2.getPath().Substring(0, cqnode2.getPath().LastIndexOf("/") + 1);
-						String text3 = "";
-						String ctemp = (String)iterator.next();
+						String parentFolder = currentNode.getPath().Substring(0, currentNode.getPath().LastIndexOf("/") + 1);
+						String depPath = "";
+						String dependent = (String)iterator.next();
 						// The flag is read from the root node, not the current one, so a single
 						// mode applies to the whole walk.
 						if (node != null && node.isusedApiForDependats()) {
-							text3 = ctemp;
+							depPath = dependent;
 						} else {
-							text3 = str + ctemp;
+							depPath = parentFolder + dependent;
 						}
 
-						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}current dep path " + text3);
+						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}current dep path " + depPath);
 						cqnode = null;
 						try {
 							if (getResolveLevelOneDep()) {
-								cqnode = new CQNode(cmsSession, null, text3, userID, java.lang.Boolean.FALSE);
+								cqnode = new CQNode(cmsSession, null, depPath, userID, java.lang.Boolean.FALSE);
 							}
 							else {
-								cqnode = new CQNode(cmsSession, null, text3, userID);
+								cqnode = new CQNode(cmsSession, null, depPath, userID);
 							}
 						}
 						catch (Exception tex) {
-							Exception ex2 = tex;
-							CQConnectorUtil.WriteStackToLog(ex2, text3);
+							CQConnectorUtil.WriteStackToLog(tex, depPath);
 						}
 
 						// A dependent is marked seen before it is queued, so a later reference to
 						// the same path is skipped.
 						if (cqnode != null && !IsnodeIsSeen(cqnode.getPath())) {
 							if (!cqnode.exists()) {
-								CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + text3);
-								AddToMissingFile(text3);
+								CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + depPath);
+								AddToMissingFile(depPath);
 							}
 							else {
 								nodeIsSeen(cqnode.getPath());
 								// The counter holds the number of nodes already processed, so it
 								// is 0 only while the root's dependents are handled; with
 								// level-one resolution only those are queued.
-								if (num < 1 && getResolveLevelOneDep()) {
+								if (processedCount < 1 && getResolveLevelOneDep()) {
 									linkedList.add(cqnode);
 								}
 								else if (!getResolveLevelOneDep()) {
@@ -100,22 +99,21 @@ public partial class CQConnectorInterface : java.lang.Object {
 							}
 						}
 						else if (cqnode == null) {
-							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + text3);
-							AddToMissingFile(text3);
+							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + depPath);
+							AddToMissingFile(depPath);
 						}
 					}
 				}
 
-				num++;
+				processedCount++;
 			}
 
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
-			return text;
+			return rootLocalPath;
 		}
-		catch (Exception ex4) {
-			Exception ex5 = ex4;
-			CQConnectorUtil.WriteStackToLog(ex5, node.getPath());
-			SetErrorMessage(ex5.Message);
+		catch (Exception ex) {
+			CQConnectorUtil.WriteStackToLog(ex, node.getPath());
+			SetErrorMessage(ex.Message);
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		}
 		return null;

@@ -182,40 +182,36 @@ public partial class CQConnectorInterface : java.lang.Object {
 			}
 
 			java.util.List lockTokenInfo = getLockTokenInfo(cmsSession, userId);
-			bool flag = lockTokenInfo == null;
-			if (flag) {
+			if (lockTokenInfo == null) {
 				lockTokenInfo = new java.util.ArrayList();
 			}
 
 			java.util.Iterator iterator = nodeTokenList.iterator();
 			while (iterator.hasNext()) {
 				CQNodeToken cqnodeToken = (CQNodeToken)iterator.next();
-				bool flag2 = false;
+				bool found = false;
 				java.io.File file = new java.io.File(cqnodeToken.getFilePath());
 				// The local file's time is preferred; the time held on the token is the fallback
 				// once the file is gone.
-				long num = !file.exists() ? cqnodeToken.getFileModTime() : file.lastModified();
-				int num2 = 0;
-				while (num2 < lockTokenInfo.size()) {
-					if (((String)lockTokenInfo.get(num2)).Length > 0 && !((String)lockTokenInfo.get(num2)).Equals("")) {
-						String text = (String)lockTokenInfo.get(num2);
-						int num3 = 0;
+				long modTime = !file.exists() ? cqnodeToken.getFileModTime() : file.lastModified();
+				int i = 0;
+				while (i < lockTokenInfo.size()) {
+					if (((String)lockTokenInfo.get(i)).Length > 0 && !((String)lockTokenInfo.get(i)).Equals("")) {
+						String entry = (String)lockTokenInfo.get(i);
 						// The path is the text before the first "::"; for "/c/d.fm::tok::1234"
 						// that is "/c/d.fm".
-						String text2 = text.Substring(num3, text.IndexOf("::"));
-						bool flag3 = text2.Equals(cqnodeToken.getNodePath());
-						if (flag3) {
-							lockTokenInfo.set(num2, cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + num);
-							flag2 = true;
+						String entryPath = entry.Substring(0, entry.IndexOf("::"));
+						if (entryPath.Equals(cqnodeToken.getNodePath())) {
+							lockTokenInfo.set(i, cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + modTime);
+							found = true;
 						}
 					}
 
-					num2++;
+					i++;
 				}
 
-				bool flag4 = !flag2;
-				if (flag4) {
-					lockTokenInfo.add(cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + num);
+				if (!found) {
+					lockTokenInfo.add(cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + modTime);
 				}
 			}
 
@@ -224,8 +220,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			setLockTockenInfo(cmsSession, userId, lockTokenInfo);
 		}
 		catch (Exception ex) {
-			Exception ex2 = ex;
-			CQConnectorUtil.WriteStackToLog(getStackTrace(ex2));
+			CQConnectorUtil.WriteStackToLog(getStackTrace(ex));
 		}
 	}
 

@@ -329,38 +329,34 @@ public partial class CQConnectorInterface : java.lang.Object {
 			ConcurrentHashSet nodeTokenList = CQNodeToken.GetNodeTokenList();
 			if (!nodeTokenList.isEmpty()) {
 				java.util.List lockTokenInfo = getLockTokenInfo(cmsSession, userId);
-				bool flag = lockTokenInfo != null;
-				if (flag) {
+				if (lockTokenInfo != null) {
 					java.util.Iterator iterator = nodeTokenList.iterator();
 					while (iterator.hasNext()) {
 						CQNodeToken cqnodeToken = (CQNodeToken)iterator.next();
-						int num = 0;
-						while (num < lockTokenInfo.size()) {
-							String text = ((String)lockTokenInfo.get(num)).Substring(0, ((String)lockTokenInfo.get(num)).IndexOf("::"));
+						int i = 0;
+						while (i < lockTokenInfo.size()) {
+							String entryPath = ((String)lockTokenInfo.get(i)).Substring(0, ((String)lockTokenInfo.get(i)).IndexOf("::"));
 							String lockToken = cqnodeToken.getLockToken();
-							bool flag2 = text.Equals(cqnodeToken.getNodePath());
-							if (flag2) {
-								String text2 = (String)lockTokenInfo.get(num);
-								int num2 = text2.IndexOf("::");
+							if (entryPath.Equals(cqnodeToken.getNodePath())) {
+								String entry = (String)lockTokenInfo.get(i);
+								int separator = entry.IndexOf("::");
 								// Takes the token between the first and the last "::";
 								// "p::tok::123" gives "tok", and an entry without a time keeps all
 								// of "tok".
-								String text3 = text2.Substring(num2 + 2);
-								int num3 = text3.LastIndexOf("::");
-								bool flag3 = num3 != -1;
-								if (flag3) {
-									text3 = text3.Substring(0, num3);
+								String entryToken = entry.Substring(separator + 2);
+								int lastSeparator = entryToken.LastIndexOf("::");
+								if (lastSeparator != -1) {
+									entryToken = entryToken.Substring(0, lastSeparator);
 								}
 
-								bool flag4 = text3.Equals(lockToken);
-								if (flag4) {
-									lockTokenInfo.remove(num);
+								if (entryToken.Equals(lockToken)) {
+									lockTokenInfo.remove(i);
 									// Only the first matching entry for each token is removed.
 									break;
 								}
 							}
 
-							num++;
+							i++;
 						}
 					}
 
@@ -369,8 +365,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			}
 		}
 		catch (Exception ex) {
-			Exception ex2 = ex;
-			CQConnectorUtil.WriteStackToLog(getStackTrace(ex2));
+			CQConnectorUtil.WriteStackToLog(getStackTrace(ex));
 		}
 	}
 

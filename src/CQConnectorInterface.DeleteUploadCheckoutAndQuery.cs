@@ -330,7 +330,7 @@ public partial class CQConnectorInterface
         try
         {
             File file = new File(prefFileName);
-            int num = 1;
+            int allSectionsRead = 1;
             if (!file.exists())
                 return false;
             // The output document is AdvanceSearch with FileTypes and Tags groups. m_element
@@ -347,23 +347,23 @@ public partial class CQConnectorInterface
             factory.setFeature("http://xml.org/sax/features/external-general-entities", false);
             factory.setFeature("http://xml.org/sax/features/external-parameter-entities", false);
             Document doc = factory.newDocumentBuilder().parse(file);
-            // num starts at 1, and each ternary keeps it only while every section so far has
+            // allSectionsRead starts at 1, and each ternary keeps it only while every section so far has
             // succeeded. One failed section drops it to 0 for good, so the copy is written only
             // when all nine sections were read.
-            num = readSection(doc, "FmDocuments", m_SearchFileTypeFmDocumentsMap) ? num : 0;
-            num = readSection(doc, "Images", m_SearchFileTypeImagesMap) ? num : 0;
-            num = readSection(doc, "Documents", m_SearchFileTypeDocumentsMap) ? num : 0;
-            num = readSection(doc, "Multimedia", m_SearchFileTypeMultimediaMap) ? num : 0;
+            allSectionsRead = readSection(doc, "FmDocuments", m_SearchFileTypeFmDocumentsMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Images", m_SearchFileTypeImagesMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Documents", m_SearchFileTypeDocumentsMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Multimedia", m_SearchFileTypeMultimediaMap) ? allSectionsRead : 0;
             m_element = (Element)null;
             m_element = m_document.createElement("Tags");
             element.appendChild(m_element);
-            num = readSection(doc, "Business", m_SearchTagBusinessMap) ? num : 0;
-            num = readSection(doc, "Industry", m_SearchTagIndustryMap) ? num : 0;
-            num = readSection(doc, "Lifestyle", m_SearchTagLifeStyleMap) ? num : 0;
-            num = readSection(doc, "Nature", m_SearchTagNatureMap) ? num : 0;
-            num = readSection(doc, "Vectors", m_SearchTagVectorsMap) ? num : 0;
+            allSectionsRead = readSection(doc, "Business", m_SearchTagBusinessMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Industry", m_SearchTagIndustryMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Lifestyle", m_SearchTagLifeStyleMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Nature", m_SearchTagNatureMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Vectors", m_SearchTagVectorsMap) ? allSectionsRead : 0;
             m_element = (Element)null;
-            if (num == 1)
+            if (allSectionsRead == 1)
             {
                 TransformerFactory transformerFactory = TransformerFactory.newInstance();
                 Transformer transformer = transformerFactory.newTransformer();
@@ -380,7 +380,7 @@ public partial class CQConnectorInterface
             }
             // False when the file is missing, on any exception, or when any section failed. In
             // those cases appDataPrefFile is not written.
-            return num != 0;
+            return allSectionsRead != 0;
         }
         catch (Exception e)
         {

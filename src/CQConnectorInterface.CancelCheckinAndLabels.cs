@@ -19,7 +19,7 @@ public partial class CQConnectorInterface
     {
         try
         {
-            bool needUnlock = false;
+            bool localFileChanged = false;
             bool unLockSuccessful = false;
             String caFilePath = this.m_currentDir.ToString() + cmsNodePath;
             String lockToken = null;
@@ -39,12 +39,12 @@ public partial class CQConnectorInterface
                         CQConnectorUtil.deleteLocalFile(this.m_currentDir.ToString() + cmsNodePath);
                         CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Update local file", cmsNodePath);
                         cmsNode.setCheckedOutByCurrentUser(false);
-                        downloadContent2(cmsSession, cmsNode, cmsNodePath, true, false);
+                        downloadContent(cmsSession, cmsNode, cmsNodePath, true, false);
                     }
                     return;
                 }
             }
-            // If the local file is newer than the repository version, needUnlock becomes true and
+            // If the local file is newer than the repository version, localFileChanged becomes true and
             // the whole unlock and refresh block below is skipped. A missing file counts as
             // timestamp 0, so it never blocks the revert.
             if (revertUnchangedFiles)
@@ -54,10 +54,10 @@ public partial class CQConnectorInterface
                 long fileTimestamp = !file.exists() ? 0 : file.lastModified();
                 if (versionUpdatedAt < fileTimestamp)
                 {
-                    needUnlock = true;
+                    localFileChanged = true;
                 }
             }
-            if (!needUnlock)
+            if (!localFileChanged)
             {
                 CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Is checked out by current user?", cmsNodePath);
                 if (cmsNode.isCheckedOutByCurrentUser())
@@ -85,7 +85,7 @@ public partial class CQConnectorInterface
                     // The flag is cleared before the download so the new copy is treated as not
                     // checked out.
                     cmsNode.setCheckedOutByCurrentUser(false);
-                    downloadContent2(cmsSession, cmsNode, cmsNodePath, true, false);
+                    downloadContent(cmsSession, cmsNode, cmsNodePath, true, false);
                 }
             }
         }
@@ -268,7 +268,7 @@ public partial class CQConnectorInterface
             CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependentsImpl}downloading file" + objectNodePath);
             // The final argument passes the view-only state down so the downloaded file gets the
             // right read-only flag.
-            string contentStreamFileName = downloadContent2(cmsSession, node, objectNodePath, true, curDirIsViewOnly);
+            string contentStreamFileName = downloadContent(cmsSession, node, objectNodePath, true, curDirIsViewOnly);
             CQConnectorUtil.EndTime(ds, new java.lang.Exception().getStackTrace()[0].getMethodName());
             return contentStreamFileName;
         }

@@ -6,21 +6,20 @@ public partial class CQConnectorInterface : java.lang.Object {
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private  String downloadNodeAndDependents(String cmsSession, CQNode node, String objectNodePath, bool curDirIsViewOnly) {
-		bool curDirIsViewOnly2 = curDirIsViewOnly;
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
-		String text = "";
+		String rootLocalPath = "";
 		CQNode cqnode;
 		try {
 			cqnode = null;
 			String userID = MyHttpClient.GetUserID(cmsSession);
-			int num = 0;
-			int num2 = 0;
+			int processedCount = 0;
+			bool rootTaken = false;
 			java.util.LinkedList linkedList = new java.util.LinkedList();
 			// The seen-path set keeps shared or cyclic dependents from being queued twice, so the
 			// walk ends even when files reference each other.
 			if (node != null && !IsnodeIsSeen(node.getPath()) && node.exists()) {
 				linkedList.add(node);
-				num = 0;
+				processedCount = 0;
 				nodeIsSeen(node.getPath());
 				CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}Adding root to queue " + node.getPath());
 			}
@@ -29,16 +28,16 @@ public partial class CQConnectorInterface : java.lang.Object {
 			}
 			while (!linkedList.isEmpty()) {
 			
-				CQNode cqnode2 = (CQNode)linkedList.remove();
-				String text2 = downloadNodeAndDependentsImpl(cmsSession, cqnode2, cqnode2.getPath(), curDirIsViewOnly2);
+				CQNode currentNode = (CQNode)linkedList.remove();
+				String localPath = downloadNodeAndDependentsImpl(cmsSession, currentNode, currentNode.getPath(), curDirIsViewOnly);
 				// Only the first node taken from the queue is the root, so only its download path
 				// is returned.
-				if (num2 == 0) {
-					num2 = 1;
-					text = text2;
+				if (!rootTaken) {
+					rootTaken = true;
+					rootLocalPath = localPath;
 				}
 
-				java.util.List fmDependents = cqnode2.getFmDependents();
+				java.util.List fmDependents = currentNode.getFmDependents();
 				try {
 					CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}All DEPS-- ");
 					for (int i = 0; i < fmDependents.size(); i++) {
@@ -49,50 +48,49 @@ public partial class CQConnectorInterface : java.lang.Object {
 				}
 
 				if (fmDependents != null && fmDependents.size() > 0) {
-					CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}processing current node dependants " + cqnode2.getPath());
+					CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}processing current node dependants " + currentNode.getPath());
 					java.util.Iterator iterator = fmDependents.iterator();
 					while (iterator.hasNext()) {
 						// Dependent names are relative to the parent's folder; for /a/b/doc.fm
 						// with dependent img.png this prefix gives /a/b/img.png.
-						String str = cqnode2.getPath().Substring(0, cqnode2.getPath().LastIndexOf("/") + 1);
-						String text3 = "";
-						String ctemp = (String)iterator.next();
+						String parentFolder = currentNode.getPath().Substring(0, currentNode.getPath().LastIndexOf("/") + 1);
+						String depPath = "";
+						String dependent = (String)iterator.next();
 						// The flag is read from the root node, not the current one, so a single
 						// mode applies to the whole walk.
 						if (node != null && node.isusedApiForDependats()) {
-							text3 = ctemp;
+							depPath = dependent;
 						} else {
-							text3 = str + ctemp;
+							depPath = parentFolder + dependent;
 						}
 
-						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}current dep path " + text3);
+						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}current dep path " + depPath);
 						cqnode = null;
 						try {
 							if (getResolveLevelOneDep()) {
-								cqnode = new CQNode(cmsSession, null, text3, userID, java.lang.Boolean.FALSE);
+								cqnode = new CQNode(cmsSession, null, depPath, userID, java.lang.Boolean.FALSE);
 							}
 							else {
-								cqnode = new CQNode(cmsSession, null, text3, userID);
+								cqnode = new CQNode(cmsSession, null, depPath, userID);
 							}
 						}
 						catch (Exception tex) {
-							Exception ex2 = tex;
-							CQConnectorUtil.WriteStackToLog(ex2, text3);
+							CQConnectorUtil.WriteStackToLog(tex, depPath);
 						}
 
 						// A dependent is marked seen before it is queued, so a later reference to
 						// the same path is skipped.
 						if (cqnode != null && !IsnodeIsSeen(cqnode.getPath())) {
 							if (!cqnode.exists()) {
-								CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + text3);
-								AddToMissingFile(text3);
+								CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + depPath);
+								AddToMissingFile(depPath);
 							}
 							else {
 								nodeIsSeen(cqnode.getPath());
 								// The counter holds the number of nodes already processed, so it
 								// is 0 only while the root's dependents are handled; with
 								// level-one resolution only those are queued.
-								if (num < 1 && getResolveLevelOneDep()) {
+								if (processedCount < 1 && getResolveLevelOneDep()) {
 									linkedList.add(cqnode);
 								}
 								else if (!getResolveLevelOneDep()) {
@@ -101,22 +99,21 @@ public partial class CQConnectorInterface : java.lang.Object {
 							}
 						}
 						else if (cqnode == null) {
-							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + text3);
-							AddToMissingFile(text3);
+							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + depPath);
+							AddToMissingFile(depPath);
 						}
 					}
 				}
 
-				num++;
+				processedCount++;
 			}
 
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
-			return text;
+			return rootLocalPath;
 		}
-		catch (Exception ex4) {
-			Exception ex5 = ex4;
-			CQConnectorUtil.WriteStackToLog(ex5, node.getPath());
-			SetErrorMessage(ex5.Message);
+		catch (Exception ex) {
+			CQConnectorUtil.WriteStackToLog(ex, node.getPath());
+			SetErrorMessage(ex.Message);
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		}
 		return null;
@@ -185,40 +182,36 @@ public partial class CQConnectorInterface : java.lang.Object {
 			}
 
 			java.util.List lockTokenInfo = getLockTokenInfo(cmsSession, userId);
-			bool flag = lockTokenInfo == null;
-			if (flag) {
+			if (lockTokenInfo == null) {
 				lockTokenInfo = new java.util.ArrayList();
 			}
 
 			java.util.Iterator iterator = nodeTokenList.iterator();
 			while (iterator.hasNext()) {
 				CQNodeToken cqnodeToken = (CQNodeToken)iterator.next();
-				bool flag2 = false;
+				bool found = false;
 				java.io.File file = new java.io.File(cqnodeToken.getFilePath());
 				// The local file's time is preferred; the time held on the token is the fallback
 				// once the file is gone.
-				long num = !file.exists() ? cqnodeToken.getFileModTime() : file.lastModified();
-				int num2 = 0;
-				while (num2 < lockTokenInfo.size()) {
-					if (((String)lockTokenInfo.get(num2)).Length > 0 && !((String)lockTokenInfo.get(num2)).Equals("")) {
-						String text = (String)lockTokenInfo.get(num2);
-						int num3 = 0;
+				long modTime = !file.exists() ? cqnodeToken.getFileModTime() : file.lastModified();
+				int i = 0;
+				while (i < lockTokenInfo.size()) {
+					if (((String)lockTokenInfo.get(i)).Length > 0 && !((String)lockTokenInfo.get(i)).Equals("")) {
+						String entry = (String)lockTokenInfo.get(i);
 						// The path is the text before the first "::"; for "/c/d.fm::tok::1234"
 						// that is "/c/d.fm".
-						String text2 = text.Substring(num3, text.IndexOf("::"));
-						bool flag3 = text2.Equals(cqnodeToken.getNodePath());
-						if (flag3) {
-							lockTokenInfo.set(num2, cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + num);
-							flag2 = true;
+						String entryPath = entry.Substring(0, entry.IndexOf("::"));
+						if (entryPath.Equals(cqnodeToken.getNodePath())) {
+							lockTokenInfo.set(i, cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + modTime);
+							found = true;
 						}
 					}
 
-					num2++;
+					i++;
 				}
 
-				bool flag4 = !flag2;
-				if (flag4) {
-					lockTokenInfo.add(cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + num);
+				if (!found) {
+					lockTokenInfo.add(cqnodeToken.getNodePath() + "::" + cqnodeToken.getLockToken() + "::" + modTime);
 				}
 			}
 
@@ -227,15 +220,12 @@ public partial class CQConnectorInterface : java.lang.Object {
 			setLockTockenInfo(cmsSession, userId, lockTokenInfo);
 		}
 		catch (Exception ex) {
-			Exception ex2 = ex;
-			CQConnectorUtil.WriteStackToLog(getStackTrace(ex2));
+			CQConnectorUtil.WriteStackToLog(getStackTrace(ex));
 		}
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private String downloadContent2(String cmsSession, CQNode cmsObjectNode, String nodePath, bool isReadOnly, bool curDirIsViewOnly) {
-		bool curDirIsViewOnly2 = curDirIsViewOnly;
-		bool isReadOnly2 = isReadOnly;
+	private String downloadContent(String cmsSession, CQNode cmsObjectNode, String nodePath, bool isReadOnly, bool curDirIsViewOnly) {
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		// Server paths use '/' but the working folder is a Windows path, so separators are
 		// converted.
@@ -255,20 +245,20 @@ public partial class CQConnectorInterface : java.lang.Object {
 			return null;
 		}
 
-		int num = 0;
-		// num 1 means read-only: always when the folder is view-only, and for read-only requests
+		bool readOnly = false;
+		// The copy is read-only always when the folder is view-only, and for read-only requests
 		// unless the current user holds the checkout.
-		if (curDirIsViewOnly2 || (isReadOnly2 && !cmsObjectNode.isCheckedOutByCurrentUser())) {
+		if (curDirIsViewOnly || (isReadOnly && !cmsObjectNode.isCheckedOutByCurrentUser())) {
 			CQConnectorUtil.WriteStringToLog(" downloadContent2 curDirIsViewOnly isReadOnly == true");
-			num = 1;
+			readOnly = true;
 		}
 
 		if (fileInfo.exists()) {
 			// A local copy of a file checked out by this user may hold unsaved edits, so it is
 			// never overwritten here; only its writable flag is set.
 			if (cmsObjectNode.isCheckedOutByCurrentUser()) {
-				fileInfo.setWritable(num == 0);
-				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((num == 0) ? "true" : "false"));
+				fileInfo.setWritable(!readOnly);
+				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((!readOnly) ? "true" : "false"));
 				return text;
 			}
 
@@ -276,15 +266,15 @@ public partial class CQConnectorInterface : java.lang.Object {
 			// A local copy at least as new as the server's version is kept; only older copies are
 			// downloaded again.
 			if (lastModified.getTime() <= fileInfo.lastModified()) {
-				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((num == 0) ? "true" : "false"));
-				fileInfo.setWritable(num == 0);
+				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((!readOnly) ? "true" : "false"));
+				fileInfo.setWritable(!readOnly);
 				CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 				return text;
 			}
 		}
 
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath);
-		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, text, num != 0));
+		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, text, readOnly));
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath, true);
 		CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 		return text;
@@ -339,38 +329,34 @@ public partial class CQConnectorInterface : java.lang.Object {
 			ConcurrentHashSet nodeTokenList = CQNodeToken.GetNodeTokenList();
 			if (!nodeTokenList.isEmpty()) {
 				java.util.List lockTokenInfo = getLockTokenInfo(cmsSession, userId);
-				bool flag = lockTokenInfo != null;
-				if (flag) {
+				if (lockTokenInfo != null) {
 					java.util.Iterator iterator = nodeTokenList.iterator();
 					while (iterator.hasNext()) {
 						CQNodeToken cqnodeToken = (CQNodeToken)iterator.next();
-						int num = 0;
-						while (num < lockTokenInfo.size()) {
-							String text = ((String)lockTokenInfo.get(num)).Substring(0, ((String)lockTokenInfo.get(num)).IndexOf("::"));
+						int i = 0;
+						while (i < lockTokenInfo.size()) {
+							String entryPath = ((String)lockTokenInfo.get(i)).Substring(0, ((String)lockTokenInfo.get(i)).IndexOf("::"));
 							String lockToken = cqnodeToken.getLockToken();
-							bool flag2 = text.Equals(cqnodeToken.getNodePath());
-							if (flag2) {
-								String text2 = (String)lockTokenInfo.get(num);
-								int num2 = text2.IndexOf("::");
+							if (entryPath.Equals(cqnodeToken.getNodePath())) {
+								String entry = (String)lockTokenInfo.get(i);
+								int separator = entry.IndexOf("::");
 								// Takes the token between the first and the last "::";
 								// "p::tok::123" gives "tok", and an entry without a time keeps all
 								// of "tok".
-								String text3 = text2.Substring(num2 + 2);
-								int num3 = text3.LastIndexOf("::");
-								bool flag3 = num3 != -1;
-								if (flag3) {
-									text3 = text3.Substring(0, num3);
+								String entryToken = entry.Substring(separator + 2);
+								int lastSeparator = entryToken.LastIndexOf("::");
+								if (lastSeparator != -1) {
+									entryToken = entryToken.Substring(0, lastSeparator);
 								}
 
-								bool flag4 = text3.Equals(lockToken);
-								if (flag4) {
-									lockTokenInfo.remove(num);
+								if (entryToken.Equals(lockToken)) {
+									lockTokenInfo.remove(i);
 									// Only the first matching entry for each token is removed.
 									break;
 								}
 							}
 
-							num++;
+							i++;
 						}
 					}
 
@@ -379,8 +365,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			}
 		}
 		catch (Exception ex) {
-			Exception ex2 = ex;
-			CQConnectorUtil.WriteStackToLog(getStackTrace(ex2));
+			CQConnectorUtil.WriteStackToLog(getStackTrace(ex));
 		}
 	}
 

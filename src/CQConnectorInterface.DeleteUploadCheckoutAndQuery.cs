@@ -43,8 +43,6 @@ public partial class CQConnectorInterface
     }
 
 	private void removeFilesFromCQ(string cmsSession, CQNode cmsNode, bool includeDependents, AtomicBoolean status) {
-		bool dependent = includeDependents;
-
         // status is shared by every removal queued from the same request. Once any of them sets it
         // false, the rest return without work.
         if (!status.get())
@@ -76,7 +74,7 @@ public partial class CQConnectorInterface
             return;
         }
 
-        if (dependent)
+        if (includeDependents)
         {
             List fmDependents = cmsNode.getFmDependents();
             Iterator iterListFmDependents = fmDependents.iterator();
@@ -98,7 +96,7 @@ public partial class CQConnectorInterface
 
                 // Each dependent is queued with the same status and flag, so removal spreads
                 // through the dependency tree.
-                ExecuteTask(new CQDeleteDependentTask(this, cmsDependentPath, cmsSession, cmsNode, dependent, status));
+                ExecuteTask(new CQDeleteDependentTask(this, cmsDependentPath, cmsSession, cmsNode, includeDependents, status));
             }
         }        
 	}
@@ -128,7 +126,7 @@ public partial class CQConnectorInterface
             }
             CQConnectorUtil.WriteStringToLog("  {executeUploadTask} Upload Content", newNodesPath, true);
             // Locking is enabled only once the content exists on the server.
-            enableLocking2(session, newNodesPath);
+            queueLockingMixins(session, newNodesPath);
             
             // Retrieve new Node
             CQNode newNode = new CQNode(session, null, newNodesPath, node.getUserID());
@@ -170,8 +168,6 @@ public partial class CQConnectorInterface
 	}
 
 	private bool allNodeCancelCheckout(string cmsSession, CQNode cmsNode, string cmsNodePath, string userId, bool revertAllFile, bool revertUnchangedFiles, List tokens, bool ignoreLockTokens) {
-		bool revertFile = revertUnchangedFiles;
-		bool ignoreLockToken = ignoreLockTokens;
 
         // Add the new cms path to a Set (thread-safe "list") if not already added.
         // This is a recursive algorithmus that can walk down a wrong path (e.g. Binary/xyz.com/jpg/xyz.com/jpg/x... etc.)
@@ -203,7 +199,7 @@ public partial class CQConnectorInterface
         
 		bool dependentsCancelled = true;
 		try {
-			executeCancelCheckout(cmsSession, cmsNode, cmsNodePath, revertFile, userId, tokens, ignoreLockToken);
+			executeCancelCheckout(cmsSession, cmsNode, cmsNodePath, revertUnchangedFiles, userId, tokens, ignoreLockTokens);
 			if (revertAllFile) {
                 // cancel all dependent file.
 
@@ -231,7 +227,7 @@ public partial class CQConnectorInterface
 
                             // The call catches its own errors and returns false; a dependent whose
                             // cancel fails makes the whole cancel fail.
-                            dependentsCancelled &= allNodeCancelCheckout(cmsSession, cmsDependentNode, cmsDependentURL, userId, revertAllFile, revertFile, tokens, ignoreLockToken);
+                            dependentsCancelled &= allNodeCancelCheckout(cmsSession, cmsDependentNode, cmsDependentURL, userId, revertAllFile, revertUnchangedFiles, tokens, ignoreLockTokens);
                         }
                     }
                 }
@@ -245,10 +241,6 @@ public partial class CQConnectorInterface
 	}
 
 	private string checkoutFiles(string cmsSession, CQNode node, string objectNodePath, bool curDirIsViewOnly, string userId, bool checkoutWithDependents, bool ignoreLockTokens, bool downloadcontent) {
-		bool queryNext = curDirIsViewOnly;
-		bool dependent = checkoutWithDependents;
-		bool ignoreLockToken = ignoreLockTokens;
-		bool downloadContent = downloadcontent;
 		
 		// A path already handled returns its sandbox path without queuing a second checkout. With
 		// m_currentDir "C:\sandbox", "/content/a.fm" gives "C:\sandbox\content\a.fm".
@@ -274,9 +266,9 @@ public partial class CQConnectorInterface
 
 		// Without a download, the existing local copy is used and its read-only lock is removed so
 		// it can be edited.
-		if (downloadContent) {
+		if (downloadcontent) {
 			// Download Content
-			localFilePath = downloadContent2(cmsSession, node, objectNodePath, false, queryNext);
+			localFilePath = downloadContent(cmsSession, node, objectNodePath, false, curDirIsViewOnly);
 	        CQConnectorUtil.WriteStringToLog("{checkoutFiles} have to download the content" + localFilePath);
 
 		} else {
@@ -287,12 +279,12 @@ public partial class CQConnectorInterface
 	        CQConnectorUtil.WriteStringToLog("{checkoutFiles} local file path" + localFilePath);
 	        CQConnectorUtil.WriteStringToLog("checkoutFiles: RemoveReadOnlyLock ", objectNodePath);
 			// RemoveReadOnplyLock
-			RemoveReadOnlyLock(cmsSession, node, objectNodePath, false, queryNext);
+			RemoveReadOnlyLock(cmsSession, node, objectNodePath, false, curDirIsViewOnly);
 		}
 
 		// Checkout file.
 		// Execute the rest of the task.
-		CQCheckoutTask task = new CQCheckoutTask(this, cmsSession, node, isDamFile, localFilePath, queryNext, true, dependent, ignoreLockToken);
+		CQCheckoutTask task = new CQCheckoutTask(this, cmsSession, node, isDamFile, localFilePath, curDirIsViewOnly, true, checkoutWithDependents, ignoreLockTokens);
 		ExecuteTask(task);
 
 		return localFilePath;
@@ -338,7 +330,7 @@ public partial class CQConnectorInterface
         try
         {
             File file = new File(prefFileName);
-            int num = 1;
+            int allSectionsRead = 1;
             if (!file.exists())
                 return false;
             // The output document is AdvanceSearch with FileTypes and Tags groups. m_element
@@ -355,23 +347,23 @@ public partial class CQConnectorInterface
             factory.setFeature("http://xml.org/sax/features/external-general-entities", false);
             factory.setFeature("http://xml.org/sax/features/external-parameter-entities", false);
             Document doc = factory.newDocumentBuilder().parse(file);
-            // num starts at 1, and each ternary keeps it only while every section so far has
+            // allSectionsRead starts at 1, and each ternary keeps it only while every section so far has
             // succeeded. One failed section drops it to 0 for good, so the copy is written only
             // when all nine sections were read.
-            num = readSection(doc, "FmDocuments", m_SearchFileTypeFmDocumentsMap) ? num : 0;
-            num = readSection(doc, "Images", m_SearchFileTypeImagesMap) ? num : 0;
-            num = readSection(doc, "Documents", m_SearchFileTypeDocumentsMap) ? num : 0;
-            num = readSection(doc, "Multimedia", m_SearchFileTypeMultimediaMap) ? num : 0;
+            allSectionsRead = readSection(doc, "FmDocuments", m_SearchFileTypeFmDocumentsMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Images", m_SearchFileTypeImagesMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Documents", m_SearchFileTypeDocumentsMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Multimedia", m_SearchFileTypeMultimediaMap) ? allSectionsRead : 0;
             m_element = (Element)null;
             m_element = m_document.createElement("Tags");
             element.appendChild(m_element);
-            num = readSection(doc, "Business", m_SearchTagBusinessMap) ? num : 0;
-            num = readSection(doc, "Industry", m_SearchTagIndustryMap) ? num : 0;
-            num = readSection(doc, "Lifestyle", m_SearchTagLifeStyleMap) ? num : 0;
-            num = readSection(doc, "Nature", m_SearchTagNatureMap) ? num : 0;
-            num = readSection(doc, "Vectors", m_SearchTagVectorsMap) ? num : 0;
+            allSectionsRead = readSection(doc, "Business", m_SearchTagBusinessMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Industry", m_SearchTagIndustryMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Lifestyle", m_SearchTagLifeStyleMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Nature", m_SearchTagNatureMap) ? allSectionsRead : 0;
+            allSectionsRead = readSection(doc, "Vectors", m_SearchTagVectorsMap) ? allSectionsRead : 0;
             m_element = (Element)null;
-            if (num == 1)
+            if (allSectionsRead == 1)
             {
                 TransformerFactory transformerFactory = TransformerFactory.newInstance();
                 Transformer transformer = transformerFactory.newTransformer();
@@ -388,7 +380,7 @@ public partial class CQConnectorInterface
             }
             // False when the file is missing, on any exception, or when any section failed. In
             // those cases appDataPrefFile is not written.
-            return num != 0;
+            return allSectionsRead != 0;
         }
         catch (Exception e)
         {
@@ -410,7 +402,7 @@ public partial class CQConnectorInterface
             DocumentBuilder documentBuilder = factory.newDocumentBuilder();
             Document doc = documentBuilder.parse(file);
             StringBuilder stringBuilder = new StringBuilder();
-            int num = 0;
+            int groupIndex = 0;
             // Every part ends with "&" except the final p.offset, so parts can be added anywhere
             // before it. p.limit=-1 asks for all hits, starting at offset 0.
             stringBuilder.append("p.hitwriter=full&");
@@ -419,9 +411,9 @@ public partial class CQConnectorInterface
             readNodeAttribute(doc, "FullText", "fulltext", "label", stringBuilder);
             readNodeAttribute(doc, "Path", "path", "path", stringBuilder);
             stringBuilder.append("orderby=path&");
-            // num++ passes 0 to the date section and 1 to the type and tag section.
-            readDateBetweenSection(doc, stringBuilder, num++);
-            readSearchTypeAndTagSection(doc, stringBuilder, num);
+            // groupIndex++ passes 0 to the date section and 1 to the type and tag section.
+            readDateBetweenSection(doc, stringBuilder, groupIndex++);
+            readSearchTypeAndTagSection(doc, stringBuilder, groupIndex);
             stringBuilder.append("p.limit=-1&");
             stringBuilder.append("p.offset=0");
             return stringBuilder;
@@ -438,15 +430,15 @@ public partial class CQConnectorInterface
         {
             // Results always go to the same file under TEMP, so each query overwrites the last
             // one. The method returns that path, or null on failure.
-            string str = System.Environment.GetEnvironmentVariable("TEMP") + "\\searchResult.json";
+            string resultFile = System.Environment.GetEnvironmentVariable("TEMP") + "\\searchResult.json";
             CQConnectorUtil.WriteStringToLog("  {executeQuery} Get Node Content");
-            if (!MyHttpClient.GetNodeContent(cmsSession, "/bin/querybuilder.json?" + queryBuilder.toString(), str))
+            if (!MyHttpClient.GetNodeContent(cmsSession, "/bin/querybuilder.json?" + queryBuilder.toString(), resultFile))
             {
                 CQConnectorUtil.WriteStringToLog("  {executeQuery} Get Node Content", true);
                 return null;
             }
             CQConnectorUtil.WriteStringToLog("  {executeQuery} Get Node Content", true);
-            return str;
+            return resultFile;
         }
         catch (Exception e)
         {

@@ -25,15 +25,15 @@ public partial class CQConnectorInterface
             String lockToken = null;
             if (!ignoreLockTokens)
             {
-                // Without a lock token there is nothing to unlock with. If the lock menu is
-                // disabled, the local copy is still replaced by a fresh download. Otherwise the
-                // method returns and leaves the file and the lock untouched.
+                // Without a lock token there is nothing to unlock with. If the explicit lock/unlock
+                // menus are enabled, the local copy is still replaced by a fresh download. Otherwise
+                // the method returns and leaves the file and the lock untouched.
                 lockToken = getTokenInfoFromList(cmsSession, cmsNodePath, tokens);
                 CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Get token = " + lockToken, cmsNodePath);
                 if (lockToken == null)
                 {
                     CQConnectorUtil.AlwaysWriteStringToLog("  {executeCancelCheckout} !!! No Lock Token Supplied !!! ", cmsNodePath);
-                    if (CQConnectorUtil.IsLockUnLockMenuDisabled())
+                    if (CQConnectorUtil.IsExplicitLockUnlockMenusEnabled())
                     {
                         CQConnectorUtil.WriteStringToLog("  {executeCancelCheckout} Delete local file", cmsNodePath);
                         CQConnectorUtil.deleteLocalFile(this.m_currentDir.ToString() + cmsNodePath);
@@ -117,12 +117,12 @@ public partial class CQConnectorInterface
     }
 
     /// <summary>
-    /// When the lock menu is enabled, no lock is taken here and null is returned in place of a
-    /// token. Otherwise the call goes to the overload without that flag.
+    /// When the explicit lock/unlock menus are enabled, no lock is taken here and null is
+    /// returned in place of a token. Otherwise the call goes to the overload without that flag.
     /// </summary>
-    private static String lockNode(String cmsSession, String nodePath, String userId, bool IsLockMenuEnabled, bool ignoreLockTokens)
+    private static String lockNode(String cmsSession, String nodePath, String userId, bool explicitLockUnlockMenusEnabled, bool ignoreLockTokens)
     {
-        if (IsLockMenuEnabled)
+        if (explicitLockUnlockMenusEnabled)
             return null;
         else
             return lockNode(cmsSession, nodePath, userId, ignoreLockTokens);
@@ -308,9 +308,9 @@ public partial class CQConnectorInterface
                 CQConnectorUtil.WriteStringToLog("  {updateContentOfNode} Get Token Info", nodePath);
                 lockToken = getTokenInfoFromList(cmsSession, nodePath, lockTokenInfos);
                 CQConnectorUtil.WriteStringToLog("  {updateContentOfNode} Get Token Info", nodePath, true);
-                // A missing token is fatal only while the lock menu is enabled. With it disabled,
-                // the update continues with a null token.
-                if (lockToken == null && !CQConnectorUtil.IsLockUnLockMenuDisabled())
+                // A missing token is fatal only while the explicit lock/unlock menus are off. With
+                // them enabled, the update continues with a null token.
+                if (lockToken == null && !CQConnectorUtil.IsExplicitLockUnlockMenusEnabled())
                 {
                     CQConnectorUtil.AlwaysWriteStringToLog("!!! Could not acquire token !!!", nodePath);
                     return false;
@@ -327,7 +327,7 @@ public partial class CQConnectorInterface
             CQConnectorUtil.WriteStringToLog("  {updateContentOfNode} Set FM_DEPENDENTS Property", nodePath, true);
 
             // The node is unlocked before the upload. A failed unlock is tolerated only when the
-            // lock menu is disabled.
+            // explicit lock/unlock menus are enabled.
             if (unlockNode(cmsSession, nodePath, lockToken, ignoreLockTokens))
             {
                 if (!ignoreLockTokens)
@@ -337,7 +337,7 @@ public partial class CQConnectorInterface
             }
             else
             {
-                if (!CQConnectorUtil.IsLockUnLockMenuDisabled())
+                if (!CQConnectorUtil.IsExplicitLockUnlockMenusEnabled())
                 {
                     return false;
                 }

@@ -268,7 +268,7 @@ public partial class CQConnectorInterface : java.lang.Object
             }
 
             CQConnectorUtil.WriteStringToLog("{NodeTryCheckout} lockNode");
-            var lockToken = lockNode(cmsSession, nodePath, userId, CQConnectorUtil.IsLockUnLockMenuDisabled(), ignoreLockTokens);
+            var lockToken = lockNode(cmsSession, nodePath, userId, CQConnectorUtil.IsExplicitLockUnlockMenusEnabled(), ignoreLockTokens);
             CQConnectorUtil.AlwaysWriteStringToLog("{NodeTryCheckout} lockToken " + lockToken);
             if (lockToken != null)
             {
@@ -280,11 +280,11 @@ public partial class CQConnectorInterface : java.lang.Object
             }
             else
             {
-                // With the lock/unlock menu disabled, having no token still counts as a successful
-                // checkout.
-                if (CQConnectorUtil.IsLockUnLockMenuDisabled())
+                // With the explicit lock/unlock menus enabled, having no token still counts as a
+                // successful checkout.
+                if (CQConnectorUtil.IsExplicitLockUnlockMenusEnabled())
                 {
-                    CQConnectorUtil.WriteStringToLog("{NodeTryCheckout} IsLockUnLockMenuDisabled is true ");
+                    CQConnectorUtil.WriteStringToLog("{NodeTryCheckout} IsExplicitLockUnlockMenusEnabled is true ");
                     CQConnectorUtil.EndTime(cqstopWatch,
                         Throwable.instancehelper_getStackTrace(new java.lang.Exception())[0].getMethodName());
                     return true;

@@ -205,7 +205,7 @@ public class CQConnectorUtil : java.lang.Object
 		}
 	}
 
-	public static bool IsLockUnLockMenuDisabled()
+	public static bool IsExplicitLockUnlockMenusEnabled()
 	{
 		return m_enableExplicitLockUnlockMenus;
 	}

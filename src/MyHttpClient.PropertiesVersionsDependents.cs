@@ -30,13 +30,13 @@ public partial class MyHttpClient
             // The session must already be registered in m_SessionHttpClientMap. If it is not, the
             // cast result is null, and the NullPointerException is caught below, so the method
             // returns false.
-            CloseableHttpClient closeableHttpClient = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getClient();
-            HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getTargetHost();
-            HttpPost httpPost = new HttpPost(encodeQuery(new StringBuilder().append((object)targetHost.toURI()).append(nodePath).toString()));
-            AddOauthHeader((HttpRequestBase)httpPost, Boolean.valueOf(false));
-            CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{UpdateProperties} HttpPost uri ").append((object)targetHost.toURI()).append(nodePath).toString());
+            CloseableHttpClient closeableHttpClient = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
+            HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
+            HttpPost httpPost = new HttpPost(encodeQuery(new StringBuilder().append(targetHost.toURI()).append(nodePath).toString()));
+            AddOauthHeader(httpPost, Boolean.valueOf(false));
+            CQConnectorUtil.WriteStringToLog(new StringBuilder().append("{UpdateProperties} HttpPost uri ").append(targetHost.toURI()).append(nodePath).toString());
             ArrayList urlParameters = new ArrayList();
-            urlParameters.add((object)new BasicNameValuePair("_charset_", "utf-8"));
+            urlParameters.add(new BasicNameValuePair("_charset_", "utf-8"));
             Iterator iterator = propsMap.entrySet().iterator();
             while (iterator.hasNext())
             {
@@ -46,7 +46,7 @@ public partial class MyHttpClient
                 // key, so multi-valued properties repeat the name.
                 if (((ArrayList)keyValue.getValue()).size() == 0)
                 {
-                    urlParameters.add((object)new BasicNameValuePair((string)keyValue.getKey(), (string)null));
+                    urlParameters.add(new BasicNameValuePair((string)keyValue.getKey(), null));
                     CQConnectorUtil.WriteStringToLog("HTTP UPDATE REMOVING PROPERTY", (string)keyValue.getKey());
                 }
                 else
@@ -55,7 +55,7 @@ public partial class MyHttpClient
                     while (iterator2.hasNext())
                     {
                         string val = (string)iterator2.next();
-                        urlParameters.add((object)new BasicNameValuePair((string)keyValue.getKey(), val));
+                        urlParameters.add(new BasicNameValuePair((string)keyValue.getKey(), val));
                         CQConnectorUtil.WriteStringToLog(new StringBuilder().append("HTTP UPDATE PROPERTIES: value = ").append(val).toString(), (string)keyValue.getKey());
                     }
                 }
@@ -65,13 +65,13 @@ public partial class MyHttpClient
                 if (urlParameters.size() > MyHttpClient.MAX_PROPS)
                 {
                     UrlEncodedFormEntity entity = new UrlEncodedFormEntity(urlParameters, "UTF-8");
-                    ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)entity);
-                    RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getRequestConfig();
+                    httpPost.setEntity(entity);
+                    RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
                     if (requestConfig != null)
                     {
-                        ((HttpRequestBase)httpPost).setConfig(requestConfig);
+                        httpPost.setConfig(requestConfig);
                     }
-                    HttpResponse response = ((HttpClient)closeableHttpClient).execute(targetHost, (HttpRequest)httpPost, ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getContext());
+                    HttpResponse response = closeableHttpClient.execute(targetHost, httpPost, ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
                     // Reading the reason phrase is guarded separately, so that a failure while
                     // logging it does not skip reading the status and consuming the entity.
                     try
@@ -101,20 +101,20 @@ public partial class MyHttpClient
                     // "_charset_" pair again. The same HttpPost object is reused, and its entity
                     // is replaced before each send.
                     urlParameters = new ArrayList();
-                    urlParameters.add((object)new BasicNameValuePair("_charset_", "utf-8"));
+                    urlParameters.add(new BasicNameValuePair("_charset_", "utf-8"));
                 }
             }
             // The remainder is always posted, even when it holds only the "_charset_" pair. An
             // empty propsMap, or a batch that ended exactly at the map's end, still causes one
             // request.
             UrlEncodedFormEntity entity2 = new UrlEncodedFormEntity(urlParameters, "UTF-8");
-            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)entity2);
-            RequestConfig requestConfig2 = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getRequestConfig();
+            httpPost.setEntity(entity2);
+            RequestConfig requestConfig2 = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig2 != null)
             {
-                ((HttpRequestBase)httpPost).setConfig(requestConfig2);
+                httpPost.setConfig(requestConfig2);
             }
-            HttpResponse response2 = ((HttpClient)closeableHttpClient).execute(targetHost, (HttpRequest)httpPost, ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getContext());
+            HttpResponse response2 = closeableHttpClient.execute(targetHost, httpPost, ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
             int statusCode2 = response2.getStatusLine().getStatusCode();
             EntityUtils.consume(response2.getEntity());
             CQConnectorUtil.WriteStringToLog(new StringBuilder().append("HTTP UPDATE PROPERTIES: Response status is: ").append(statusCode2).toString());
@@ -152,7 +152,7 @@ public partial class MyHttpClient
     /// </summary>
     public static string GetAnyVersionNodePath(string cmsSession, string nodePath)
     {
-        string result = (string)null;
+        string result = null;
         try
         {
             string versionJson = GetMetaDataInfoAsString(cmsSession, new StringBuilder().append(nodePath).append(".version.json").toString());
@@ -164,14 +164,14 @@ public partial class MyHttpClient
             // logged, and the method returns null.
             JSONObject jsonobj = (JSONObject)parsed;
 
-            global::System.Object obj = ((HashMap)jsonobj).get((object)"versions");
+            global::System.Object obj = jsonobj.get("versions");
             if (obj is JSONArray)
             {
                 JSONArray jsonArray = (JSONArray)obj;
 
-                for (int index = 0; index < ((ArrayList)jsonArray).size(); ++index)
+                for (int index = 0; index < jsonArray.size(); ++index)
                 {
-                    if (((ArrayList)jsonArray).get(index) is JSONObject)
+                    if (jsonArray.get(index) is JSONObject)
                     {
                         global::System.Object version = jsonArray.get(index);
                         if (((JSONObject)version).containsKey("renditionsPath"))
@@ -201,7 +201,7 @@ public partial class MyHttpClient
     /// </summary>
     public static List GetAnyVersionCommentsNodePath(string cmsSession, string nodePath)
     {
-        string versionComment = (string)null;
+        string versionComment = null;
         ArrayList comments = null;
         try
         {
@@ -212,7 +212,7 @@ public partial class MyHttpClient
 
             JSONObject jsonobj = (JSONObject)parsed;
 
-            global::System.Object obj = ((HashMap)jsonobj).get((object)"versions");
+            global::System.Object obj = jsonobj.get("versions");
             // The list is created only after parsing succeeds. A parse failure or a non-object
             // reply therefore returns null, while a reply without a "versions" array returns an
             // empty list.
@@ -221,9 +221,9 @@ public partial class MyHttpClient
             {
                 JSONArray jsonArray = (JSONArray)obj;
 
-                for (int index = 0; index < ((ArrayList)jsonArray).size(); ++index)
+                for (int index = 0; index < jsonArray.size(); ++index)
                 {
-                    if (((ArrayList)jsonArray).get(index) is JSONObject)
+                    if (jsonArray.get(index) is JSONObject)
                     {
                         global::System.Object version = jsonArray.get(index);
                         if (((JSONObject)version).containsKey("comment"))
@@ -256,8 +256,8 @@ public partial class MyHttpClient
     public static List GetAllDependantsByBFSLevel1(string cmsSession, string path)
     {
         CQStopWatch stopWatch = CQConnectorUtil.StartTime();
-        CloseableHttpClient client = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getClient();
-        HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getTargetHost();
+        CloseableHttpClient client = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getClient();
+        HttpHost targetHost = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getTargetHost();
         ArrayList dependents = new ArrayList();
         string url;
         string uri = url = "";
@@ -278,13 +278,13 @@ public partial class MyHttpClient
             if (pair != null && pair.value != null)
                 return (List)pair.value;
             HttpGet httpGet = new HttpGet(uri);
-            AddOauthHeader((HttpRequestBase)httpGet, Boolean.valueOf(true));
-            RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getRequestConfig();
+            AddOauthHeader(httpGet, Boolean.valueOf(true));
+            RequestConfig requestConfig = ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (requestConfig != null)
             {
-                ((HttpRequestBase)httpGet).setConfig(requestConfig);
+                httpGet.setConfig(requestConfig);
             }
-            HttpResponse response = ((HttpClient)client).execute(targetHost, (HttpRequest)httpGet, ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)cmsSession)).getContext());
+            HttpResponse response = client.execute(targetHost, httpGet, ((MyHttpClient.HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
             try
             {
                 CQConnectorUtil.WriteStringToLog(new StringBuilder().append("is version api package installed :: response ").append(response.getStatusLine().getReasonPhrase()).toString());
@@ -313,27 +313,27 @@ public partial class MyHttpClient
                     JSONParser jsonParser = new JSONParser();
                     global::System.Object parsed = jsonParser.parse(body);
                     JSONObject jsonobj = (JSONObject)parsed;
-                    global::System.Object obj = ((HashMap)jsonobj).get((object)"paths");
+                    global::System.Object obj = jsonobj.get("paths");
                     if (obj is JSONArray)
                     {
                         JSONArray jsonArray = (JSONArray)obj;
 
-                        for (int index = 0; index < ((ArrayList)jsonArray).size(); ++index)
+                        for (int index = 0; index < jsonArray.size(); ++index)
                         {
-                            if (((ArrayList)jsonArray).get(index) is string)
+                            if (jsonArray.get(index) is string)
                             {
                                 dependents.add(Object.instancehelper_toString(jsonArray.get(index)));
                             }
                         }
                     }
-                    obj = ((HashMap)jsonobj).get((object)"missing");
+                    obj = jsonobj.get("missing");
                     if (obj is JSONArray)
                     {
                         JSONArray jsonArray = (JSONArray)obj;
 
-                        for (int index = 0; index < ((ArrayList)jsonArray).size(); ++index)
+                        for (int index = 0; index < jsonArray.size(); ++index)
                         {
-                            if (((ArrayList)jsonArray).get(index) is string)
+                            if (jsonArray.get(index) is string)
                             {
                                 dependents.add(Object.instancehelper_toString(jsonArray.get(index)));
                             }
@@ -341,7 +341,7 @@ public partial class MyHttpClient
                     }
                     // The caller's method name for timing comes from the top frame of a new
                     // exception's stack trace, which is this method.
-                    CQConnectorUtil.EndTime(stopWatch, Throwable.instancehelper_getStackTrace((Exception)new Exception())[0].getMethodName());
+                    CQConnectorUtil.EndTime(stopWatch, Throwable.instancehelper_getStackTrace(new Exception())[0].getMethodName());
                     CQConnectorInterface.updateWithResponse(path, url, false, dependents);
                     return dependents;
                 }
@@ -359,7 +359,7 @@ public partial class MyHttpClient
                 throw;
             CQConnectorUtil.WriteStackToLog(e);
         }
-        CQConnectorUtil.EndTime(stopWatch, Throwable.instancehelper_getStackTrace((Exception)new Exception())[0].getMethodName());
+        CQConnectorUtil.EndTime(stopWatch, Throwable.instancehelper_getStackTrace(new Exception())[0].getMethodName());
         // The fallback path leaves the entry under the same URL without a result, so a failed
         // lookup is asked again instead of being answered from the cache.
         CQConnectorInterface.updateWithResponse(path, url, false, null);

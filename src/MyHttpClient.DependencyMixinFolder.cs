@@ -46,16 +46,16 @@ public partial class MyHttpClient : java.lang.Object
                 }
             }
             else
-                arrayList.add(new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, (string)null));
+                arrayList.add(new BasicNameValuePair(CQConnectorInterface.FM_DEPENDENTS, null));
 
             CQConnectorUtil.WriteStringToLog("{SetFMDependencyProperty} BasicNameValuePair " + (dependents != null ? string.Join(", ", dependents) : "null"));
 
             UrlEncodedFormEntity urlEncodedFormEntity = new UrlEncodedFormEntity(arrayList, "UTF-8");
-            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)urlEncodedFormEntity);
+            httpPost.setEntity(urlEncodedFormEntity);
             RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getRequestConfig();
             if (requestConfig != null)
-                ((org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
-            HttpResponse httpResponse = ((HttpClient)closeableHttpClient).execute(targetHost, (HttpRequest)httpPost, (org.apache.http.protocol.HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
+                httpPost.setConfig(requestConfig);
+            HttpResponse httpResponse = closeableHttpClient.execute(targetHost, httpPost, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
 
             try
             {
@@ -114,17 +114,17 @@ public partial class MyHttpClient : java.lang.Object
             arrayList.add(new BasicNameValuePair("./jcr:mixinTypes", "mix:lockable"));
             arrayList.add(new BasicNameValuePair("./jcr:mixinTypes", "mix:versionable"));
 
-            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)new UrlEncodedFormEntity(arrayList));
+            httpPost.setEntity(new UrlEncodedFormEntity(arrayList));
 
             CQConnectorUtil.WriteStringToLog("{UpdateMixinProperties} HttpPost uri " + url);
 
             CQConnectorUtil.WriteStringToLog("{UpdateMixinProperties} HttpPost BasicNameValuePair ./jcr:mixinTypes mix:lockable" + "./jcr:mixinTypes mix:versionable");
 
-            RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)session)).getRequestConfig();
+            RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getRequestConfig();
             if (requestConfig != null)
-                ((org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
+                httpPost.setConfig(requestConfig);
 
-            HttpResponse httpResponse = ((HttpClient)closeableHttpClient).execute(targetHost, (HttpRequest)httpPost, (org.apache.http.protocol.HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
+            HttpResponse httpResponse = closeableHttpClient.execute(targetHost, httpPost, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
 
             try
             {
@@ -189,7 +189,7 @@ public partial class MyHttpClient : java.lang.Object
             else
                 arrayList.add(new BasicNameValuePair("./jcr:primaryType", CQConnectorInterface.NT_FOLDER));
 
-            ((HttpEntityEnclosingRequestBase)httpPost).setEntity((HttpEntity)new UrlEncodedFormEntity(arrayList));
+            httpPost.setEntity(new UrlEncodedFormEntity(arrayList));
 
             CQConnectorUtil.WriteStringToLog("{CreateFolder} HttpPost uri " + url);
 
@@ -199,11 +199,11 @@ public partial class MyHttpClient : java.lang.Object
 
             CQConnectorUtil.WriteStringToLog("{CreateFolder} HttpPost if not dam BasicNameValuePair ./jcr:primaryType" + CQConnectorInterface.NT_FOLDER);
 
-            RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get((object)session)).getRequestConfig();
+            RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getRequestConfig();
             if (requestConfig != null)
-                ((org.apache.http.client.methods.HttpRequestBase)httpPost).setConfig(requestConfig);
+                httpPost.setConfig(requestConfig);
 
-            HttpResponse httpResponse = ((HttpClient)closeableHttpClient).execute(targetHost, (HttpRequest)httpPost, (org.apache.http.protocol.HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
+            HttpResponse httpResponse = closeableHttpClient.execute(targetHost, httpPost, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(session)).getContext());
 
             try
             {

@@ -38,10 +38,10 @@ public partial class MyHttpClient : Object
             RequestConfig config = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (config != null)
             {
-                ((HttpRequestBase)httpget).setConfig(config);
+                httpget.setConfig(config);
             }
             AddOauthHeader(httpget, Boolean.valueOf(false));
-            HttpResponse response = httpclient.execute(targetHost, httpget, (HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+            HttpResponse response = httpclient.execute(targetHost, httpget, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
             // Logging the reason phrase is isolated so a failure there cannot abort the download;
             // the status code is still read afterwards.
             try
@@ -111,13 +111,13 @@ public partial class MyHttpClient : Object
             string metaDataInfoAsString = GetMetaDataInfoAsString(cmsSession, nodePath);
             JSONParser jSONParser = new JSONParser();
             JSONObject jSONObject = (JSONObject)jSONParser.parse(metaDataInfoAsString);
-            if (((HashMap)jSONObject).containsKey(userId))
+            if (jSONObject.containsKey(userId))
             {
-                object obj = ((HashMap)jSONObject).get(userId);
+                object obj = jSONObject.get(userId);
                 if (obj is JSONArray)
                 {
                     JSONArray jSONArray = (JSONArray)obj;
-                    Iterator iterator = ((ArrayList)jSONArray).iterator();
+                    Iterator iterator = jSONArray.iterator();
                     while (iterator.hasNext())
                     {
                         // Each array element is cast to string, so a non-string element throws and
@@ -170,16 +170,16 @@ public partial class MyHttpClient : Object
             }
             else
             {
-                parameters.add(new BasicNameValuePair("fmPreference", (string)null));
+                parameters.add(new BasicNameValuePair("fmPreference", null));
             }
             UrlEncodedFormEntity entity = new UrlEncodedFormEntity(parameters, "UTF-8");
-            ((HttpEntityEnclosingRequestBase)httpPost).setEntity(entity);
+            httpPost.setEntity(entity);
             RequestConfig config = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (config != null)
             {
-                ((HttpRequestBase)httpPost).setConfig(config);
+                httpPost.setConfig(config);
             }
-            HttpResponse response = httpclient.execute(targetHost, httpPost, (HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+            HttpResponse response = httpclient.execute(targetHost, httpPost, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
             try
             {
                 CQConnectorUtil.WriteStringToLog(new StringBuilder().append("set user fm preference :: response ").append(response.getStatusLine().getReasonPhrase()).toString());
@@ -231,16 +231,16 @@ public partial class MyHttpClient : Object
             }
             else
             {
-                parameters.add(new BasicNameValuePair(userName, (string)null));
+                parameters.add(new BasicNameValuePair(userName, null));
             }
             UrlEncodedFormEntity entity = new UrlEncodedFormEntity(parameters, "UTF-8");
-            ((HttpEntityEnclosingRequestBase)httpPost).setEntity(entity);
+            httpPost.setEntity(entity);
             RequestConfig config = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (config != null)
             {
-                ((HttpRequestBase)httpPost).setConfig(config);
+                httpPost.setConfig(config);
             }
-            HttpResponse response = httpclient.execute(targetHost, httpPost, (HttpContext)((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+            HttpResponse response = httpclient.execute(targetHost, httpPost, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
             try
             {
                 CQConnectorUtil.WriteStringToLog(new StringBuilder().append("set user fm prefernce :: response ").append(response.getStatusLine().getReasonPhrase()).toString());
@@ -301,8 +301,8 @@ public partial class MyHttpClient : Object
             // URLEncodedUtils, e.g. source=%2Fcontent%2Fa+b&operation=COMMENTS for "/content/a b".
             string url = encodeQuery(targetHost.toURI() + "/bin/publishlistener");
             ArrayList parameters = new ArrayList();
-            ((List)parameters).add(new BasicNameValuePair("source", nodePath));
-            ((List)parameters).add(new BasicNameValuePair("operation", "COMMENTS"));
+            parameters.add(new BasicNameValuePair("source", nodePath));
+            parameters.add(new BasicNameValuePair("operation", "COMMENTS"));
             url = url + "?" + URLEncodedUtils.format(parameters, "utf-8");
             HttpGet httpget = new HttpGet(url);
             // These calls pass true to AddOauthHeader where the node requests pass false.
@@ -310,9 +310,9 @@ public partial class MyHttpClient : Object
             RequestConfig config = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (config != null)
             {
-                ((HttpRequestBase)httpget).setConfig(config);
+                httpget.setConfig(config);
             }
-            HttpResponse response = httpclient.execute(targetHost, httpget, (HttpContext)((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+            HttpResponse response = httpclient.execute(targetHost, httpget, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
             int statusCode = response.getStatusLine().getStatusCode();
             if (statusCode >= 200 && statusCode < 400)
             {
@@ -352,17 +352,17 @@ public partial class MyHttpClient : Object
         {
             string url = encodeQuery(targetHost.toURI() + "/bin/publishlistener");
             ArrayList parameters = new ArrayList();
-            ((List)parameters).add(new BasicNameValuePair("source", nodePath));
-            ((List)parameters).add(new BasicNameValuePair("operation", "REVIEW"));
+            parameters.add(new BasicNameValuePair("source", nodePath));
+            parameters.add(new BasicNameValuePair("operation", "REVIEW"));
             url = url + "?" + URLEncodedUtils.format(parameters, "utf-8");
             HttpGet httpget = new HttpGet(url);
             AddOauthHeader(httpget, Boolean.valueOf(true));
             RequestConfig config = ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
             if (config != null)
             {
-                ((HttpRequestBase)httpget).setConfig(config);
+                httpget.setConfig(config);
             }
-            HttpResponse response = httpclient.execute(targetHost, httpget, (HttpContext)((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
+            HttpResponse response = httpclient.execute(targetHost, httpget, ((HttpRequestInfo)m_SessionHttpClientMap.get(cmsSession)).getContext());
             int statusCode = response.getStatusLine().getStatusCode();
             if (statusCode >= 200 && statusCode < 400)
             {

@@ -64,11 +64,11 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 			RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 			if (requestConfig != null)
 			{
-				((HttpRequestBase)httpGet).setConfig(requestConfig);
+				httpGet.setConfig(requestConfig);
 			}
 			// Assumes cmsSession has an entry in m_SessionHttpClientMap; client, host, config and
 			// context all come from that one entry.
-			HttpResponse response = ((HttpClient)httpClient).execute(targetHost, httpGet, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+			HttpResponse response = httpClient.execute(targetHost, httpGet, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
 			// Logging the reason phrase is kept in its own try so a failure there cannot abort the
 			// rest of the request handling.
 			try
@@ -106,7 +106,7 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 					JSONObject jSONObject = (JSONObject)obj;
 					// Only string elements are kept; a missing key or a non-array value adds
 					// nothing to the list.
-					obj = ((java.util.HashMap)jSONObject).get("paths");
+					obj = jSONObject.get("paths");
 					if (obj is JSONArray)
 					{
 						JSONArray jSONArray = (JSONArray)obj;
@@ -120,7 +120,7 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 					}
 					// Entries from "missing" are appended after those from "paths", so the caller
 					// cannot tell the two apart.
-					obj = ((java.util.HashMap)jSONObject).get("missing");
+					obj = jSONObject.get("missing");
 					if (obj is JSONArray)
 					{
 						JSONArray jSONArray = (JSONArray)obj;
@@ -190,10 +190,10 @@ public static string GetMetaDataInfo(string cmsSession, string nodeuri, string f
 		RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 		if (requestConfig != null)
 		{
-			((HttpRequestBase)httpGet).setConfig(requestConfig);
+			httpGet.setConfig(requestConfig);
 		}
 		MyHttpClient.AddOauthHeader(httpGet, java.lang.Boolean.valueOf(false));
-		HttpResponse httpResponse = ((HttpClient)httpClient).execute(targetHost, httpGet, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+		HttpResponse httpResponse = httpClient.execute(targetHost, httpGet, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
 		try
 		{
 			CQConnectorUtil.WriteStringToLog("GetMetadataInfo:: response " + httpResponse.getStatusLine().getReasonPhrase());
@@ -334,13 +334,13 @@ public static bool SetNodeVersionLabelHttp(string cmsSession, string nodeName, s
 		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelHttp} HttpPost basic name value pair _charset_ utf-8  filePath operation setVersionLabel label" + nodeName + label);
 		// Form fields are encoded as UTF-8 to match the _charset_ field sent with them.
 		UrlEncodedFormEntity httpEntity = new UrlEncodedFormEntity(parameters, "UTF-8");
-		((HttpEntityEnclosingRequestBase)httpPost).setEntity(httpEntity);
+		httpPost.setEntity(httpEntity);
 		RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 		if (requestConfig != null)
 		{
-			((HttpRequestBase)httpPost).setConfig(requestConfig);
+			httpPost.setConfig(requestConfig);
 		}
-		HttpResponse response = ((HttpClient)httpClient).execute(targetHost, httpPost, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+		HttpResponse response = httpClient.execute(targetHost, httpPost, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
 		try
 		{
 			CQConnectorUtil.WriteStringToLog("setnodeversionlabelhttp :: response " + response.getStatusLine().getReasonPhrase());
@@ -409,14 +409,14 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 		string requestBody = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:label xmlns:D='DAV:'><D:set><D:label-name>" + System.Security.SecurityElement.Escape(label) + "</D:label-name></D:set></D:label>";
 		CQConnectorUtil.WriteStringToLog("{SetNodeVersionLabelWebdav} HttpPost requestBody" + requestBody);
 		StringEntity stringEntity = new StringEntity(requestBody, "UTF-8");
-		((AbstractHttpEntity)stringEntity).setContentType("application/xml");
+		stringEntity.setContentType("application/xml");
 		labelMethod.setEntity(stringEntity);
 		RequestConfig requestConfig = ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getRequestConfig();
 		if (requestConfig != null)
 		{
-			((HttpRequestBase)labelMethod).setConfig(requestConfig);
+			labelMethod.setConfig(requestConfig);
 		}
-		HttpResponse response = ((HttpClient)httpClient).execute(targetHost, labelMethod, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
+		HttpResponse response = httpClient.execute(targetHost, labelMethod, ((HttpRequestInfo)MyHttpClient.m_SessionHttpClientMap.get(cmsSession)).getContext());
 		try
 		{
 			CQConnectorUtil.WriteStringToLog("setnodeversionlabelwebdav :: response " + response.getStatusLine().getReasonPhrase());
@@ -438,7 +438,7 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 		if (statusCode >= 200 && statusCode < 400)
 		{
 			CQConnectorUtil.WriteStringToLog("HTTP SET VERSION LABEL response is GOOD, code = " + statusCode, nodeName);
-			BufferedHeader firstHeader = (BufferedHeader)((HttpMessage)response).getFirstHeader(LOCK_TOKEN_HEADER);
+			BufferedHeader firstHeader = (BufferedHeader)response.getFirstHeader(LOCK_TOKEN_HEADER);
 			// Strips the angle brackets, so a header value of "<abc>" is returned as "abc". A LABEL
 			// answer normally has no such header; the label is set all the same.
 			return firstHeader == null ? "" : firstHeader.getValue().Replace("<", "").Replace(">", "");

@@ -205,8 +205,7 @@ public static string GetMetaDataInfo(string cmsSession, string nodeuri, string f
 			{
 				throw;
 			}
-			Exception e = ex;
-			CQConnectorUtil.WriteStackToLog(e, nodeuri);
+			CQConnectorUtil.WriteStackToLog(ex, nodeuri);
 		}
 		int statusCode = httpResponse.getStatusLine().getStatusCode();
 		CQConnectorUtil.WriteStringToLog("Response status is: " + statusCode, nodeuri);
@@ -236,8 +235,7 @@ public static string GetMetaDataInfo(string cmsSession, string nodeuri, string f
 		{
 			throw;
 		}
-		Exception e4 = ex;
-		CQConnectorUtil.WriteStackToLog(e4, nodeuri);
+		CQConnectorUtil.WriteStackToLog(ex, nodeuri);
 	}
 	CQConnectorUtil.EndTime(cqStopWatch, Throwable.instancehelper_getStackTrace(new Exception())[0].getMethodName());
 	return null;
@@ -352,8 +350,7 @@ public static bool SetNodeVersionLabelHttp(string cmsSession, string nodeName, s
 			{
 				throw;
 			}
-			Exception e = ex;
-			CQConnectorUtil.WriteStackToLog(e);
+			CQConnectorUtil.WriteStackToLog(ex);
 		}
 		int statusCode = response.getStatusLine().getStatusCode();
 		// Consumed before branching so the connection is released on both the success and failure
@@ -374,8 +371,7 @@ public static bool SetNodeVersionLabelHttp(string cmsSession, string nodeName, s
 		{
 			throw;
 		}
-		Exception e4 = ex;
-		CQConnectorUtil.WriteStackToLog(e4, nodeName);
+		CQConnectorUtil.WriteStackToLog(ex, nodeName);
 	}
 	return false;
 }
@@ -428,8 +424,7 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 			{
 				throw;
 			}
-			Exception e = ex;
-			CQConnectorUtil.WriteStackToLog(e);
+			CQConnectorUtil.WriteStackToLog(ex);
 		}
 		int statusCode = response.getStatusLine().getStatusCode();
 		// Headers stay readable after the entity is consumed, so the lock-token lookup below still
@@ -452,8 +447,7 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 		{
 			throw;
 		}
-		Exception e4 = ex;
-		CQConnectorUtil.WriteStackToLog(e4, nodeName);
+		CQConnectorUtil.WriteStackToLog(ex, nodeName);
 	}
 	return null;
 }

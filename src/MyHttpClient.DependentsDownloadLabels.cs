@@ -77,7 +77,7 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 			}
 			catch (System.Exception ex3)
 			{
-				Exception ex = ByteCodeHelper.MapException<Exception>(ex3, (ByteCodeHelper.MapFlags)0);
+				Exception ex = ByteCodeHelper.MapException<Exception>(ex3, ByteCodeHelper.MapFlags.None);
 				// MapException yields null when the throwable does not map to a
 				// java.lang.Exception; that case is rethrown unchanged instead of being logged.
 				if (ex == null)
@@ -147,7 +147,7 @@ public static List GetAllDependantsByBFS(string cmsSession, string path)
 		}
 		catch (System.Exception ex4)
 		{
-			Exception ex2 = ByteCodeHelper.MapException<Exception>(ex4, (ByteCodeHelper.MapFlags)0);
+			Exception ex2 = ByteCodeHelper.MapException<Exception>(ex4, ByteCodeHelper.MapFlags.None);
 			if (ex2 == null)
 			{
 				throw;
@@ -200,7 +200,7 @@ public static string GetMetaDataInfo(string cmsSession, string nodeuri, string f
 		}
 		catch (System.Exception ex2)
 		{
-			Exception ex = ByteCodeHelper.MapException<Exception>(ex2, (ByteCodeHelper.MapFlags)0);
+			Exception ex = ByteCodeHelper.MapException<Exception>(ex2, ByteCodeHelper.MapFlags.None);
 			if (ex == null)
 			{
 				throw;
@@ -230,7 +230,7 @@ public static string GetMetaDataInfo(string cmsSession, string nodeuri, string f
 	}
 	catch (System.Exception ex5)
 	{
-		Exception ex = ByteCodeHelper.MapException<Exception>(ex5, (ByteCodeHelper.MapFlags)0);
+		Exception ex = ByteCodeHelper.MapException<Exception>(ex5, ByteCodeHelper.MapFlags.None);
 		if (ex == null)
 		{
 			throw;
@@ -345,7 +345,7 @@ public static bool SetNodeVersionLabelHttp(string cmsSession, string nodeName, s
 		}
 		catch (System.Exception ex2)
 		{
-			Exception ex = ByteCodeHelper.MapException<Exception>(ex2, (ByteCodeHelper.MapFlags)0);
+			Exception ex = ByteCodeHelper.MapException<Exception>(ex2, ByteCodeHelper.MapFlags.None);
 			if (ex == null)
 			{
 				throw;
@@ -366,7 +366,7 @@ public static bool SetNodeVersionLabelHttp(string cmsSession, string nodeName, s
 	}
 	catch (System.Exception ex5)
 	{
-		Exception ex = ByteCodeHelper.MapException<Exception>(ex5, (ByteCodeHelper.MapFlags)0);
+		Exception ex = ByteCodeHelper.MapException<Exception>(ex5, ByteCodeHelper.MapFlags.None);
 		if (ex == null)
 		{
 			throw;
@@ -419,7 +419,7 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 		}
 		catch (System.Exception ex2)
 		{
-			Exception ex = ByteCodeHelper.MapException<Exception>(ex2, (ByteCodeHelper.MapFlags)0);
+			Exception ex = ByteCodeHelper.MapException<Exception>(ex2, ByteCodeHelper.MapFlags.None);
 			if (ex == null)
 			{
 				throw;
@@ -442,7 +442,7 @@ public static string SetNodeVersionLabelWebdav(string cmsSession, string nodeNam
 	}
 	catch (System.Exception ex5)
 	{
-		Exception ex = ByteCodeHelper.MapException<Exception>(ex5, (ByteCodeHelper.MapFlags)0);
+		Exception ex = ByteCodeHelper.MapException<Exception>(ex5, ByteCodeHelper.MapFlags.None);
 		if (ex == null)
 		{
 			throw;

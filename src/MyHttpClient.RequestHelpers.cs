@@ -279,7 +279,7 @@ public partial class MyHttpClient : java.lang.Object
 			{
 				CQConnectorUtil.WriteStackToLog(_e, nodeuri);
 			}
-			CQConnectorUtil.WriteStringToLog("response=" + response.ToString());
+			CQConnectorUtil.WriteStringToLog("response=" + ((object)response).ToString());
 			int status = response.getStatusLine().getStatusCode();
 			CQConnectorUtil.WriteStringToLog("Response status is[info as string]: " + status, nodeuri);
 			if (status >= 200 & status < 400)

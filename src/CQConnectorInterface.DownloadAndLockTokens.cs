@@ -316,8 +316,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			return MyHttpClient.GetGroupPreferenceNodeInfo(cmsSession, string.Concat(new String[] { COMMON_EVERYONE_FOLDER, "/", COMMON_PREFERENCE_FILE, "/", userId, ".1.json" }), userId);
 		}
 		catch (Exception ex) {
-			Exception ex2 = ex;
-			CQConnectorUtil.WriteStackToLog(ex2);
+			CQConnectorUtil.WriteStackToLog(ex);
 		}
 
 		return null;
@@ -388,9 +387,8 @@ public partial class CQConnectorInterface : java.lang.Object {
 			return localpath;
 		}
 		catch (Exception ex) {
-			Exception ex2 = ex;
-			CQConnectorUtil.WriteStackToLog(ex2, localpath);
-			SetErrorMessage(ex2.Message);
+			CQConnectorUtil.WriteStackToLog(ex, localpath);
+			SetErrorMessage(ex.Message);
 		}
 		return null;
 	}

@@ -205,9 +205,8 @@ public partial class CQConnectorInterface : java.lang.Object
 			{
 				throw;
 			}
-			java.lang.Exception ex3 = ex2;
-			CQConnectorUtil.WriteStackToLog(ex3, folderPath);
-			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+			CQConnectorUtil.WriteStackToLog(ex2, folderPath);
+			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex2));
 
 			return null;
 		}
@@ -357,9 +356,8 @@ public partial class CQConnectorInterface : java.lang.Object
 				{
 					throw;
 				}
-				java.lang.Exception ex3 = ex2;
-				CQConnectorUtil.WriteStackToLog(ex3);
-				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+				CQConnectorUtil.WriteStackToLog(ex2);
+				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex2));
 			}
 		}
 	}
@@ -401,9 +399,8 @@ public partial class CQConnectorInterface : java.lang.Object
 				{
 					throw;
 				}
-				java.lang.Exception ex3 = ex2;
-				CQConnectorUtil.WriteStackToLog(ex3);
-				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+				CQConnectorUtil.WriteStackToLog(ex2);
+				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex2));
 			}
 		}
 	}

@@ -159,18 +159,17 @@ public partial class CQConnectorInterface : java.lang.Object {
 	public virtual bool CQShouldIgnoreLockTokens(String cmsSession, String path) {
 		java.util.HashMap sessionIgnoreLockTokensMap = CQConnectorUtil.m_sessionIgnoreLockTokensMap;
 
-		bool containsKey = sessionIgnoreLockTokensMap.containsKey(cmsSession);
-		if (containsKey) {
+		if (sessionIgnoreLockTokensMap.containsKey(cmsSession)) {
 			return ((java.lang.Boolean)sessionIgnoreLockTokensMap.get(cmsSession)).booleanValue();
 		}
 
 
-		bool flag = MyHttpClient.IsVersionAPIPackageInstalled(cmsSession, path);
-		if (flag) {
-			sessionIgnoreLockTokensMap.put(cmsSession, java.lang.Boolean.valueOf(flag));
+		bool versionApiInstalled = MyHttpClient.IsVersionAPIPackageInstalled(cmsSession, path);
+		if (versionApiInstalled) {
+			sessionIgnoreLockTokensMap.put(cmsSession, java.lang.Boolean.valueOf(versionApiInstalled));
 		}
 
-		return flag;
+		return versionApiInstalled;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -307,8 +306,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			CQConnectorUtil.WriteStringToLog("Get User Lock TOKEN preference", userId);
 			// An empty user preference counts as absent, so the Everyone group's preference is
 			// used instead.
-			bool flag = cqnode != null && cqnode.exists() && !cqnode.getFmPreference().isEmpty();
-			if (flag) {
+			if (cqnode != null && cqnode.exists() && !cqnode.getFmPreference().isEmpty()) {
 				return cqnode.getFmPreference();
 			}
 
@@ -376,8 +374,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: " + absolutePath);
 			// The working-folder prefix is removed only when the local path is longer and starts
 			// with it, whichever separator either uses; C:\w\a\b.fm under C:\w becomes /a/b.fm.
-			bool flag = localpath.Length > absolutePath.Length;
-			if (flag) {
+			if (localpath.Length > absolutePath.Length) {
 				localpath = (localpath.Replace('\\', '/').StartsWith(absolutePath.Replace('\\', '/')) ? localpath.Substring(absolutePath.Length) : localpath);
 			}
 

@@ -375,23 +375,13 @@ public partial class CQConnectorInterface : java.lang.Object
 
     private static string lockNode(string cmsSession, string nodePath, string userId, bool ignoreLockTokens)
     {
-        int ignoreFlag;
-        if (ignoreLockTokens)
-        {
-            ignoreFlag = 1;
-        }
-        else
-        {
-            ignoreFlag = 0;
-        }
-        
         CQConnectorUtil.WriteStringToLog("lockNode : Trying to lock node", nodePath);
-        string lockToken = MyHttpClient.LockNode(cmsSession, nodePath, userId, ignoreFlag != 0);
+        string lockToken = MyHttpClient.LockNode(cmsSession, nodePath, userId, ignoreLockTokens);
         CQConnectorUtil.WriteStringToLog($"lockNode :: {lockToken}");
         
         // When lock tokens are required, an empty token counts as a failure. When they are
         // ignored, any non-null reply, including an empty one, counts as success.
-        if (ignoreFlag == 0)
+        if (!ignoreLockTokens)
         {
             if (lockToken != null && !java.lang.String.instancehelper_isEmpty(lockToken))
             {
@@ -454,17 +444,7 @@ public partial class CQConnectorInterface : java.lang.Object
     
     public static void updateWithResponse(string nodepath, string uri, bool val1, java.util.List values)
     {
-        int flag;
-        if (val1)
-        {
-            flag = 1;
-        }
-        else
-        {
-            flag = 0;
-        }
-        
-        inmemCache.UpdateQueueObjectWithResponse(nodepath, uri, flag != 0, values);
+        inmemCache.UpdateQueueObjectWithResponse(nodepath, uri, val1, values);
     }
 
     public virtual void ClearProcessedCacheForConnector()

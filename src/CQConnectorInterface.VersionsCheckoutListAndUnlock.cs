@@ -509,9 +509,9 @@ namespace com.adobe.eacp.connectors.cqconnector;
 
             // With ignoreLockTokens set, lockToken is passed through as given, which may be null or
             // empty, and the flag tells the client to unlock without it.
-            int success = MyHttpClient.UnlockNode(cmsSession, nodePath, lockToken, ignoreLockTokens) ? 1 : 0;
+            bool success = MyHttpClient.UnlockNode(cmsSession, nodePath, lockToken, ignoreLockTokens);
 
-            if (success != 0)
+            if (success)
             {
                 CQConnectorUtil.WriteStringToLog("Unlocking Success", nodePath);
             }
@@ -520,6 +520,6 @@ namespace com.adobe.eacp.connectors.cqconnector;
                 CQConnectorUtil.WriteStringToLog("Unlocking Failure", nodePath);
             }
 
-            return success != 0;
+            return success;
         }
     }//End of class CQConnectorInterface

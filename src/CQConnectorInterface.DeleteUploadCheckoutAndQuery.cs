@@ -338,7 +338,7 @@ public partial class CQConnectorInterface
             m_document = DocumentBuilderFactory.newInstance().newDocumentBuilder().newDocument();
             Element element = m_document.createElement("AdvanceSearch");
             m_document.appendChild(element);
-            m_element = (Element)null;
+            m_element = null;
             m_element = m_document.createElement("FileTypes");
             element.appendChild(m_element);
             DocumentBuilderFactory factory = DocumentBuilderFactory.newInstance();
@@ -354,7 +354,7 @@ public partial class CQConnectorInterface
             allSectionsRead = readSection(doc, "Images", m_SearchFileTypeImagesMap) ? allSectionsRead : 0;
             allSectionsRead = readSection(doc, "Documents", m_SearchFileTypeDocumentsMap) ? allSectionsRead : 0;
             allSectionsRead = readSection(doc, "Multimedia", m_SearchFileTypeMultimediaMap) ? allSectionsRead : 0;
-            m_element = (Element)null;
+            m_element = null;
             m_element = m_document.createElement("Tags");
             element.appendChild(m_element);
             allSectionsRead = readSection(doc, "Business", m_SearchTagBusinessMap) ? allSectionsRead : 0;
@@ -362,7 +362,7 @@ public partial class CQConnectorInterface
             allSectionsRead = readSection(doc, "Lifestyle", m_SearchTagLifeStyleMap) ? allSectionsRead : 0;
             allSectionsRead = readSection(doc, "Nature", m_SearchTagNatureMap) ? allSectionsRead : 0;
             allSectionsRead = readSection(doc, "Vectors", m_SearchTagVectorsMap) ? allSectionsRead : 0;
-            m_element = (Element)null;
+            m_element = null;
             if (allSectionsRead == 1)
             {
                 TransformerFactory transformerFactory = TransformerFactory.newInstance();

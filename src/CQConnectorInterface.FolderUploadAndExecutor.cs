@@ -16,7 +16,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		{
 			// A null nodeType is rejected even for files, because the null test comes before the
 			// isFile check.
-			if ((object)nodeType == null || (!java.lang.String.instancehelper_equals(nodeType, SLING_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, SLING_ORDERED_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, NT_FOLDER) && !isFile))
+			if (nodeType == null || (!java.lang.String.instancehelper_equals(nodeType, SLING_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, SLING_ORDERED_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, NT_FOLDER) && !isFile))
 			{
 				inside = false;
 			}
@@ -55,7 +55,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		catch (System.Exception ex)
 		{
 			java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
-			if ((object)ex2 == null)
+			if (ex2 == null)
 			{
 				throw;
 			}

@@ -14,7 +14,7 @@ public partial class CQConnectorInterface : java.lang.Object
             JSONObject searchResult = (JSONObject)jsonParser.parse(json);
             // The search JSON must have a numeric "total"; if it is missing, the cast or unboxing
             // throws, and the catch turns that into false.
-            long total = ((java.lang.Long)((java.util.HashMap)searchResult).get("total")).longValue();
+            long total = ((java.lang.Long)searchResult.get("total")).longValue();
             
             if (total <= 0L)
             {
@@ -22,14 +22,13 @@ public partial class CQConnectorInterface : java.lang.Object
             }
             
             string userId = MyHttpClient.GetUserID(cmsSession);
-            JSONArray hits = (JSONArray)((java.util.HashMap)searchResult).get("hits");
-            java.util.Iterator iterator = ((java.util.ArrayList)hits).iterator();
+            JSONArray hits = (JSONArray)searchResult.get("hits");
+            java.util.Iterator iterator = hits.iterator();
             
             while (iterator.hasNext())
             {
-                object hitObject = iterator.next();
-                JSONObject hit = (JSONObject)hitObject;
-                string nodePath = (string)((java.util.HashMap)hit).get("jcr:path");
+                JSONObject hit = (JSONObject)iterator.next();
+                string nodePath = (string)hit.get("jcr:path");
                 CQNode node = new CQNode(cmsSession, null, nodePath, userId);
                 
                 // Folders are skipped even when they are checked out; the first checked-out
@@ -60,7 +59,7 @@ public partial class CQConnectorInterface : java.lang.Object
             // document has no section of that name, so the output always contains every section it
             // was asked for.
             sectionElement = m_document.createElement(section);
-            ((Node)m_element).appendChild((Node)sectionElement);
+            m_element.appendChild(sectionElement);
             
             for (int i = 0; i < sectionNodes.getLength(); i++)
             {
@@ -84,7 +83,7 @@ public partial class CQConnectorInterface : java.lang.Object
                             // Every entry starts out unselected; the label is the key that ties
                             // the entry back to its mime types in map.
                             entryElement.setAttribute("include", "false");
-                            ((Node)sectionElement).appendChild((Node)entryElement);
+                            sectionElement.appendChild(entryElement);
                             // A repeated label overwrites the earlier mime type list in map, but
                             // still adds a second Entry element.
                             map.put(label, mimeTypes);

@@ -171,7 +171,7 @@ public partial class CQConnectorInterface : java.lang.Object
 
         internal CQUploadTask(string session, CQNode parentNode, string nodeName, string localFilePath, string[] dependency, bool isMainNode, string baseFilePath) : base("CQUploadTask")
         {
-            CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("  {CQUploadTask} parentNode  nodeName localFilePath dependency baseFilePath ").append((object)parentNode).append(nodeName).append(localFilePath).append(java.lang.Object.instancehelper_toString((object)dependency)).append(baseFilePath).toString());
+            CQConnectorUtil.WriteStringToLog(new java.lang.StringBuilder().append("  {CQUploadTask} parentNode  nodeName localFilePath dependency baseFilePath ").append(parentNode).append(nodeName).append(localFilePath).append(java.lang.Object.instancehelper_toString(dependency)).append(baseFilePath).toString());
             this.session = session;
             this.parentNode = parentNode;
             this.nodeName = nodeName;

@@ -148,7 +148,6 @@ public partial class CQConnectorInterface
         // Despite the name, this method can set the file read-only as well as writable. It returns
         // null only when the repository node does not exist. It returns the local path whether or
         // not the file exists, so callers must check for the file themselves.
-        bool checkedOut = true;
         bool readOnly = curDirIsViewOnly || isReadOnly;
         String newFilePath = (this.m_currentDir.ToString() + nodePath).Replace('/', '\\');
         CQConnectorUtil.WriteStringToLog("{RemoveReadOnlyLock} newFilePath" + newFilePath);
@@ -159,14 +158,14 @@ public partial class CQConnectorInterface
             return null;
         }
 
-        int state = 0;
-        // State 1 means read-only. That applies when the folder is view-only, when the caller asks
+        bool makeReadOnly = false;
+        // The file is made read-only when the folder is view-only, when the caller asks
         // for read-only, or when the node is checked out by someone else. For example, a node
         // checked out by another user with both flags false still ends up read-only.
-        if (readOnly || isReadOnly == true || (cmsObjectNode.isCheckedOut() == checkedOut && !cmsObjectNode.isCheckedOutByCurrentUser()))
+        if (readOnly || isReadOnly || (cmsObjectNode.isCheckedOut() && !cmsObjectNode.isCheckedOutByCurrentUser()))
         {
             CQConnectorUtil.WriteStringToLog(" RemoveReadOnlyLock readOnly = true");
-            state = 1;
+            makeReadOnly = true;
         }
 
         // A missing local file is not an error. Its path is returned unchanged, with no permission
@@ -174,8 +173,8 @@ public partial class CQConnectorInterface
         if (file.exists())
         {
             CQConnectorUtil.WriteStringToLog(" RemoveReadOnlyLock file.exists");
-            file.setWritable(state != 1 ? true : false);
-            CQConnectorUtil.WriteStringToLog(" RemoveReadOnlyLock file.setWritable to " + (state != 1 ? true : false));
+            file.setWritable(!makeReadOnly);
+            CQConnectorUtil.WriteStringToLog(" RemoveReadOnlyLock file.setWritable to " + !makeReadOnly);
             CQConnectorUtil.WriteStringToLog(" RemoveReadOnlyLock" + newFilePath);
             return newFilePath;
         }

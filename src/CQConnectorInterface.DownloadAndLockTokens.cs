@@ -228,16 +228,16 @@ public partial class CQConnectorInterface : java.lang.Object {
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		// Server paths use '/' but the working folder is a Windows path, so separators are
 		// converted.
-		String text = (m_currentDir + nodePath).Replace('/', '\\');
-		CQConnectorUtil.WriteStringToLog(" downloadContent2 newFilePath" + text);
+		String newFilePath = (m_currentDir + nodePath).Replace('/', '\\');
+		CQConnectorUtil.WriteStringToLog(" downloadContent2 newFilePath" + newFilePath);
 		// Checked before any file access so a node path containing ".." cannot reach outside the
 		// working folder.
-		if (!IsPathInsideFolder(("" + m_currentDir).Replace('/', '\\'), text)) {
+		if (!IsPathInsideFolder(("" + m_currentDir).Replace('/', '\\'), newFilePath)) {
 			CQConnectorUtil.WriteStringToLog(" downloadContent2 path outside working folder " + nodePath);
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 			return null;
 		}
-		java.io.File fileInfo = new java.io.File(text);
+		java.io.File fileInfo = new java.io.File(newFilePath);
 
 		if (!cmsObjectNode.exists()) {
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
@@ -258,7 +258,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			if (cmsObjectNode.isCheckedOutByCurrentUser()) {
 				fileInfo.setWritable(!readOnly);
 				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((!readOnly) ? "true" : "false"));
-				return text;
+				return newFilePath;
 			}
 
 			java.util.Date lastModified = cmsObjectNode.getLastModified();
@@ -268,15 +268,15 @@ public partial class CQConnectorInterface : java.lang.Object {
 				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((!readOnly) ? "true" : "false"));
 				fileInfo.setWritable(!readOnly);
 				CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
-				return text;
+				return newFilePath;
 			}
 		}
 
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath);
-		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, text, readOnly));
+		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, newFilePath, readOnly));
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath, true);
 		CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
-		return text;
+		return newFilePath;
 	}
 
 	private static bool IsPathInsideFolder(String baseDir, String filePath) {

@@ -8,9 +8,9 @@ public partial class CQConnectorInterface : java.lang.Object {
 	private  String downloadNodeAndDependents(String cmsSession, CQNode node, String objectNodePath, bool curDirIsViewOnly) {
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		String rootLocalPath = "";
-		CQNode cqnode;
+		CQNode dependentNode;
 		try {
-			cqnode = null;
+			dependentNode = null;
 			String userID = MyHttpClient.GetUserID(cmsSession);
 			int processedCount = 0;
 			bool rootTaken = false;
@@ -65,13 +65,13 @@ public partial class CQConnectorInterface : java.lang.Object {
 						}
 
 						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}current dep path " + depPath);
-						cqnode = null;
+						dependentNode = null;
 						try {
 							if (getResolveLevelOneDep()) {
-								cqnode = new CQNode(cmsSession, null, depPath, userID, java.lang.Boolean.FALSE);
+								dependentNode = new CQNode(cmsSession, null, depPath, userID, java.lang.Boolean.FALSE);
 							}
 							else {
-								cqnode = new CQNode(cmsSession, null, depPath, userID);
+								dependentNode = new CQNode(cmsSession, null, depPath, userID);
 							}
 						}
 						catch (Exception tex) {
@@ -80,25 +80,25 @@ public partial class CQConnectorInterface : java.lang.Object {
 
 						// A dependent is marked seen before it is queued, so a later reference to
 						// the same path is skipped.
-						if (cqnode != null && !IsnodeIsSeen(cqnode.getPath())) {
-							if (!cqnode.exists()) {
+						if (dependentNode != null && !IsnodeIsSeen(dependentNode.getPath())) {
+							if (!dependentNode.exists()) {
 								CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + depPath);
 								AddToMissingFile(depPath);
 							}
 							else {
-								nodeIsSeen(cqnode.getPath());
+								nodeIsSeen(dependentNode.getPath());
 								// The counter holds the number of nodes already processed, so it
 								// is 0 only while the root's dependents are handled; with
 								// level-one resolution only those are queued.
 								if (processedCount < 1 && getResolveLevelOneDep()) {
-									linkedList.add(cqnode);
+									linkedList.add(dependentNode);
 								}
 								else if (!getResolveLevelOneDep()) {
-									linkedList.add(cqnode);
+									linkedList.add(dependentNode);
 								}
 							}
 						}
-						else if (cqnode == null) {
+						else if (dependentNode == null) {
 							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + depPath);
 							AddToMissingFile(depPath);
 						}

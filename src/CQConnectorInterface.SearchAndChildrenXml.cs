@@ -70,7 +70,7 @@ public partial class CQConnectorInterface
                 if (node.exists())
                 {
                     // create a child if parent allows
-                    if (nodeIsFolder(cmsSession, node) == true)
+                    if (nodeIsFolder(cmsSession, node))
                     {
                         continue;
                     }
@@ -590,9 +590,9 @@ public partial class CQConnectorInterface
         {
 
             // DAM assets are recognised only when the repository is CQ.
-            if (CQConnectorInterface.m_RepositoryIsCQ == true &&
+            if (CQConnectorInterface.m_RepositoryIsCQ &&
                 nodeType != null &&
-                CQConnectorInterface.DAM_ASSET.Equals(nodeType) == true)
+                CQConnectorInterface.DAM_ASSET.Equals(nodeType))
             {
                 return true;
             }
@@ -611,15 +611,15 @@ public partial class CQConnectorInterface
         {
             // On a CQ repository both nt:file and DAM asset types count as files; otherwise only
             // the file node type does.
-            if (CQConnectorInterface.m_RepositoryIsCQ == true && nodeType != null)
+            if (CQConnectorInterface.m_RepositoryIsCQ && nodeType != null)
             {
-                if (CQConnectorInterface.NT_FILE.Equals(nodeType) == true ||
-                    CQConnectorInterface.DAM_ASSET.Equals(nodeType) == true)
+                if (CQConnectorInterface.NT_FILE.Equals(nodeType) ||
+                    CQConnectorInterface.DAM_ASSET.Equals(nodeType))
                 {
                     return true;
                 }
             }
-            else if (nodeType != null && CQConnectorInterface.NT_FILE.Equals(nodeType) == true)
+            else if (nodeType != null && CQConnectorInterface.NT_FILE.Equals(nodeType))
             {
                 return true;
             }

@@ -396,8 +396,8 @@ public partial class CQConnectorInterface : java.lang.Object {
 		initExecutor();
 		java.util.Iterator iterator = m_newNodePathSet.iterator();
 		while (iterator.hasNext()) {
-			String text = (String)iterator.next();
-			ExecuteTask(new AddVersionLabelTask(this, text, cmsSession, versionLabel, ignoreLockTokens));
+			String nodePath = (String)iterator.next();
+			ExecuteTask(new AddVersionLabelTask(this, nodePath, cmsSession, versionLabel, ignoreLockTokens));
 		}
 
 		exitExecutor();

@@ -331,19 +331,19 @@ public partial class CQConnectorInterface : java.lang.Object
 					while (iterator.hasNext())
 					{
 						java.util.Map.Entry entry = (java.util.Map.Entry)iterator.next();
-						string text = (string)entry.getKey();
+						string key = (string)entry.getKey();
 						// Values are expected to be ArrayLists of strings. Any other type raises a
 						// cast exception, which is caught, logged and recorded as the error
 						// message.
 						ArrayList arrayList = (ArrayList)entry.getValue();
-						CQConnectorUtil.WriteStringToLog("printStringPropertyMap: key" + text + " ");
+						CQConnectorUtil.WriteStringToLog("printStringPropertyMap: key" + key + " ");
 						if (arrayList != null && arrayList.size() > 0)
 						{
 							java.util.Iterator iterator2 = arrayList.iterator();
 							while (iterator2.hasNext())
 							{
-								string text2 = (string)iterator2.next();
-								CQConnectorUtil.WriteStringToLog("printStringPropertyMap : key" + text + " values" + text2);
+								string propertyValue = (string)iterator2.next();
+								CQConnectorUtil.WriteStringToLog("printStringPropertyMap : key" + key + " values" + propertyValue);
 							}
 						}
 					}
@@ -376,16 +376,16 @@ public partial class CQConnectorInterface : java.lang.Object
 						// Each list element must be a Map.Entry whose value is a list of
 						// CQFileNode.
 						java.util.Map.Entry entry = (java.util.Map.Entry)currentMap.get(num);
-						string text = (string)entry.getKey();
+						string key = (string)entry.getKey();
 						ArrayList arrayList = (ArrayList)entry.getValue();
-						CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency: key" + text + " ");
+						CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency: key" + key + " ");
 						if (arrayList != null && arrayList.size() > 0)
 						{
 							java.util.Iterator iterator = arrayList.iterator();
 							while (iterator.hasNext())
 							{
 								CQFileNode cQFileNode = (CQFileNode)iterator.next();
-								CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency : key" + text + " values" + cQFileNode.getFile());
+								CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency : key" + key + " values" + cQFileNode.getFile());
 							}
 						}
 						num++;

@@ -8,9 +8,9 @@ public partial class CQConnectorInterface : java.lang.Object {
 	private  String downloadNodeAndDependents(String cmsSession, CQNode node, String objectNodePath, bool curDirIsViewOnly) {
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		String rootLocalPath = "";
-		CQNode cqnode;
+		CQNode dependentNode;
 		try {
-			cqnode = null;
+			dependentNode = null;
 			String userID = MyHttpClient.GetUserID(cmsSession);
 			int processedCount = 0;
 			bool rootTaken = false;
@@ -65,13 +65,13 @@ public partial class CQConnectorInterface : java.lang.Object {
 						}
 
 						CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}current dep path " + depPath);
-						cqnode = null;
+						dependentNode = null;
 						try {
 							if (getResolveLevelOneDep()) {
-								cqnode = new CQNode(cmsSession, null, depPath, userID, java.lang.Boolean.FALSE);
+								dependentNode = new CQNode(cmsSession, null, depPath, userID, java.lang.Boolean.FALSE);
 							}
 							else {
-								cqnode = new CQNode(cmsSession, null, depPath, userID);
+								dependentNode = new CQNode(cmsSession, null, depPath, userID);
 							}
 						}
 						catch (Exception tex) {
@@ -80,25 +80,25 @@ public partial class CQConnectorInterface : java.lang.Object {
 
 						// A dependent is marked seen before it is queued, so a later reference to
 						// the same path is skipped.
-						if (cqnode != null && !IsnodeIsSeen(cqnode.getPath())) {
-							if (!cqnode.exists()) {
+						if (dependentNode != null && !IsnodeIsSeen(dependentNode.getPath())) {
+							if (!dependentNode.exists()) {
 								CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + depPath);
 								AddToMissingFile(depPath);
 							}
 							else {
-								nodeIsSeen(cqnode.getPath());
+								nodeIsSeen(dependentNode.getPath());
 								// The counter holds the number of nodes already processed, so it
 								// is 0 only while the root's dependents are handled; with
 								// level-one resolution only those are queued.
 								if (processedCount < 1 && getResolveLevelOneDep()) {
-									linkedList.add(cqnode);
+									linkedList.add(dependentNode);
 								}
 								else if (!getResolveLevelOneDep()) {
-									linkedList.add(cqnode);
+									linkedList.add(dependentNode);
 								}
 							}
 						}
-						else if (cqnode == null) {
+						else if (dependentNode == null) {
 							CQConnectorUtil.WriteStringToLog("{downloadNodeAndDependents}missing child node" + depPath);
 							AddToMissingFile(depPath);
 						}
@@ -159,18 +159,17 @@ public partial class CQConnectorInterface : java.lang.Object {
 	public virtual bool CQShouldIgnoreLockTokens(String cmsSession, String path) {
 		java.util.HashMap sessionIgnoreLockTokensMap = CQConnectorUtil.m_sessionIgnoreLockTokensMap;
 
-		bool containsKey = sessionIgnoreLockTokensMap.containsKey(cmsSession);
-		if (containsKey) {
+		if (sessionIgnoreLockTokensMap.containsKey(cmsSession)) {
 			return ((java.lang.Boolean)sessionIgnoreLockTokensMap.get(cmsSession)).booleanValue();
 		}
 
 
-		bool flag = MyHttpClient.IsVersionAPIPackageInstalled(cmsSession, path);
-		if (flag) {
-			sessionIgnoreLockTokensMap.put(cmsSession, java.lang.Boolean.valueOf(flag));
+		bool versionApiInstalled = MyHttpClient.IsVersionAPIPackageInstalled(cmsSession, path);
+		if (versionApiInstalled) {
+			sessionIgnoreLockTokensMap.put(cmsSession, java.lang.Boolean.valueOf(versionApiInstalled));
 		}
 
-		return flag;
+		return versionApiInstalled;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -229,16 +228,16 @@ public partial class CQConnectorInterface : java.lang.Object {
 		CQStopWatch cqStopWatch = CQConnectorUtil.StartTime();
 		// Server paths use '/' but the working folder is a Windows path, so separators are
 		// converted.
-		String text = (m_currentDir + nodePath).Replace('/', '\\');
-		CQConnectorUtil.WriteStringToLog(" downloadContent2 newFilePath" + text);
+		String newFilePath = (m_currentDir + nodePath).Replace('/', '\\');
+		CQConnectorUtil.WriteStringToLog(" downloadContent2 newFilePath" + newFilePath);
 		// Checked before any file access so a node path containing ".." cannot reach outside the
 		// working folder.
-		if (!IsPathInsideFolder(("" + m_currentDir).Replace('/', '\\'), text)) {
+		if (!IsPathInsideFolder(("" + m_currentDir).Replace('/', '\\'), newFilePath)) {
 			CQConnectorUtil.WriteStringToLog(" downloadContent2 path outside working folder " + nodePath);
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 			return null;
 		}
-		java.io.File fileInfo = new java.io.File(text);
+		java.io.File fileInfo = new java.io.File(newFilePath);
 
 		if (!cmsObjectNode.exists()) {
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
@@ -259,7 +258,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			if (cmsObjectNode.isCheckedOutByCurrentUser()) {
 				fileInfo.setWritable(!readOnly);
 				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((!readOnly) ? "true" : "false"));
-				return text;
+				return newFilePath;
 			}
 
 			java.util.Date lastModified = cmsObjectNode.getLastModified();
@@ -269,15 +268,15 @@ public partial class CQConnectorInterface : java.lang.Object {
 				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((!readOnly) ? "true" : "false"));
 				fileInfo.setWritable(!readOnly);
 				CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
-				return text;
+				return newFilePath;
 			}
 		}
 
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath);
-		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, text, readOnly));
+		ExecuteTask(new CQConnectorInterface.CQDownloadTask(cmsSession, nodePath, newFilePath, readOnly));
 		CQConnectorUtil.WriteStringToLog("  {downloadContent} Get content", nodePath, true);
 		CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
-		return text;
+		return newFilePath;
 	}
 
 	private static bool IsPathInsideFolder(String baseDir, String filePath) {
@@ -307,8 +306,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			CQConnectorUtil.WriteStringToLog("Get User Lock TOKEN preference", userId);
 			// An empty user preference counts as absent, so the Everyone group's preference is
 			// used instead.
-			bool flag = cqnode != null && cqnode.exists() && !cqnode.getFmPreference().isEmpty();
-			if (flag) {
+			if (cqnode != null && cqnode.exists() && !cqnode.getFmPreference().isEmpty()) {
 				return cqnode.getFmPreference();
 			}
 
@@ -316,8 +314,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			return MyHttpClient.GetGroupPreferenceNodeInfo(cmsSession, string.Concat(new String[] { COMMON_EVERYONE_FOLDER, "/", COMMON_PREFERENCE_FILE, "/", userId, ".1.json" }), userId);
 		}
 		catch (Exception ex) {
-			Exception ex2 = ex;
-			CQConnectorUtil.WriteStackToLog(ex2);
+			CQConnectorUtil.WriteStackToLog(ex);
 		}
 
 		return null;
@@ -377,8 +374,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			CQConnectorUtil.WriteStringToLog("CQNodeGetServerPathFromLocalPath: " + absolutePath);
 			// The working-folder prefix is removed only when the local path is longer and starts
 			// with it, whichever separator either uses; C:\w\a\b.fm under C:\w becomes /a/b.fm.
-			bool flag = localpath.Length > absolutePath.Length;
-			if (flag) {
+			if (localpath.Length > absolutePath.Length) {
 				localpath = (localpath.Replace('\\', '/').StartsWith(absolutePath.Replace('\\', '/')) ? localpath.Substring(absolutePath.Length) : localpath);
 			}
 
@@ -388,9 +384,8 @@ public partial class CQConnectorInterface : java.lang.Object {
 			return localpath;
 		}
 		catch (Exception ex) {
-			Exception ex2 = ex;
-			CQConnectorUtil.WriteStackToLog(ex2, localpath);
-			SetErrorMessage(ex2.Message);
+			CQConnectorUtil.WriteStackToLog(ex, localpath);
+			SetErrorMessage(ex.Message);
 		}
 		return null;
 	}
@@ -401,8 +396,8 @@ public partial class CQConnectorInterface : java.lang.Object {
 		initExecutor();
 		java.util.Iterator iterator = m_newNodePathSet.iterator();
 		while (iterator.hasNext()) {
-			String text = (String)iterator.next();
-			ExecuteTask(new AddVersionLabelTask(this, text, cmsSession, versionLabel, ignoreLockTokens));
+			String nodePath = (String)iterator.next();
+			ExecuteTask(new AddVersionLabelTask(this, nodePath, cmsSession, versionLabel, ignoreLockTokens));
 		}
 
 		exitExecutor();

@@ -16,7 +16,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		{
 			// A null nodeType is rejected even for files, because the null test comes before the
 			// isFile check.
-			if ((object)nodeType == null || (!java.lang.String.instancehelper_equals(nodeType, SLING_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, SLING_ORDERED_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, NT_FOLDER) && !isFile))
+			if (nodeType == null || (!java.lang.String.instancehelper_equals(nodeType, SLING_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, SLING_ORDERED_FOLDER) && !java.lang.String.instancehelper_equals(nodeType, NT_FOLDER) && !isFile))
 			{
 				inside = false;
 			}
@@ -55,7 +55,7 @@ public partial class CQConnectorInterface : java.lang.Object
 		catch (System.Exception ex)
 		{
 			java.lang.Exception ex2 = IKVM.Runtime.ByteCodeHelper.MapException<java.lang.Exception>(ex, IKVM.Runtime.ByteCodeHelper.MapFlags.None);
-			if ((object)ex2 == null)
+			if (ex2 == null)
 			{
 				throw;
 			}
@@ -205,9 +205,8 @@ public partial class CQConnectorInterface : java.lang.Object
 			{
 				throw;
 			}
-			java.lang.Exception ex3 = ex2;
-			CQConnectorUtil.WriteStackToLog(ex3, folderPath);
-			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+			CQConnectorUtil.WriteStackToLog(ex2, folderPath);
+			SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex2));
 
 			return null;
 		}
@@ -332,19 +331,19 @@ public partial class CQConnectorInterface : java.lang.Object
 					while (iterator.hasNext())
 					{
 						java.util.Map.Entry entry = (java.util.Map.Entry)iterator.next();
-						string text = (string)entry.getKey();
+						string key = (string)entry.getKey();
 						// Values are expected to be ArrayLists of strings. Any other type raises a
 						// cast exception, which is caught, logged and recorded as the error
 						// message.
 						ArrayList arrayList = (ArrayList)entry.getValue();
-						CQConnectorUtil.WriteStringToLog("printStringPropertyMap: key" + text + " ");
+						CQConnectorUtil.WriteStringToLog("printStringPropertyMap: key" + key + " ");
 						if (arrayList != null && arrayList.size() > 0)
 						{
 							java.util.Iterator iterator2 = arrayList.iterator();
 							while (iterator2.hasNext())
 							{
-								string text2 = (string)iterator2.next();
-								CQConnectorUtil.WriteStringToLog("printStringPropertyMap : key" + text + " values" + text2);
+								string propertyValue = (string)iterator2.next();
+								CQConnectorUtil.WriteStringToLog("printStringPropertyMap : key" + key + " values" + propertyValue);
 							}
 						}
 					}
@@ -357,9 +356,8 @@ public partial class CQConnectorInterface : java.lang.Object
 				{
 					throw;
 				}
-				java.lang.Exception ex3 = ex2;
-				CQConnectorUtil.WriteStackToLog(ex3);
-				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+				CQConnectorUtil.WriteStackToLog(ex2);
+				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex2));
 			}
 		}
 	}
@@ -378,16 +376,16 @@ public partial class CQConnectorInterface : java.lang.Object
 						// Each list element must be a Map.Entry whose value is a list of
 						// CQFileNode.
 						java.util.Map.Entry entry = (java.util.Map.Entry)currentMap.get(num);
-						string text = (string)entry.getKey();
+						string key = (string)entry.getKey();
 						ArrayList arrayList = (ArrayList)entry.getValue();
-						CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency: key" + text + " ");
+						CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency: key" + key + " ");
 						if (arrayList != null && arrayList.size() > 0)
 						{
 							java.util.Iterator iterator = arrayList.iterator();
 							while (iterator.hasNext())
 							{
 								CQFileNode cQFileNode = (CQFileNode)iterator.next();
-								CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency : key" + text + " values" + cQFileNode.getFile());
+								CQConnectorUtil.WriteStringToLog("printStringOfFolderDependency : key" + key + " values" + cQFileNode.getFile());
 							}
 						}
 						num++;
@@ -401,9 +399,8 @@ public partial class CQConnectorInterface : java.lang.Object
 				{
 					throw;
 				}
-				java.lang.Exception ex3 = ex2;
-				CQConnectorUtil.WriteStackToLog(ex3);
-				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex3));
+				CQConnectorUtil.WriteStackToLog(ex2);
+				SetErrorMessage(java.lang.Throwable.instancehelper_getMessage(ex2));
 			}
 		}
 	}

@@ -229,11 +229,11 @@ public partial class CQConnectorInterface : java.lang.Object {
 		// Server paths use '/' but the working folder is a Windows path, so separators are
 		// converted.
 		String newFilePath = (m_currentDir + nodePath).Replace('/', '\\');
-		CQConnectorUtil.WriteStringToLog(" downloadContent2 newFilePath" + newFilePath);
+		CQConnectorUtil.WriteStringToLog(" downloadContent newFilePath" + newFilePath);
 		// Checked before any file access so a node path containing ".." cannot reach outside the
 		// working folder.
 		if (!IsPathInsideFolder(("" + m_currentDir).Replace('/', '\\'), newFilePath)) {
-			CQConnectorUtil.WriteStringToLog(" downloadContent2 path outside working folder " + nodePath);
+			CQConnectorUtil.WriteStringToLog(" downloadContent path outside working folder " + nodePath);
 			CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 			return null;
 		}
@@ -248,7 +248,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 		// The copy is read-only always when the folder is view-only, and for read-only requests
 		// unless the current user holds the checkout.
 		if (curDirIsViewOnly || (isReadOnly && !cmsObjectNode.isCheckedOutByCurrentUser())) {
-			CQConnectorUtil.WriteStringToLog(" downloadContent2 curDirIsViewOnly isReadOnly == true");
+			CQConnectorUtil.WriteStringToLog(" downloadContent curDirIsViewOnly isReadOnly == true");
 			readOnly = true;
 		}
 
@@ -257,7 +257,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			// never overwritten here; only its writable flag is set.
 			if (cmsObjectNode.isCheckedOutByCurrentUser()) {
 				fileInfo.setWritable(!readOnly);
-				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + ((!readOnly) ? "true" : "false"));
+				CQConnectorUtil.WriteStringToLog(" downloadContent file.setWritable " + ((!readOnly) ? "true" : "false"));
 				return newFilePath;
 			}
 
@@ -265,7 +265,7 @@ public partial class CQConnectorInterface : java.lang.Object {
 			// A local copy at least as new as the server's version is kept; only older copies are
 			// downloaded again.
 			if (lastModified.getTime() <= fileInfo.lastModified()) {
-				CQConnectorUtil.WriteStringToLog(" downloadContent2 file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((!readOnly) ? "true" : "false"));
+				CQConnectorUtil.WriteStringToLog(" downloadContent file.setWritable " + lastModified.getTime() + fileInfo.lastModified() + " " + ((!readOnly) ? "true" : "false"));
 				fileInfo.setWritable(!readOnly);
 				CQConnectorUtil.EndTime(cqStopWatch, new java.lang.Exception().getStackTrace()[0].getMethodName());
 				return newFilePath;

@@ -34,7 +34,7 @@ public partial class CQConnectorInterface
 
 			CQConnectorUtil.WriteStringToLog("{NodeDownload} Download file", nodePath);
 			this.initExecutor();
-			CQConnectorUtil.WriteStringToLog("{CRXNodeDownload} downloadContent2 ");
+			CQConnectorUtil.WriteStringToLog("{CRXNodeDownload} downloadContent ");
 			// The executor must be started before the download and stopped after it, also when the
 			// download throws, because the work runs as tasks on it.
 			try

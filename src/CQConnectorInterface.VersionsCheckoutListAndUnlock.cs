@@ -354,7 +354,7 @@ namespace com.adobe.eacp.connectors.cqconnector;
            tempList.add(MIX_VERSIONABLE);
             tempList.add(MIX_LOCKABLE);
             
-            CQConnectorUtil.WriteStringToLog("enableLocking2 :: " + nodePath + " " + CQConnectorUtil.ArrayListToString(tempList));
+            CQConnectorUtil.WriteStringToLog("queueLockingMixins :: " + nodePath + " " + CQConnectorUtil.ArrayListToString(tempList));
             // Puts the lock settings in a queue under "<path>/jcr:mixinTypes" and replaces any
             // value already there. Both versionable and lockable are added.
             m_propertyMap.put(nodePath + "/jcr:mixinTypes", tempList);
